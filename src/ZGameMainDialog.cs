@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+using ZFramework;
+
+/// <summary>
+/// Adds no members to ZGameDialogBase.
+/// </summary>
+public class ZGameMainDialog : ZGameDialogBase
+{
+   
+}

@@ -1,0 +1,4 @@
+public class ZIAPPackageNameNotMatch : ZIAPException
+{
+    public ZIAPPackageNameNotMatch(string message) : base(message) { }
+}

@@ -1,0 +1,49 @@
+using UnityEngine;
+using UnityEngine.UI;
+using System;
+
+/// <summary>
+/// Test harness that wires 18 buttons to report their number.
+/// </summary>
+public class ZLocalTest : MonoBehaviour
+{
+	void Start ()
+	{
+		for (int i = 1; i <= 18; i++) {
+			// Copied into a local so each listener keeps its own number instead of sharing the
+			// loop variable.
+			int def = i;
+			// Expects children named "btnInit (1)" through "btnInit (18)" under "btnList"; a
+			// missing one throws.
+			transform.Find ("btnList/btnInit (" + def + ")/Text").GetComponent<Text> ().text = i.ToString();
+			transform.Find ("btnList/btnInit (" + def + ")").GetComponent<Button> ().onClick.AddListener (delegate
+				{
+					onClick(def);
+				}
+			);
+		}
+	}
+
+	private void onClick(int buttonID)
+	{
+		Debug.Log( buttonID.ToString() );
+		switch(buttonID)
+		{
+		case 1:
+			break;
+		}
+	}
+
+	private void testIosVerification ()
+	{
+	}
+
+	void Update ()
+	{
+	}
+
+	public void MakeHTTPRequest(string url, string param, Action<bool,string> onRequestResult)
+	{
+
+	}
+}
