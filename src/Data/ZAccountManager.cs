@@ -1,0 +1,149 @@
+// Game code missing from the first commit: the user's record on the game server and its merge with the local data.
+using System;
+using Newtonsoft.Json;
+using UnityEngine;
+
+/// <summary>
+/// The server's record (login answer, ZAccountLogic asks): {"User": ZJson.User, "Data": user data
+/// (ZUserData.ToJson) or absent/null}. Save call: POST MainServer + "save" {"uid", "VerMap", "Data"}
+/// answers {"User": ZJson.User} with the record's new VerMap.
+/// The VerMap of the server record that the local data descends from is kept in PlayerPrefs:
+/// the same as the server's (or no server data) keeps the local data, another one lets the
+/// player choose.
+/// </summary>
+public class ZAccountManager : Singleton<ZAccountManager>
+{
+    private const string KEY_VERSION_MAP = "zam.version.map";
+    private const string KEY_USER = "User";
+    private const string KEY_DATA = "Data";
+
+    private ZUserVersionMap.RecordMergeResult m_lastTimeMergeResult = ZUserVersionMap.RecordMergeResult.None;
+    private ZJson.User m_serverUser;
+    private JSONObject m_serverDataJson;
+    private ZUserData m_serverData;
+
+    public ZUserVersionMap.RecordMergeResult lastTimeMergeResult { get { return m_lastTimeMergeResult; } }
+
+    private ZUserVersionMap localVersions
+    {
+        get { return ZUserVersionMap.Parse(PlayerPrefs.HasKey(KEY_VERSION_MAP) ? PlayerPrefs.GetString(KEY_VERSION_MAP) : null); }
+        set { PlayerPrefs.SetString(KEY_VERSION_MAP, value.ToString()); }
+    }
+
+    /// <summary>
+    /// Sends the local data to the server and keeps the record's new versions.
+    /// </summary>
+    public void UploadUserData()
+    {
+        var userData = Singleton<ZGameRuntime>.Instance.userData;
+        var request = new JSONObject(JSONObject.Type.OBJECT);
+        request.SetField("uid", userData.GetUserId());
+        request.SetField("VerMap", JSONObject.Create(localVersions.ToString()));
+        request.SetField(KEY_DATA, userData.ToJson());
+        this.HttpPost(ZGameConfig.MainServer + "save", request.ToString(), (code, text) =>
+        {
+            var user = code == 200 ? ReadUser(ParseJson(text)) : null;
+            if (user == null)
+            {
+                Debug.LogWarningFormat("user data upload failed: {0} {1}", code, text);
+                return;
+            }
+            localVersions = new ZUserVersionMap(user.VerMap);
+        });
+    }
+
+    /// <summary>
+    /// Reads the server's record; false when it is not a record.
+    /// </summary>
+    public bool ParseServerFile(JSONObject jsonFile, bool switchAccountWhenAlreadyBind)
+    {
+        m_serverUser = ReadUser(jsonFile);
+        m_serverDataJson = null;
+        m_serverData = null;
+        if (m_serverUser == null)
+        {
+            return false;
+        }
+        if (m_serverUser.ServerTime > 0)
+        {
+            ZTimeUtils.SyncServerTime(m_serverUser.ServerTime);
+        }
+        var data = jsonFile.GetField(KEY_DATA);
+        if (data != null && data.IsObject && data.Count > 0)
+        {
+            m_serverDataJson = data;
+            m_serverData = new ZUserData();
+            m_serverData.FromJson(data);
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// No server data or the versions the local data descends from: keep the local data. Otherwise
+    /// the player chooses (Main_Data_Change_Dialog), or the server data is taken when switching to
+    /// an already bound account.
+    /// </summary>
+    public void DiffLocalRemoteData(bool switchAccountWhenAlreadyBind)
+    {
+        if (m_serverData == null || new ZUserVersionMap(m_serverUser.VerMap).SameAs(localVersions))
+        {
+            ProcessUserChoice(ZUserVersionMap.RecordMergeResult.UseLocal);
+        }
+        else if (switchAccountWhenAlreadyBind)
+        {
+            ProcessUserChoice(ZUserVersionMap.RecordMergeResult.UseServer);
+        }
+        else
+        {
+            var dialog = Singleton<ZUIManager>.Instance.PushDialog("Main_Data_Change_Dialog") as ZMainDataChangeDialog;
+            dialog.Init(Singleton<ZGameRuntime>.Instance.userData, m_serverData);
+        }
+    }
+
+    /// <summary>
+    /// Server data replaces the local data (saved, then UserDataLoaded); local data is uploaded.
+    /// Either way the local data now descends from the server record, and UserProfileChosen is sent.
+    /// </summary>
+    public void ProcessUserChoice(ZUserVersionMap.RecordMergeResult result)
+    {
+        m_lastTimeMergeResult = result;
+        localVersions = new ZUserVersionMap(m_serverUser != null ? m_serverUser.VerMap : null);
+        var ec = GetEventComp();
+        if (result == ZUserVersionMap.RecordMergeResult.UseServer)
+        {
+            var userData = Singleton<ZGameRuntime>.Instance.userData;
+            userData.FromJson(m_serverDataJson);
+            userData.NotifyDataChange();
+            ec.Send(GameEvents.UserDataLoaded.Create());
+        }
+        else
+        {
+            UploadUserData();
+        }
+        ec.Send(GameEvents.UserProfileChosen.Create());
+    }
+
+    private static JSONObject ParseJson(string text)
+    {
+        if (string.IsNullOrEmpty(text))
+        {
+            return null;
+        }
+        try
+        {
+            var json = JSONObject.Create(text);
+            return json != null && json.IsObject ? json : null;
+        }
+        catch (Exception e)
+        {
+            Debug.LogWarningFormat("bad server answer: {0}", e.Message);
+            return null;
+        }
+    }
+
+    private static ZJson.User ReadUser(JSONObject json)
+    {
+        var user = json != null && json.IsObject ? json.GetField(KEY_USER) : null;
+        return user != null && user.IsObject ? JsonConvert.DeserializeObject<ZJson.User>(user.ToString()) : null;
+    }
+}

@@ -1,0 +1,158 @@
+// Missing game code: one furniture group in a room prefab (named by its PositionParam): its styles, icon and tap.
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Shows the decorated style (styles[selectShowId - 1]) and the group's icon: a lock while locked,
+/// the price while it can be bought, a style hint while decorated without a style. A tap selects
+/// the group through the room view.
+/// </summary>
+public class ZFurnitureGroupView : ZComponentBase
+{
+	public Button button;
+	public GameObject iconRoot;
+	public GameObject lockedUI;
+	public GameObject buyUI;
+	public Text priceLabel;
+	public GameObject coinIcon;
+	public GameObject gemIcon;
+	public GameObject chooseStyleUI;
+	public GameObject selectedUI;
+	/// <summary>One object per style, index = select show id - 1.</summary>
+	public GameObject[] styles;
+
+	ZRoomView _roomView;
+	ZFurnitureGroupData _data;
+	bool _uiHidden;
+
+	void Awake()
+	{
+		if (button != null)
+		{
+			button.onClick.AddListener(OnTap);
+		}
+	}
+
+	public void Init(ZRoomView roomView)
+	{
+		_roomView = roomView;
+		SetSelected(false);
+	}
+
+	public void SetData(ZFurnitureGroupData data)
+	{
+		_data = data;
+		UpdateDecoratedFurniture(null);
+		UpdateUI();
+	}
+
+	public ZFurnitureGroupData GetData()
+	{
+		return _data;
+	}
+
+	void OnTap()
+	{
+		// Nothing to select while the room's UIs are hidden (photo mode, a friend's room).
+		if (_data == null || _uiHidden || _roomView == null)
+		{
+			return;
+		}
+		_roomView.SelectFurniture(this);
+	}
+
+	public void SetSelected(bool selected)
+	{
+		if (selectedUI != null)
+		{
+			selectedUI.SetActive(selected);
+		}
+	}
+
+	public void UpdateUI()
+	{
+		_uiHidden = false;
+		if (_data == null)
+		{
+			return;
+		}
+		bool needStyle = _data.decorated && _data.selectShowIdInvalid;
+		SetActive(iconRoot, _data.unlocked || needStyle);
+		SetActive(lockedUI, _data.locked);
+		SetActive(buyUI, _data.unlocked);
+		SetActive(chooseStyleUI, needStyle);
+		if (_data.unlocked)
+		{
+			var entry = _data.entry;
+			if (priceLabel != null)
+			{
+				priceLabel.text = entry.PriceNum.ToString();
+			}
+			SetActive(coinIcon, entry.PriceType == 0);
+			SetActive(gemIcon, entry.PriceType != 0);
+		}
+	}
+
+	public void HideAllUIs()
+	{
+		_uiHidden = true;
+		SetActive(iconRoot, false);
+		SetActive(lockedUI, false);
+		SetActive(buyUI, false);
+		SetActive(chooseStyleUI, false);
+		SetSelected(false);
+	}
+
+	/// <summary>Shows the style the data holds (none until decorated with a style).</summary>
+	public void UpdateDecoratedFurniture(Action onDone)
+	{
+		int showId = _data != null && _data.decorated && !_data.selectShowIdInvalid ? _data.selectShowId : 0;
+		ShowStyle(showId);
+		if (onDone != null)
+		{
+			onDone();
+		}
+	}
+
+	/// <summary>Shows one style (0: none) without changing the data; used to preview a choice.</summary>
+	public void ShowStyle(int selectShowId)
+	{
+		if (styles == null)
+		{
+			return;
+		}
+		for (int i = 0; i < styles.Length; ++i)
+		{
+			SetActive(styles[i], i == selectShowId - 1);
+		}
+	}
+
+	/// <summary>After a style is set: this group and the groups it unlocked refresh.</summary>
+	public void UpdateRoomView()
+	{
+		UpdateUI();
+		if (_roomView != null)
+		{
+			_roomView.UpdateFurnitureGroups(this);
+		}
+	}
+
+	public Vector3 GetIconWorldPos()
+	{
+		return (iconRoot != null ? iconRoot.transform : transform).position;
+	}
+
+	public void PlayAppearFx()
+	{
+		PlayAnimation("fx_furniture_appear", null);
+	}
+
+	static void SetActive(GameObject go, bool active)
+	{
+		if (go != null)
+		{
+			go.SetActive(active);
+		}
+	}
+}

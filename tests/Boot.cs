@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Boots what a test needs: an emptied scene with its own persistentDataPath, and the game's start.
+/// </summary>
+public static class Boot
+{
+    public static string Fresh()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "zgame-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        EngineHost.Reset(dir);
+        DG.Tweening.DOTween.Clear();
+        UnityEngine.Random.InitState(0);
+        SingletonState.applicationIsQuitting = false;
+        InitTask.initTasks.Clear();
+        InitTask.doneCount = 0;
+        InitTask.totalCount = 0;
+        foreach (string name in new[] { "onProgresEvent", "onFinishEvent" })
+            typeof(InitTask).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        return dir;
+    }
+
+    /// <summary>Starts ZGameRuntime as Player/ does and runs frames until loading has finished.</summary>
+    public static ZGameRuntime Game(float maxSeconds = 30)
+    {
+        var runtime = new GameObject("ZGameRuntime").AddComponent<ZGameRuntime>();
+        bool finished = false;
+        InitTask.onFinishEvent += () => finished = true;
+        Assert(EngineHost.RunUntil(() => finished, maxSeconds), "loading did not finish");
+        EngineHost.Step();
+        return runtime;
+    }
+
+    static void Assert(bool ok, string what)
+    {
+        if (!ok)
+            throw new Exception(what);
+    }
+}
