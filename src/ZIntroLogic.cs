@@ -187,9 +187,9 @@ public class ZIntroLogic : ZLogicBase
 			_Trigger(GameEvents.IntroTrigger.FurnitureUpdated());			
 		});
 
-		GetEventComp().Listen<GameEvents.RALVOBEX_FirstFurnitureSetInFurnitureGroup>(evt =>
+		GetEventComp().Listen<GameEvents.ZGH_FirstFurnitureSetInFurnitureGroup>(evt =>
 		{
-			Debug.Log("intro: RALVOBEX_FirstFurnitureSetInFurnitureGroup");
+			Debug.Log("intro: ZGH_FirstFurnitureSetInFurnitureGroup");
 			_Trigger(GameEvents.IntroTrigger.FurnitureUpdated());
 		});
 		

@@ -116,6 +116,11 @@ public class ZLoginLogic : ZLogicBase
         {
             tokenUserID = Singleton<ZGameRuntime>.Instance.userData.FacebookId;
         }
+
+        if (callback != null)
+        {
+            callback(_loginState == LoginState.LOGIN_SUCCESS);
+        }
     }
 
 	void StartLogin(bool isSocialLogInOK, string deviceId)

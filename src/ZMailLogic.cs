@@ -48,6 +48,7 @@ public class ZMailLogic : ZLogicBase
         {
             // 标记为已读
             Singleton<ZGameRuntime>.Instance.userData.userMailData.AddReadIds(evt.ids);
+            ZMenuButtonManager.Instance.SetNotify(ZMenuButtonManager.MenuButtonId.MAIL, HasUnreadMail());
             // Ids are cleared after they are stored so this event cannot mark them again.
             evt.ids = null;
         });
@@ -227,6 +228,7 @@ public class ZMailLogic : ZLogicBase
         }
 
         GetEventComp().NotifyProperty<GameEvents.MailCount>();
+        ZMenuButtonManager.Instance.SetNotify(ZMenuButtonManager.MenuButtonId.MAIL, HasUnreadMail());
     }
 
     private void CreateDebugMails()

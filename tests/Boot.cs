@@ -10,9 +10,10 @@ using UnityEngine;
 /// </summary>
 public static class Boot
 {
-    public static string Fresh()
+    /// <summary>dir: a former test's folder to start again on its saves (a restart); null = a new one.</summary>
+    public static string Fresh(string dir = null)
     {
-        string dir = Path.Combine(Path.GetTempPath(), "zgame-test-" + Guid.NewGuid().ToString("N"));
+        dir = dir ?? Path.Combine(Path.GetTempPath(), "zgame-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         EngineHost.Reset(dir);
         DG.Tweening.DOTween.Clear();
@@ -23,6 +24,8 @@ public static class Boot
         InitTask.totalCount = 0;
         foreach (string name in new[] { "onProgresEvent", "onFinishEvent" })
             typeof(InitTask).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        typeof(ZMenuButtonManager).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        ZTimeUtils.SyncServerTime(ZTimeUtils.GetLocalNowTime());
         return dir;
     }
 

@@ -53,7 +53,7 @@ public class ZAccountManager : Singleton<ZAccountManager>
     }
 
     /// <summary>
-    /// Reads the server's record; false when it is not a record.
+    /// Reads the server's record (the user becomes its Uid); false when it is not a record.
     /// </summary>
     public bool ParseServerFile(JSONObject jsonFile, bool switchAccountWhenAlreadyBind)
     {
@@ -64,6 +64,7 @@ public class ZAccountManager : Singleton<ZAccountManager>
         {
             return false;
         }
+        Singleton<ZGameRuntime>.Instance.userData.SetUserId(m_serverUser.Uid);
         if (m_serverUser.ServerTime > 0)
         {
             ZTimeUtils.SyncServerTime(m_serverUser.ServerTime);
@@ -113,6 +114,7 @@ public class ZAccountManager : Singleton<ZAccountManager>
         {
             var userData = Singleton<ZGameRuntime>.Instance.userData;
             userData.FromJson(m_serverDataJson);
+            userData.SetUserId(m_serverUser.Uid);
             userData.NotifyDataChange();
             ec.Send(GameEvents.UserDataLoaded.Create());
         }

@@ -98,7 +98,7 @@ public class ZUserData
 
     /// <summary>
     /// A new player: the first level, the first house of the house table, full energy (game config
-    /// row), no coins or gems.
+    /// row) and the config's starting coins and gems.
     /// </summary>
     public void InitNewUser()
     {
@@ -106,7 +106,8 @@ public class ZUserData
         m_building = true;
         CreateParts();
         m_level = FIRST_LEVEL;
-        m_coins = m_gems = 0;
+        m_coins = config.InitCoins;
+        m_gems = config.InitGems;
         m_clientId = UUID;
         energyData.Init(config.MaxEnergy);
         ownedHouses.Init(ZTableManager.Instance.GetHouse().entries[0].Id);

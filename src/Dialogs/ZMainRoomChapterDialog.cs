@@ -78,6 +78,8 @@ public class ZRoomChapterItem : ZComponentBase
 	void Awake()
 	{
 		button.onClick.AddListener(OnTap);
+		// A download confirmed in the carrier-data dialog is queued as that dialog closes.
+		GetEventComp().Listen<ZUIEvents.DialogPop>(e => UpdateDownloadState());
 	}
 
 	public void Init(ZMainRoomChapterDialog dialog, ZTableRoom.Entry entry, bool unlocked, bool current, bool isNew)

@@ -21,7 +21,7 @@ public class ZMainSettingDialog : ZGameDialogBase
 		btnClose.onClick.AddListener(OnClose);
 	}
 
-	/// <summary>Shows the settings; a change of a toggle sets it in ZGameSettings.</summary>
+	/// <summary>Shows the settings (languages turned off hidden); a change of a toggle sets it in ZGameSettings.</summary>
 	public void Init()
 	{
 		Refresh();
@@ -38,12 +38,16 @@ public class ZMainSettingDialog : ZGameDialogBase
 		for (int i = 0; i < languageToggles.Length; ++i)
 		{
 			string code = languageCodes[i];
+			languageToggles[i].gameObject.SetActive(ZLocalizationManager.Instance.IsLanguageSupported(code));
 			languageToggles[i].onValueChanged.AddListener(on =>
 			{
-				if (!_updating && on)
+				if (!_updating)
 				{
-					settings.currentLanguage = code;
-					// The language accepted may differ (an unsupported one falls back).
+					if (on)
+					{
+						settings.currentLanguage = code;
+					}
+					// Keeps the toggle of the language in use on.
 					Refresh();
 				}
 			});

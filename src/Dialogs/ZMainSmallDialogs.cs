@@ -16,14 +16,17 @@ public class ZMainLoginDialog : ZGameDialogBase
 		{
 			progressBar.fillAmount = progress;
 		}
-		if (progressLabel != null)
+		string text = Mathf.RoundToInt(progress * 100) + "%";
+		if (progressLabel != null && progressLabel.text != text)
 		{
-			progressLabel.text = Mathf.RoundToInt(progress * 100) + "%";
+			progressLabel.text = text;
+			Debug.Log("ZMainLoginDialog: loading " + text);
 		}
 	}
 
 	public void StartAuth()
 	{
+		Debug.Log("ZMainLoginDialog: loading finished, sign-in starts");
 		GetEventComp().Send(GameEvents.StartLogin.Create());
 	}
 }

@@ -184,7 +184,6 @@ namespace GameEvents
 	public class ZGH_MainDialogDestroyed : ZGameEventBase<ZGH_MainDialogDestroyed> {}
 	public class PhotoCloseButtonShowUp : ZGameEventBase<PhotoCloseButtonShowUp> {}
 	public class RALVOBEX_AllMainDialogUiElementAnimationCompleted : ZGameEventBase<RALVOBEX_AllMainDialogUiElementAnimationCompleted> {}
-	public class RALVOBEX_FirstFurnitureSetInFurnitureGroup : ZGameEventBase<RALVOBEX_FirstFurnitureSetInFurnitureGroup> {}
 
 	public class HomeSelectFurnitureGroup : ZGameEventBase<HomeSelectFurnitureGroup>
 	{

@@ -1,11 +1,11 @@
-// Missing game code: the resource manager (Resources now, room bundles to come).
+// Missing game code: the resource manager (downloaded room bundles, then Resources).
 using System;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Loads assets by path: the game's Resources, and the room asset bundles for what Resources does
-/// not hold. A GameObject comes back instantiated.
+/// Loads assets by path: from the open downloaded room bundles first, then the game's Resources.
+/// A GameObject comes back instantiated.
 /// </summary>
 public class ZResourceManager : Singleton<ZResourceManager>
 {
@@ -16,10 +16,10 @@ public class ZResourceManager : Singleton<ZResourceManager>
 		{
 			return null;
 		}
-		T asset = Resources.Load<T>(path);
-		if (asset == null && !path.Contains("://"))
+		T asset = path.Contains("://") ? null : LoadFromBundles<T>(path);
+		if (asset == null)
 		{
-			asset = LoadFromBundles<T>(path);
+			asset = Resources.Load<T>(path);
 		}
 		if (asset is GameObject)
 		{
@@ -41,19 +41,30 @@ public class ZResourceManager : Singleton<ZResourceManager>
 		});
 	}
 
-	// Asset-bundle side: the room bundles' assets, their loading and release (rooms work).
+	// Asset-bundle side: prefabs of the open downloaded room bundles.
 	T LoadFromBundles<T>(string path) where T : Object
 	{
-		throw new NotImplementedException("[rooms]");
+		if (!typeof(T).IsAssignableFrom(typeof(GameObject)))
+		{
+			return null;
+		}
+		ZAssetBundleManager bundles = ZAssetBundleManager.Instance;
+		return bundles != null ? bundles.LoadAsset(path) as T : null;
 	}
 
+	/// <summary>Releases the assets loaded from the room's bundle.</summary>
 	public void LoadOrClearRoomBundle(int roomId)
 	{
-		throw new NotImplementedException("[rooms]");
+		ZAssetBundleManager.Instance.UnloadRoomAssets(roomId);
 	}
 
-	public void UnloadUnusedAssets(bool flag)
+	/// <summary>Drops the loaded assets nothing holds; collect: also a garbage collection.</summary>
+	public void UnloadUnusedAssets(bool collect)
 	{
-		throw new NotImplementedException("[rooms]");
+		Resources.UnloadUnusedAssets();
+		if (collect)
+		{
+			GC.Collect();
+		}
 	}
 }

@@ -190,6 +190,7 @@ public class ZUIManager : Singleton<ZUIManager>
 		}
 		GameObject go = Instantiate(prefab, _frontTrans);
 		go.name = prefab.name;
+		Debug.Log("ZUIManager: " + prefabPath + " loaded to the front");
 		return go;
 	}
 

@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -46,8 +45,6 @@ public class ZIntroBase : ZComponentBase
 	public HandAnim handAnim;
 	public bool showArrow;
 	public float arrowOffset;
-	/// <summary>Full name of a ZGameEventBase event sent when the step finishes (e.g. "IntroEvents.Intro0_WelcomeFinished").</summary>
-	public string finishEvent;
 
 	public ZIntroManager.Group Group { get; set; }
 	[NonSerialized] public bool isFirstStep;
@@ -165,7 +162,6 @@ public class ZIntroBase : ZComponentBase
 		HideUI();
 		Debug.Log("intro: step done " + stepName);
 		GetEventComp().Send(GameEvents.IntroTrigger.StepFinished(Group, stepName));
-		SendFinishEvent();
 	}
 
 	void OnClickTarget(string[] targets, bool fromDialog)
@@ -236,29 +232,5 @@ public class ZIntroBase : ZComponentBase
 			}
 		}
 		return null;
-	}
-
-	void SendFinishEvent()
-	{
-		if (string.IsNullOrEmpty(finishEvent))
-		{
-			return;
-		}
-		Type t = null;
-		foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-		{
-			t = asm.GetType(finishEvent);
-			if (t != null)
-			{
-				break;
-			}
-		}
-		var create = t == null ? null : t.GetMethod("Create", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy, null, Type.EmptyTypes, null);
-		if (create == null)
-		{
-			Debug.LogError("intro: unknown finish event " + finishEvent);
-			return;
-		}
-		GetEventComp().Send((ZGameEvent)create.Invoke(null, null));
 	}
 }

@@ -108,10 +108,15 @@ public class ZIntroManager : Singleton<ZIntroManager>
 		PlayerPrefs.SetInt(KEY_FINISHED + group, 1);
 	}
 
+	/// <summary>Saves the group as finished and sends FteEnd (the welcome's end first sends Intro0_WelcomeFinished).</summary>
 	public void FinishGroup(Group group)
 	{
 		Finished.Add(group);
 		PlayerPrefs.SetInt(KEY_FINISHED + group, 1);
+		if (group == Group.Welcome)
+		{
+			GetEventComp().Send(IntroEvents.Intro0_WelcomeFinished.Create());
+		}
 		GetEventComp().Send(GameEvents.FteEnd.Create(group));
 	}
 }

@@ -30,6 +30,9 @@ public class ZDailyTaskLogic : ZLogicBase
             if (cfg == null || !Data.IsDailyTaskAcommplished(cfg.Id) || Data.IsDailyTaskClaimed(cfg.Id))
                 return;
             Data.ClaimTask(cfg.Id, cfg.RewardActivity);
+            Grant(ZUserData.ItemType.COIN, cfg.RewardCoin);
+            Grant(ZUserData.ItemType.GEM, cfg.RewardDiamond);
+            Grant(ZUserData.ItemType.ENERGY, cfg.RewardEnergy);
             Debug.Log("ZDailyTaskLogic: task " + cfg.Id + " claimed, activity +" + cfg.RewardActivity);
             ec.Send(GameEvents.DailyTaskActivityRefreshed.Create());
             ec.Send(GameEvents.DailyTaskListRefreshAll.Create());
@@ -96,6 +99,12 @@ public class ZDailyTaskLogic : ZLogicBase
         }
         if (changed)
             GetEventComp().Send(GameEvents.DailyTaskListRefreshAll.Create());
+    }
+
+    void Grant(ZUserData.ItemType type, int count)
+    {
+        if (count > 0)
+            GetEventComp().Send(GameEvents.UserAddItemWithAnim.Create(type, count, "daily_task", Vector3.zero));
     }
 
     void CheckRefresh()

@@ -6,10 +6,6 @@ public class ZAudioLogic : ZLogicBase
 {
 }
 
-public class ZBeginnerPackLogic : ZLogicBase
-{
-}
-
 public class ZMonthlySignInLogic : ZLogicBase
 {
 }

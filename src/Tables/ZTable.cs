@@ -226,6 +226,9 @@ public class ZTableDailyQuest : ZTable<ZTableDailyQuest.Entry>
         public int TaskPara;
         public int Order;
         public int RewardActivity;
+        public int RewardCoin;
+        public int RewardDiamond;
+        public int RewardEnergy;
     }
 }
 
@@ -278,6 +281,9 @@ public class ZTableGameConfig : ZTable<ZTableGameConfig.Entry>
         public int Id;
         public int MaxEnergy;
         public int EnergyRecoverSeconds;
+        /// <summary>A new player's coins and gems.</summary>
+        public int InitCoins;
+        public int InitGems;
     }
 }
 

@@ -27,6 +27,7 @@ public class ZTableManager
             LoadTable(tablePath, TableTypes[i]);
             initTask.SetProgress((i + 1f) / TableTypes.Length);
         }
+        Debug.Log("ZTableManager: " + TableTypes.Length + " tables loaded from " + tablePath);
         initTask.Done();
     }
 
@@ -36,6 +37,7 @@ public class ZTableManager
         {
             LoadTable(tablePath, t);
         }
+        Debug.Log("ZTableManager: tables reloaded from " + tablePath);
     }
 
     void LoadTable(string tablePath, Type type)

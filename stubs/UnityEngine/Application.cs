@@ -48,6 +48,8 @@ namespace UnityEngine
         public static string identifier => Environment.GetEnvironmentVariable("UNITY_APP_IDENTIFIER") ?? Assembly.GetEntryAssembly()?.GetName().Name ?? "";
         /// <summary>Ends the loop: sets EngineHost.quitRequested; OnApplicationQuit is sent at the end of the frame.</summary>
         public static void Quit() => EngineHost.quitRequested = true;
+        /// <summary>No browser or store here: logs the address.</summary>
+        public static void OpenURL(string url) => Debug.Log("Application.OpenURL " + url);
     }
 
     /// <summary>Game time advances a fixed 1/30 s per EngineHost.Step.</summary>

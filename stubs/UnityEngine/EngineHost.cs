@@ -72,10 +72,11 @@ namespace UnityEngine
             for (int i = 0, n = (int)Math.Round(seconds / FrameTime); i < n; i++) Step();
         }
 
-        /// <summary>Steps until cond holds or maxSeconds of game time pass; realTime sleeps 1 ms a frame (for real HTTP).</summary>
+        /// <summary>Steps until cond holds or maxSeconds of game time pass; realTime sleeps 1 ms a frame and waits at least maxSeconds of real time (for real HTTP).</summary>
         public static bool RunUntil(Func<bool> cond, float maxSeconds, bool realTime = false)
         {
-            for (int i = 0, n = (int)Math.Ceiling(maxSeconds / FrameTime); i < n; i++)
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0, n = (int)Math.Ceiling(maxSeconds / FrameTime); i < n || (realTime && clock.Elapsed.TotalSeconds < maxSeconds); i++)
             {
                 if (cond()) return true;
                 Step();
@@ -243,12 +244,16 @@ namespace UnityEngine
             if (o is GameObject g)
             {
                 if (!g.m_Asset && g.activeInHierarchy) Deactivate(g);
+                // Parents' OnDestroy first; children it moves out of the tree survive, as in Unity.
                 var all = new List<GameObject>();
-                void Collect(GameObject x) { all.Add(x); foreach (var t in x.transform.m_Children) Collect(t.gameObject); }
-                Collect(g);
-                foreach (var x in all)
+                void Walk(GameObject x)
+                {
+                    all.Add(x);
                     foreach (var c in x.m_Comps.ToArray())
                         if (c is Behaviour b && b.m_Awoken && !b.m_Dead) Call(Msgs(b.GetType()).onDestroy, b);
+                    foreach (var t in x.transform.m_Children.ToArray()) if (t.parent == x.transform) Walk(t.gameObject);
+                }
+                Walk(g);
                 if (g.m_Dead) return;
                 g.transform.Detach();
                 foreach (var x in all)

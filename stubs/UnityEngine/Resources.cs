@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// Load(path): "&lt;path&gt;.prefab" → GameObject asset (PrefabFormat); .txt/.json/.bytes/.csv → TextAsset; Sprite, Texture,
-    /// Texture2D, Font → a blank placeholder named after the path (null for paths with "://"). Assets are cached per path and type.
+    /// Texture2D, Font (untyped: paths under Fonts/) → a blank placeholder named after the path (null for paths with "://"). Assets are cached per path and type.
     /// </summary>
     public static class Resources
     {
@@ -18,6 +18,8 @@ namespace UnityEngine
         internal static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
         internal static void ClearCache() => s_Cache.Clear();
 
+        /// <summary>Forgets the cached assets: the next Load reads the file again; held objects stay valid.</summary>
+        public static AsyncOperation UnloadUnusedAssets() { s_Cache.Clear(); return new AsyncOperation(); }
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
@@ -45,7 +47,7 @@ namespace UnityEngine
             if (type == typeof(Font) && placeholder) return new Font(path);
             if (type == typeof(Object))
             {
-                if (File.Exists(file + ".ttf") || File.Exists(file + ".otf")) return new Font(path);
+                if (File.Exists(file + ".ttf") || File.Exists(file + ".otf") || (placeholder && path.StartsWith("Fonts/"))) return new Font(path);
                 if (File.Exists(file + ".png") || File.Exists(file + ".jpg")) return new Texture2D(0, 0) { name = path };
             }
             return null;

@@ -1,0 +1,249 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using AppStore;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class IapTests
+{
+    static void Send(ZGameEvent e) { Singleton<ZEventManager>.Instance.Send(e); }
+    static ZGameEventComponent Probe() { return new GameObject("probe").AddComponent<ZComponentBase>().GetEventComp(); }
+    static string B64(string s) { return Convert.ToBase64String(Encoding.UTF8.GetBytes(s)); }
+
+    /// <summary>The verify server's answer handed to the verifier (the device verifiers send no request here).</summary>
+    static void Answer(object verifier, string body, bool success = true)
+    {
+        typeof(ZIAPVerifier).GetMethod("OnVerifyResponse", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(verifier, new object[] { success, body });
+    }
+
+    static ZIAPRecord Record(string tx, string product, int type = 0, string receipt = "{}", int status = 0)
+    {
+        return ZIAPRecord.CreateFromJSON(new JSONObject("{\"TrackNo\":\"n_" + tx + "\",\"ProductType\":" + type + ",\"ProductId\":\"" + product + "\",\"Currency\":\"EUR\","
+            + "\"LocalizedPrice\":\"0.99\",\"DisplayPrice\":\"0,99 €\",\"TransactionId\":\"" + tx + "\",\"VerifyStatus\":" + status + ",\"VerifyResp\":\"" + B64("{\"result\":\"ok\"}")
+            + "\",\"Active\":true,\"ExpireTime\":123,\"Receipt\":\"" + B64(receipt) + "\",\"Payouts\":[{\"productId\":\"" + product
+            + "\",\"type\":\"item\",\"subType\":\"coin\",\"quantity\":7,\"slot\":\"\",\"value\":1.5,\"valueBefore\":0}]}"));
+    }
+
+    [Fact]
+    public void RecordsAreSavedEncryptedAndMoveOnlyForward()
+    {
+        Boot.Fresh();
+        var records = new ZIAPRecords();
+        Assert.True(records.Init("u1"));
+        Assert.NotEqual("[]", File.ReadAllText(records.IAP_RECORD_DATAFILE));
+        records.IAPRecords.AddRange(new[] { Record("t1", "p1", 2, "{\"Payload\":\"x\"}"), Record("t2", "p1"), Record("t3", "p2", 1, "{}", 2) });
+        Assert.True(records.Save());
+        Assert.DoesNotContain("p1", File.ReadAllText(records.IAP_RECORD_DATAFILE));
+        var loaded = new ZIAPRecords();
+        loaded.Init("u1");
+        Assert.True(loaded.Load());
+        Assert.Equal(records.ToJSON().ToString(), loaded.ToJSON().ToString());
+        var t1 = loaded.FindIAPRecordByTransactionId("t1");
+        Assert.Equal(new[] { "n_t1", "p1", "EUR", "0.99", "0,99 €", "{\"Payload\":\"x\"}", "{\"result\":\"ok\"}" },
+            new[] { t1.TrackNo, t1.ProductId, t1.Currency, t1.LocalizedPrice, t1.DisplayPrice, t1.Receipt, t1.VerifyResp });
+        Assert.Equal(ZIAPProductType.Subscription, t1.ProductType);
+        var payout = t1.GetPayout(0);
+        Assert.Equal(new object[] { "p1", "coin", 7, 1.5f }, new object[] { payout.productId, payout.subType, payout.quantity, payout.value });
+
+        Assert.Null(loaded.FindIAPRecordByTransactionId("zz"));
+        Assert.Equal(new[] { "t1", "t2" }, loaded.FindIAPRecordsByProductId("p1").Select(r => r.TransactionId));
+        loaded.SetIAPVerified("t1", "yes", true);
+        loaded.SetIAPVerified("t2", "no", false);
+        loaded.SetIAPClientCompleted("zz");
+        Assert.Equal(ZIAPVerifyStatus.PENDING_EXECUTE, t1.Status);
+        Assert.True(loaded.FindIAPRecordByTransactionId("t2").InvalidByServer);
+        loaded.SetIAPClientCompleted("t1");
+        t1.VerifyStatus = ZIAPVerifyStatus.PENDING_VERIFY;
+        Assert.True(t1.ClientCompleted);
+        loaded.SetIAPDoneWithServer("t3");
+        var again = new ZIAPRecords();
+        again.Init("u1");
+        again.Load();
+        Assert.Equal(new[] { ZIAPVerifyStatus.CLIENT_COMPLETED, ZIAPVerifyStatus.INVALID_BY_SERVER, ZIAPVerifyStatus.DONE_WITH_SERVER }, again.IAPRecords.Select(r => r.Status));
+        Assert.Equal("yes", again.IAPRecords[0].VerifyResp);
+
+        var sync = Enumerable.Range(0, 5).Select(s => Record("s" + s, "p", 0, "{}", s)).ToArray();
+        Assert.Equal(new[] { true, true, true, false, false }, sync.Select(r => r.SyncWithServerUncomplete()));
+        Assert.Equal(ZIAPVerifyStatus.PENDING_EXECUTE, sync[0].Status);
+
+        File.WriteAllBytes(records.IAP_RECORD_DATAFILE, new byte[] { 1, 2, 3 });
+        var corrupt = new ZIAPRecords();
+        corrupt.Init("u1");
+        Assert.False(corrupt.Load());
+    }
+
+    [Fact]
+    public void BuyingTheBeginnerPackNeedsAPaidStoreAnswerAndStaysPending()
+    {
+        Boot.Fresh();
+        var rt = Boot.Game();
+        var logic = rt.GetLogic<ZPurchaseLogic>();
+        var pending = new List<string>();
+        Probe().Listen<GameEvents.IAP_PurchaseVerifyPending>(e => pending.Add(e.productId + " " + e.transactionId));
+        long coins = rt.userData.GetCoins();
+        UnityEngine.Object.FindObjectOfType<ZMainDialog>().btnBeginnerPack.Press();
+        EngineHost.Step();
+        var dialog = UnityEngine.Object.FindObjectOfType<ZMainBeginnerPackDetailDialog>();
+
+        dialog.items[0].btnBuy.Press();
+        EngineHost.Step();
+        Assert.Empty(logic.Records.IAPRecords);
+        Assert.Empty(pending);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<ZMainBeginnerPackDetailDialog>());
+
+        Store.payNextPurchase = true;
+        dialog.items[0].btnBuy.Press();
+        Assert.False(Store.payNextPurchase);
+        var record = logic.Records.IAPRecords.Single();
+        Assert.Equal(new[] { "beginner_pack_1 " + record.TransactionId }, pending);
+        Assert.IsType<ZIAPVerifierConsumable>(logic.GetVerifier(record.TransactionId));
+        EngineHost.Run(2);
+        var saved = new ZIAPRecords();
+        saved.Init(rt.userData.GetUserId());
+        saved.Load();
+        var s = saved.IAPRecords.Single();
+        Assert.Equal(ZIAPVerifyStatus.PENDING_VERIFY, s.Status);
+        Assert.Equal(new[] { "beginner_pack_1", "0.99" }, new[] { s.ProductId, s.LocalizedPrice });
+        Assert.Contains(record.TransactionId, s.Receipt);
+        Assert.Equal(new[] { "coin 1000", "gem 10", "unlimited_energy 60", "pre_double_bomb 1", "pre_line_erase 1", "pre_color_erase 1" },
+            s.Payouts.Select(p => p.subType + " " + p.quantity));
+        Assert.Equal(coins, rt.userData.GetCoins());
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<ZMainBeginnerPackDetailDialog>());
+        Assert.Empty(EngineHost.exceptions);
+    }
+
+    [Fact]
+    public void VerifierMapsServerAnswersAndNeedsAReceipt()
+    {
+        Boot.Fresh();
+        var results = new List<ZIAPServerVerifyResult>();
+        var verifier = ZIAPVerifier.Create(Record("t", "p", 0, "{\"Store\":\"GooglePlay\",\"Payload\":\"abc\"}"), (r, body) => results.Add(r));
+        Assert.Equal("abc", typeof(ZIAPVerifier).GetField("m_payload", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(verifier));
+        verifier.Verify();
+        Assert.Empty(results);
+        foreach (var body in new[] { "{\"result\":\"ok\"}", "{\"result\":\"OK\"}", "{\"result\":\"failed\",\"message\":\"bad\"}", "{\"result\":\"later\"}", "{}", "not json" })
+            Answer(verifier, body);
+        Answer(verifier, "{\"result\":\"ok\"}", false);
+        var V = ZIAPServerVerifyResult.VALID; var U = ZIAPServerVerifyResult.UNKNOWN;
+        Assert.Equal(new[] { V, V, ZIAPServerVerifyResult.INVALID, U, U, U, V }, results);
+
+        Assert.IsType<ZIAPVerifierNonConsumable>(ZIAPVerifier.Create(Record("t", "p", 1), null));
+        Assert.IsType<ZIAPVerifierSubscription>(ZIAPVerifier.Create(Record("t", "p", 2), null));
+        Assert.Throws<ArgumentException>(() => ZIAPVerifier.Create(Record("t", "p", 9), null));
+        Assert.Throws<ArgumentException>(() => ZIAPVerifier.Create(Record("t", "p", 0, ""), null));
+    }
+
+    [Fact]
+    public void VerifiedPurchasesGrantTheirPayoutsOnceAndInvalidOnesFail()
+    {
+        Boot.Fresh();
+        var rt = Boot.Game();
+        var logic = rt.GetLogic<ZPurchaseLogic>();
+        var verified = new List<GameEvents.IAP_PurchaseVerified>();
+        int failed = 0;
+        Probe().Listen<GameEvents.IAP_PurchaseVerified>(verified.Add);
+        Probe().Listen<GameEvents.IAP_PurchaseVerifyFail>(e => failed++);
+        long coins = rt.userData.GetCoins(), gems = rt.userData.GetGems(), bombs = rt.userData.m3UserData.GetBoosterCount("pre_double_bomb");
+        Func<string, ZIAPRecord> buy = product =>
+        {
+            Store.payNextPurchase = true;
+            Send(GameEvents.IAP_Purchase.Create(product, "test"));
+            return logic.Records.IAPRecords.Last();
+        };
+
+        var pack = buy("beginner_pack_1");
+        Answer(logic.GetVerifier(pack.TransactionId), "{\"result\":\"later\"}");
+        Assert.True(pack.IsNeedVerify);
+        Answer(logic.GetVerifier(pack.TransactionId), "{\"result\":\"ok\"}");
+        Assert.Null(logic.GetVerifier(pack.TransactionId));
+        Assert.Equal("beginner_pack_1", verified.Single().productId);
+        Assert.True(logic.Records.FindIAPRecordByTransactionId(pack.TransactionId).ClientCompleted);
+        Assert.Equal(coins + 1000, rt.userData.GetCoins());
+        Assert.Equal(gems + 10, rt.userData.GetGems());
+        Assert.Equal(bombs + 1, rt.userData.m3UserData.GetBoosterCount("pre_double_bomb"));
+
+        var bad = buy("gems_1");
+        Answer(logic.GetVerifier(bad.TransactionId), "{\"result\":\"failed\"}");
+        Assert.Equal(1, failed);
+        Assert.Single(verified);
+        Assert.True(logic.Records.FindIAPRecordByTransactionId(bad.TransactionId).InvalidByServer);
+
+        var gem = buy("gems_1");
+        Answer(logic.GetVerifier(gem.TransactionId), "{\"result\":\"ok\"}");
+        Assert.True(logic.Records.FindIAPRecordByTransactionId(gem.TransactionId).IsNeedExecute);
+        Assert.Equal(gems + 10, rt.userData.GetGems());
+        verified[1].onExecuted(true);
+        verified[1].onExecuted(true);
+        Assert.Equal(gems + 30, rt.userData.GetGems());
+        var saved = new ZIAPRecords();
+        saved.Init(rt.userData.GetUserId());
+        saved.Load();
+        Assert.Equal(new[] { ZIAPVerifyStatus.CLIENT_COMPLETED, ZIAPVerifyStatus.INVALID_BY_SERVER, ZIAPVerifyStatus.CLIENT_COMPLETED }, saved.IAPRecords.Select(r => r.Status));
+        Assert.Empty(EngineHost.exceptions);
+    }
+
+    [Fact]
+    public void BeginnerPackDialogListsThePacksAndClosesWhenAPurchaseIsVerified()
+    {
+        Boot.Fresh();
+        Boot.Game();
+        int closed = 0;
+        Probe().Listen<GameEvents.BeginnerPackDialogClosed>(e => closed++);
+        UnityEngine.Object.FindObjectOfType<ZMainDialog>().btnBeginnerPack.Press();
+        EngineHost.Step();
+        var items = UnityEngine.Object.FindObjectOfType<ZMainBeginnerPackDetailDialog>().items;
+        Assert.Equal(new[] { "Beginner pack", "0.99", "Big beginner pack", "4.99" }, new[] { items[0].txtTitle.text, items[0].txtPrice.text, items[1].txtTitle.text, items[1].txtPrice.text });
+        Func<ZBeginnerPackItem, string> shown = item => string.Join(",", item.boosterCounts.Where(t => t.gameObject.activeSelf).Select(t => t.name + "=" + t.text));
+        Assert.Equal("unlimited_energy=60,pre_double_bomb=1,pre_line_erase=1,pre_color_erase=1", shown(items[0]));
+        Assert.Equal(9, shown(items[1]).Split(',').Length);
+        Assert.True(items[1].gameObject.activeSelf);
+        Assert.False(items[2].gameObject.activeSelf);
+
+        Send(GameEvents.IAP_PurchaseVerified.Create("gems_1", null));
+        EngineHost.Step();
+        Assert.Null(UnityEngine.Object.FindObjectOfType<ZMainBeginnerPackDetailDialog>());
+        Assert.Equal(1, closed);
+    }
+
+    [Fact]
+    public void DemoScreenShowsTheIapEventsAndItsToggleDecidesExecution()
+    {
+        Boot.Fresh();
+        var demo = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/IAPDemo")).transform;
+        Func<string, Text> text = path => demo.Find(path).GetComponent<Text>();
+        Assert.Equal("", text("RecordDataView/Viewport/Content/Text").text);
+        Assert.False(demo.Find("item").gameObject.activeSelf);
+        int executed = 0;
+        Send(GameEvents.IAP_PurchaseVerifyPending.Create("gems_1", "t1", "none"));
+        Send(GameEvents.IAP_PurchaseVerified.Create("gems_1", ok => executed++));
+        demo.Find("btnList/Toggle").GetComponent<Toggle>().isOn = false;
+        Send(GameEvents.IAP_PurchaseVerified.Create("gems_1", ok => executed++));
+        Send(GameEvents.IAP_PurchaseVerifyFail.Create());
+        Send(GameEvents.IAP_RestoreTransaction_Success.Create());
+        Assert.Equal(1, executed);
+        Assert.Equal("IAP_PurchasePendingVerify: productID[gems_1], transactionId[t1], error[none]IAP_PurchaseVerified: productID[gems_1]"
+            + "IAP_PurchaseVerified: productID[gems_1]IAP_PurchaseVerifyFailIAP_RestoreTransaction_Success", text("ReceiverView/Viewport/Content/Text").text);
+        Assert.Equal("", text("RecordDataView/Viewport/Content/Text").text);
+    }
+
+    [Fact]
+    public void StoreTableLooksUpProductsAndListsBoostersInOrder()
+    {
+        Boot.Fresh();
+        ZTableManager.Instance.ReloadTables("Tables/0");
+        var table = ZTableManager.Instance.GetIapStore();
+        Assert.Equal(new[] { 2, 10, 0 }, new[] { "beginner_pack_2", "gems_1", "nope" }.Select(table.GetIapIdByIdentifier));
+        Assert.Null(table.GetIapEntryByIdentifier("nope"));
+        var entry = table.GetIapEntryByIdentifier("beginner_pack_2");
+        Assert.Equal("beginner_pack_2", entry.GetPlatformIdentifier());
+        var seen = new List<string>();
+        entry.ForAllBoosters((name, count) => seen.Add(name + "=" + count));
+        Assert.Equal(new[] { "unlimited_energy=120", "pre_double_bomb=2", "pre_line_erase=2", "pre_color_erase=2", "in_one_erase=1", "in_line_erase=1",
+            "in_bomb_set=1", "in_shuffle=1", "fill_energy=1" }, seen);
+    }
+}

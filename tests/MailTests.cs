@@ -1,0 +1,213 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using ZJson;
+
+public class MailTests
+{
+    const string Mails = @"{""mails"":[
+{""id"":""m1"",""createdTime"":100,""content"":{""type"":""system"",""title_id"":""TID_MAIL_LEVEL_GIFT"",""title_params"":{""p"":[3]},""message"":""Well done"",
+ ""from"":{""id"":""sys"",""name"":""Team""},""data"":{""rewards"":[{""id"":1,""count"":100},{""id"":2,""count"":5}]}}},
+{""id"":""m2"",""createdTime"":200,""content"":{""type"":""friend"",""title_id"":""hello"",""from"":{""id"":""u7""},""data"":{""rewards"":[{""id"":1,""count"":10}]}}},
+{""id"":""m3"",""createdTime"":300,""content"":{""type"":""friend"",""title_id"":""hi"",""from"":{""id"":""u8""},""data"":{""rewards"":[{""id"":1,""count"":20},{""id"":12,""count"":2}]}}}]}";
+
+    static string CachePath { get { return Application.persistentDataPath + "/mail" + ZUserData.UUID; } }
+    static ZUserData User { get { return Singleton<ZGameRuntime>.Instance.userData; } }
+    static void Send(ZGameEvent e) { Singleton<ZEventManager>.Instance.Send(e); }
+
+    static ZUserData Saved()
+    {
+        var data = new ZUserData();
+        data.FromJson(new JSONObject(File.ReadAllText(ZUserDataLogic.SavePath)));
+        return data;
+    }
+
+    /// <summary>Boots the game, writes the cache and sends LoginFinished; returns the main dialog.</summary>
+    static ZMainDialog Login(string cache)
+    {
+        Boot.Fresh();
+        Boot.Game();
+        File.WriteAllText(CachePath, cache);
+        Send(GameEvents.LoginFinished.Create());
+        EngineHost.Step();
+        return Object.FindObjectOfType<ZMainDialog>();
+    }
+
+    static ZMailCountLabel Count(ZMainDialog main) { return main.btnInbox.GetComponent<ZMailCountLabel>(); }
+
+    static ZMailItem[] OpenInbox(ZMainDialog main)
+    {
+        main.btnInbox.Press();
+        EngineHost.Step();
+        return Object.FindObjectOfType<ZMainInboxDialog>().GetComponentsInChildren<ZMailItem>();
+    }
+
+    [Fact]
+    public void LoginLoadsCachedMailsWithoutConsumedOnesAndShowsCountAndDot()
+    {
+        var main = Login(@"{""mails"":[]}");
+        User.userMailData.AddConsumeIds(new List<string> { "m3" });
+        File.WriteAllText(CachePath, Mails);
+        Send(GameEvents.LoginFinished.Create());
+        Assert.True(main.btnInbox.gameObject.activeSelf);
+        Assert.True(Count(main).numRoot.activeSelf);
+        Assert.Equal("2", Count(main).numLabel.text);
+        Assert.True(main.mailDot.activeSelf);
+
+        User.userMailData.AddReadIds(new List<string> { "m1", "m2" });
+        Send(GameEvents.LoginFinished.Create());
+        Assert.Equal("2", Count(main).numLabel.text);
+        Assert.False(main.mailDot.activeSelf);
+
+        File.WriteAllText(CachePath, @"{""mails"":[]}");
+        Send(GameEvents.LoginFinished.Create());
+        Assert.False(Count(main).numRoot.activeSelf);
+        Assert.False(main.mailDot.activeSelf);
+        Assert.Empty(EngineHost.exceptions);
+    }
+
+    [Fact]
+    public void InboxListsMailsAndReadingMarksThemInTheSave()
+    {
+        var main = Login(Mails);
+        var rows = OpenInbox(main);
+        Assert.Equal(3, rows.Length);
+        Assert.Equal("A gift for level 3", rows[0].txtTitle.text);
+        Assert.Equal("Team", rows[0].txtFrom.text);
+        Assert.Equal("u7", rows[1].txtFrom.text);
+        Assert.Equal(new[] { "100", "5" }, rows[0].GetComponentsInChildren<ZMainDailyQuestRewardItem>().Select(r => r.txtNum.text));
+        Assert.True(rows[0].unreadDot.activeSelf);
+        Assert.False(rows[0].txtMessage.gameObject.activeSelf);
+
+        rows[0].btnOpen.Press();
+        Assert.Equal("Well done", rows[0].txtMessage.text);
+        Assert.True(rows[0].txtMessage.gameObject.activeSelf);
+        Assert.False(rows[0].unreadDot.activeSelf);
+        Assert.True(Saved().userMailData.IsReadId("m1"));
+        Assert.True(main.mailDot.activeSelf);
+
+        rows[1].btnOpen.Press();
+        rows[2].btnOpen.Press();
+        Assert.True(Saved().userMailData.IsReadId("m3"));
+        Assert.False(main.mailDot.activeSelf);
+        Assert.Empty(EngineHost.exceptions);
+    }
+
+    [Fact]
+    public void ClaimingGrantsSummedRewardsAndDropsTheMails()
+    {
+        var main = Login(Mails);
+        var grants = new List<string>();
+        var probe = new GameObject("probe").AddComponent<ZComponentBase>();
+        probe.GetEventComp().Listen<GameEvents.UserAddItemWithAnim>(e => grants.Add(e.itemId + "x" + e.count + ":" + e.source));
+        var flights = new List<int>();
+        probe.GetEventComp().Listen<GameEvents.FlyUserResourceAnim>(e => flights.Add(e.itemId));
+        long coins = User.GetCoins(), gems = User.GetGems(), bombs = User.m3UserData.GetBoosterCount("pre_line_erase");
+
+        OpenInbox(main)[0].btnClaim.Press();
+        EngineHost.Step();
+        Assert.Equal(new[] { "1x100:mail", "2x5:mail" }, grants);
+        Assert.Equal(new[] { 1, 2 }, flights);
+        Assert.Equal(coins + 100, Saved().GetCoins());
+        Assert.Equal(gems + 5, Saved().GetGems());
+        Assert.True(Saved().userMailData.IsConsumedId("m1"));
+        Assert.DoesNotContain("m1", File.ReadAllText(CachePath));
+        Assert.Equal("2", Count(main).numLabel.text);
+        var dialog = Object.FindObjectOfType<ZMainInboxDialog>();
+        Assert.Equal(2, dialog.GetComponentsInChildren<ZMailItem>().Length);
+
+        grants.Clear();
+        dialog.btnClaimAll.Press();
+        EngineHost.Step();
+        Assert.Equal(new[] { "1x30:mail", "12x2:mail" }, grants);
+        Assert.Equal(coins + 130, Saved().GetCoins());
+        Assert.Equal(bombs + 2, Saved().m3UserData.GetBoosterCount("pre_line_erase"));
+        Assert.True(Saved().userMailData.IsConsumedId("m2") && Saved().userMailData.IsConsumedId("m3"));
+        Assert.Equal(@"{""mails"":[]}", File.ReadAllText(CachePath));
+        Assert.False(Count(main).numRoot.activeSelf);
+        Assert.Empty(dialog.GetComponentsInChildren<ZMailItem>());
+        Assert.True(dialog.emptyHint.activeSelf);
+
+        grants.Clear();
+        string save = File.ReadAllText(ZUserDataLogic.SavePath);
+        Send(GameEvents.MailConsumeOne.Create("nope"));
+        Send(GameEvents.MailConsume.Create(new List<string> { "m1", "x" }));
+        Assert.Empty(grants);
+        Assert.Equal(save, File.ReadAllText(ZUserDataLogic.SavePath));
+        Assert.Empty(EngineHost.exceptions);
+    }
+
+    [Fact]
+    public void ComposedMailsHaveThePlayerAsSender()
+    {
+        Login(@"{""mails"":[]}");
+        var sent = new List<GameEvents.MailSendMultiple>();
+        new GameObject("probe").AddComponent<ZComponentBase>().GetEventComp().Listen<GameEvents.MailSendMultiple>(sent.Add);
+        string self = User.GetUserId();
+
+        Send(GameEvents.MailSendEnergy.Create(new List<string> { "f1", "f2" }));
+        var energy = sent.Single();
+        Assert.Equal("friend_energy", energy.mailContent.type);
+        Assert.Equal(self, energy.mailContent.from.id);
+        Assert.Equal(new[] { "f1", "f2" }, energy.to);
+        var reward = energy.mailContent.data.rewards.Single();
+        Assert.Equal(3, reward.itemId);
+        Assert.Equal(1, reward.itemCount);
+
+        var one = new MailContent { type = "friend" };
+        Send(GameEvents.MailSend.Create(one));
+        Assert.Equal(self, one.from.id);
+        var many = new MailContent { type = "friend" };
+        Send(GameEvents.MailSendMultiple.Create(many, new List<string> { "f3" }));
+        Assert.Equal(self, many.from.id);
+    }
+
+    [Fact]
+    public void DayRefreshUpdatesTheMailDate()
+    {
+        Login(@"{""mails"":[]}");
+        User.userMailData.FromJson(new JSONObject(@"{""date"":20000101}"));
+        Assert.Equal(20000101, User.userMailData.date);
+        Send(GameEvents.NormalDayRefresh.Create());
+        int today = ZTimeUtils.TimeToDateInt(ZTimeUtils.GetNormalRefreshTime());
+        Assert.Equal(today, User.userMailData.date);
+        Assert.Equal(today, Saved().userMailData.date);
+    }
+
+    [Fact]
+    public void MailJsonRoundTripsThroughTheDataClasses()
+    {
+        var p = new JSONObject(JSONObject.Type.OBJECT);
+        p.SetField("p", new JSONObject(@"[3,""x""]"));
+        var mail = new Mail
+        {
+            id = "m9", createdTime = 1700000000,
+            content = new MailContent
+            {
+                type = "system", title_id = "TID_MAIL_LEVEL_GIFT", title_params = p, message = "Hi",
+                from = new MailFromData { id = "u1", name = "Zoë \"Z\"\\", img = "http://x/y.png" },
+                data = new MailData { rewards = new List<MailDataReward> { new MailDataReward { itemId = 1, itemCount = 100 }, new MailDataReward { itemId = 3, itemCount = 1 } }, extra = new JSONObject(@"{""k"":""v""}") },
+            },
+        };
+        string text = mail.WriteJson().ToString();
+        var back = new Mail();
+        back.ReadJson(JSONObject.Create(text));
+        Assert.Equal("m9", back.id);
+        Assert.Equal(1700000000, back.createdTime);
+        var c = back.content;
+        Assert.Equal(new[] { "system", "TID_MAIL_LEVEL_GIFT", "Hi", "u1", "Zoë \"Z\"\\", "http://x/y.png" }, new[] { c.type, c.title_id, c.message, c.from.id, c.from.name, c.from.img });
+        Assert.Equal(@"{""p"":[3,""x""]}", c.title_params.ToString());
+        Assert.Equal(new[] { 1, 100, 3, 1 }, c.data.rewards.SelectMany(r => new[] { r.itemId, r.itemCount }));
+        Assert.Equal(@"{""k"":""v""}", c.data.extra.ToString());
+        Assert.Equal(text, back.WriteJson().ToString());
+
+        var empty = new Mail();
+        empty.ReadJson(new JSONObject(@"{""id"":""e"",""content"":{""data"":{""rewards"":[{""id"":2}]}}}"));
+        Assert.Equal(new[] { 2, 0 }, empty.content.data.rewards.SelectMany(r => new[] { r.itemId, r.itemCount }));
+        Assert.Equal(string.Empty, empty.content.from.id);
+        empty.content.data.rewards.Clear();
+        Assert.Null(empty.content.data.WriteJson().GetField("rewards"));
+    }
+}
