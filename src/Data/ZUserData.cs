@@ -183,9 +183,7 @@ public class ZUserData
             case ItemType.ENERGY: energyData.Add(count); return;
             case ItemType.UNLIMITED_ENERGY: energyData.AddUnlimitedMinutes(count); return;
             case ItemType.BEAUTY: return;
-            case ItemType.FURNITURE:
-            case ItemType.FURNITURE_GROUP: throw new NotImplementedException("[rooms]");
-            default: throw new ArgumentException("use AddItem(ZTableItem.Entry, int) for item type " + type);
+            default: throw new ArgumentException("not a counted item type: " + type);
         }
         NotifyDataChange();
     }
