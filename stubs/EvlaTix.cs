@@ -6,9 +6,6 @@ namespace EvlaTix
         public static readonly GameController instance = new GameController();
 
         /// <summary>Would open the SDK's daily sign-in ("QianDao") panel.</summary>
-        public void OpenQianDao()
-        {
-            UnityEngine.Debug.Log("EvlaTix.GameController.OpenQianDao");
-        }
+        public void OpenQianDao() => UnityEngine.Debug.Log("EvlaTix.GameController.OpenQianDao");
     }
 }

@@ -1,23 +1,10 @@
 // Stand-in for Newtonsoft.JsonNew (a renamed copy of Newtonsoft.Json): thin types handing on to Newtonsoft.Json.
 namespace Newtonsoft.JsonNew
 {
-    public class JsonSerializerSettings : Newtonsoft.Json.JsonSerializerSettings
-    {
-        public new Serialization.IContractResolver ContractResolver
-        {
-            get { return base.ContractResolver as Serialization.IContractResolver; }
-            set { base.ContractResolver = value; }
-        }
-    }
+    public class JsonSerializerSettings : Newtonsoft.Json.JsonSerializerSettings { }
 }
 
 namespace Newtonsoft.JsonNew.Serialization
 {
-    public interface IContractResolver : Newtonsoft.Json.Serialization.IContractResolver
-    {
-    }
-
-    public class CamelCasePropertyNamesContractResolver : Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver, IContractResolver
-    {
-    }
+    public class CamelCasePropertyNamesContractResolver : Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver { }
 }

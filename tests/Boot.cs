@@ -40,6 +40,15 @@ public static class Boot
         return runtime;
     }
 
+    /// <summary>Starts the game server stand-in on a free loopback port as ZGameConfig's server.</summary>
+    public static ZGameServer.GameServer Server()
+    {
+        var server = new ZGameServer.GameServer();
+        server.Start(ZGameServer.GameServer.FreePort());
+        Environment.SetEnvironmentVariable("ZGAME_SERVER", server.url);
+        return server;
+    }
+
     static void Assert(bool ok, string what)
     {
         if (!ok)

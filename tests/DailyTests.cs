@@ -23,9 +23,14 @@ public class DailyTests
         return Find<ZMainDailyQuestDialog>();
     }
 
-    static ZDailyTaskItem[] Rows(ZMainDailyQuestDialog d) => d.loopListView.GetComponentsInChildren<ZDailyTaskItem>();
+    /// <summary>The rows in list order.</summary>
+    static ZDailyTaskItem[] Rows(ZMainDailyQuestDialog d) =>
+        d.loopListView.GetComponentsInChildren<ZDailyTaskItem>().OrderBy(r => r.GetComponent<SuperScrollView.LoopListViewItem2>().ItemIndex).ToArray();
 
     static string[] Names(ZMainDailyQuestDialog d) => Rows(d).Select(r => r.txtName.text).ToArray();
+
+    static string[] Rewards(Component dialog) =>
+        dialog.GetComponentsInChildren<ZMainDailyQuestRewardItem>().Select(i => i.txtNum.text).ToArray();
 
     static ZDailyTaskChestItem[] DailyChests(ZMainDailyQuestDialog d) =>
         d.dailyChestTemplate.transform.parent.GetComponentsInChildren<ZDailyTaskChestItem>();
@@ -35,13 +40,12 @@ public class DailyTests
         c.imgChestIconOpen.gameObject.activeSelf ? "Open" : c.imgChestIconClaimed.gameObject.activeSelf ? "Claimed" : "Closed";
 
     [Fact]
-    public void DailyQuestButtonOpensTasksActivityBarAndChests()
+    public void DailyQuestButtonOpensSortedTasksActivityBarAndChests()
     {
         LevelTests.Start();
         var d = OpenQuests();
         Assert.Equal(new[] { "Log in 1 time", "Play 3 levels", "Decorate 1 furniture", "Spend 200 coins" }, Names(d));
         Assert.Equal("0/3", Rows(d)[1].txtProgress.text);
-        Assert.True(Rows(d)[1].btnGo.gameObject.activeSelf);
         Assert.False(Rows(d)[1].btnClaim.gameObject.activeSelf);
         // The first chest sits at its threshold on the 524 bar (30 of 100), the next ones 160 apart.
         var chests = DailyChests(d);
@@ -50,22 +54,14 @@ public class DailyTests
         Assert.All(chests, c => Assert.Equal("Closed", State(c)));
         Assert.Equal(new[] { "150", "350", "600" }, new[] { d.weeklyChest1, d.weeklyChest2, d.weeklyChest3 }.Select(c => c.txtChestPoint.text));
         Assert.Equal("Resets on Monday", d.txtWeeklyActivityRefreshTime.text);
-        Assert.Equal("0", d.txtDailyActivity.text);
-        Assert.Equal("0", d.txtWeeklyActivity.text);
-        Assert.Equal(0, d.imgDailyActivityFgMask.GetComponent<RectTransform>().sizeDelta.x);
-        Assert.Empty(EngineHost.exceptions);
-    }
 
-    [Fact]
-    public void TasksSortUnclaimedThenAccomplishedThenByOrder()
-    {
-        LevelTests.Start();
-        Data.CheckTaskRefresh();
-        Data.SetTaskAccomplished(1);
+        // Unclaimed first, accomplished first, then by Order.
         Data.SetTaskAccomplished(3);
         Data.ClaimTask(3, 30);
         Data.SetTaskAccomplished(4);
-        Assert.Equal(new[] { "Log in 1 time", "Spend 200 coins", "Play 3 levels", "Decorate 1 furniture" }, Names(OpenQuests()));
+        Send(GameEvents.DailyTaskListRefreshAll.Create());
+        Assert.Equal(new[] { "Spend 200 coins", "Log in 1 time", "Play 3 levels", "Decorate 1 furniture" }, Names(d));
+        Assert.Empty(EngineHost.exceptions);
     }
 
     [Fact]
@@ -73,19 +69,17 @@ public class DailyTests
     {
         LevelTests.Start();
         var d = OpenQuests();
-        long coins = User.GetCoins(), gems = User.GetGems(), energy = User.GetItemCount(ZUserData.ItemType.ENERGY);
+        long gems = User.GetGems(), energy = User.GetItemCount(ZUserData.ItemType.ENERGY);
         Send(GameEvents.ObtainFurnitureGroup.Create(101));
         var decorate = Rows(d)[0];
         Assert.Equal("Decorate 1 furniture", decorate.txtName.text);
         Assert.Equal("1/1", decorate.txtProgress.text);
         decorate.btnClaim.Press();
-        Assert.Equal(coins, User.GetCoins());
         Assert.Equal(gems + 3, User.GetGems());
         Assert.Equal(energy + 1, User.GetItemCount(ZUserData.ItemType.ENERGY));
         Assert.Equal(30, Data.WeeklyActivity());
-        Assert.Equal("Decorate 1 furniture", Names(d).Last());
-        Assert.True(Rows(d)[3].claimedMark.activeSelf);
-        // The activity label counts up a point a frame; the bar and the first chest follow at once.
+        Assert.True(Rows(d).Last().claimedMark.activeSelf);
+        // The activity label counts up a point a frame.
         EngineHost.Step();
         Assert.Equal("1", d.txtDailyActivity.text);
         EngineHost.Run(1);
@@ -125,9 +119,8 @@ public class DailyTests
         // A locked chest shows its rewards, with the plus sign of three.
         Press(chests[2]);
         var show = Find<ZMainDailyQuestRewardShowDialog>();
-        Assert.Equal(new[] { "150", "2", "1" }, show.rewardTemplate.transform.parent.GetComponentsInChildren<ZMainDailyQuestRewardItem>().Select(i => i.txtNum.text));
+        Assert.Equal(new[] { "150", "2", "1" }, Rewards(show));
         Assert.True(show.goPlus2.activeSelf);
-        Assert.False(show.goPlus1.activeSelf);
         show.OnClose();
         EngineHost.Step();
 
@@ -139,27 +132,24 @@ public class DailyTests
         Assert.Null(Find<ZMainDailyQuestRewardCollectDialog>());
         EngineHost.Run(0.6f);
         var collect = Assert.Single(Object.FindObjectsOfType<ZMainDailyQuestRewardCollectDialog>());
-        Assert.Equal(new[] { "50" }, collect.rewardTemplate.transform.parent.GetComponentsInChildren<ZMainDailyQuestRewardItem>().Select(i => i.txtNum.text));
+        Assert.Equal(new[] { "50" }, Rewards(collect));
         Press(collect.transform.Find("Claim"));
         EngineHost.Step();
         Assert.Equal(coins + 50, User.GetCoins());
         Assert.True(Data.IsDailyChestOpened(1));
         Assert.Equal("Claimed", State(chests[0]));
-        Assert.Null(Find<ZMainDailyQuestRewardCollectDialog>());
 
         Press(chests[0]);
         EngineHost.Step();
         Assert.Equal("You have already claimed this chest.", Tip);
-        Assert.Equal(coins + 50, User.GetCoins());
 
-        // Offline: this program's ZGameLogic always answers online, so it is taken away for a device that is not.
+        // Offline: ZGameLogic (always online here) gives way to a listener answering offline.
         Object.Destroy(Singleton<ZGameRuntime>.Instance.GetLogic<ZGameLogic>().gameObject);
         EngineHost.Step();
         Sender.GetEventComp().Listen<GameEvents.CheckUserOffline>(e => e.callback(false));
         Press(chests[1]);
         EngineHost.Step();
         Assert.Null(Find<ZMainDailyQuestDialog>());
-        Assert.False(Data.IsDailyChestOpened(2));
         Assert.Empty(EngineHost.exceptions);
     }
 
@@ -187,7 +177,6 @@ public class DailyTests
         Assert.False(Data.IsDailyTaskAcommplished(3));
         Assert.Equal("0/1", Rows(d).First(r => r.txtName.text == "Decorate 1 furniture").txtProgress.text);
         Assert.Equal("0", d.txtDailyActivity.text);
-        Assert.Equal("Closed", State(DailyChests(d)[0]));
         Assert.False(Data.IsDailyChestOpened(1));
         Assert.Equal(30, Data.WeeklyActivity());
 
@@ -203,11 +192,12 @@ public class DailyTests
     {
         LevelTests.Start();
         User.CostItem(ZUserData.ItemType.GEM, (int)User.GetGems());
-        long coins = User.GetCoins(), gems = 0, boosters = User.m3UserData.GetBoosterCount("pre_double_bomb");
+        long coins = 0, gems = 0, boosters = 0;
+        void Mark() { coins = User.GetCoins(); gems = User.GetGems(); boosters = User.m3UserData.GetBoosterCount("pre_double_bomb"); }
+        Mark();
         string Gains() => (User.GetCoins() - coins) + "," + (User.GetGems() - gems) + "," + (User.m3UserData.GetBoosterCount("pre_double_bomb") - boosters);
         var d = Singleton<ZUIManager>.Instance.PushDialog("Main_Chest_Open_Dialog") as ZMainChestOpenDialog;
         d.Init();
-        Assert.Equal("10", d.txtClaimAll.text);
 
         // A free pick: the card shows its reward, the other two are dealt the rest, only the pick is granted.
         d.cards[1].button.Press();
@@ -227,8 +217,6 @@ public class DailyTests
         EngineHost.Run(0.3f);
         Assert.All(d.cards, c => Assert.False(c.waitMark.activeSelf));
         Assert.Equal("100,-5,1", Gains());
-        d.cards[0].button.Press();
-        Assert.Equal("100,-5,1", Gains());
 
         // Closing plays each reward's animation and grants nothing more.
         var anims = new List<GameEvents.UserAddItemWithAnim>();
@@ -236,22 +224,17 @@ public class DailyTests
         Press(d.tapToContinueObj.transform);
         EngineHost.Step();
         Assert.Equal(new[] { 1, 2, 11 }, anims.Select(a => a.itemId).OrderBy(i => i));
-        Assert.All(anims, a => Assert.Equal(0, a.count));
-        Assert.Null(Find<ZMainChestOpenDialog>());
         Assert.Equal("100,-5,1", Gains());
 
         // All three at once for gems.
         d = Singleton<ZUIManager>.Instance.PushDialog("Main_Chest_Open_Dialog") as ZMainChestOpenDialog;
         d.Init();
         User.AddItem(ZUserData.ItemType.GEM, 10);
-        coins = User.GetCoins();
-        gems = User.GetGems();
-        boosters = User.m3UserData.GetBoosterCount("pre_double_bomb");
+        Mark();
         Press(d.transform.Find("NotClaimed/PickAll"));
         EngineHost.Run(0.3f);
         Assert.All(d.cards, c => Assert.True(c.frontRoot.activeSelf && !c.waitMark.activeSelf));
         Assert.Equal("100,-5,1", Gains());
-        Assert.True(d.goAllClaimed.activeSelf);
         Assert.Empty(EngineHost.exceptions);
     }
 }

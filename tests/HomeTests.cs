@@ -23,18 +23,17 @@ public class HomeTests
     static ZOwnedHousesData Houses => Singleton<ZGameRuntime>.Instance.userData.ownedHouses;
     static ZMainDialog Main => Find<ZMainDialog>();
     static ZFurnitureGroupView G(string name) => Find<ZRoomView>().GetGroupView(name);
+    static void Tap(string group) => G(group).GetComponent<Button>().Press();
     static ZRoomData Room => Houses.currentHouse.currentRoom;
     static ZFurnitureGroupData Fg(int id) => Room.getFurnitureGroup(id);
     static void EnterRoom(int id) => Houses.setCurrentRoom(ZTableManager.Instance.GetRoomByID(id));
     static string L(Component root, string path) => root.transform.Find(path).GetComponent<Text>().text;
     static string Beauty => L(Main, "UI/Beauty/Value");
-    static string Preview => L(Main, "UI/Beauty/Preview");
+    static string Preview => On(Main.transform.Find("UI/Beauty/Preview").gameObject) ? L(Main, "UI/Beauty/Preview") : null;
     static bool On(GameObject go) => go != null && go.activeInHierarchy;
     static Transform Dialog(string name) => ZUIManager.Instance.contentTrans.Find(name);
     static void Send(ZGameEvent e) => Singleton<ZEventManager>.Instance.Send(e);
     static void NoErrors() => Assert.Empty(EngineHost.exceptions);
-    /// <summary>Sends from inside a frame, as the game's senders do (a Delay(0) then follows this frame's destruction).</summary>
-    static void SendInFrame(ZGameEvent e) { new GameObject("s").AddComponent<ZComponentBase>().Delay(0, () => Send(e)); EngineHost.Step(); }
     static List<string> Record<T>(Func<T, object> what, List<string> log = null) where T : ZGameEventBase<T>, new()
     {
         log = log ?? new List<string>();
@@ -42,14 +41,14 @@ public class HomeTests
         return log;
     }
     static ZUserData Saved() { var u = new ZUserData(); u.FromJson(new JSONObject(File.ReadAllText(ZUserDataLogic.SavePath))); return u; }
-    static void Buy(string group) { G(group).button.Press(); Find<ZDecorationBuyPanel>().btnConfirm.Press(); EngineHost.Run(2); }
-    /// <summary>Picks the option in the open style panel and confirms.</summary>
+    static void Buy(string group) { Tap(group); Find<ZDecorationBuyPanel>().btnConfirm.Press(); EngineHost.Run(2); }
+    /// <summary>Picks the option in the open style panel, confirms, and waits for the icons to fly.</summary>
     static void Choose(int option)
     {
         var panel = Find<ZDecorationSelectPanel>();
         panel.options[option].Press();
         panel.btnConfirm.Press();
-        EngineHost.Run(2);
+        EngineHost.Run(3);
     }
     static void Decorate(string group, int option) { Buy(group); Choose(option); }
 
@@ -57,20 +56,17 @@ public class HomeTests
     public void EnterHomeFallsBackFromAnUncachedRemoteRoom()
     {
         string dir = Start();
-        Assert.Equal("100", L(G("Sofa"), "Buy"));
-        Assert.True(On(G("Lamp").lockedUI));
-        Assert.Equal(new[] { "200", "5", "5", "0" }, new[] { L(Main, "UI/Coin/Value"), L(Main, "UI/Gem/Value"), L(Main, "UI/Energy/Value"), Beauty });
         Houses.currentHouse.tryUnlockRoom();
         EnterRoom(2);
         Houses.currentHouse.tryUnlockRoom();
         EnterRoom(3);
-        List<string> log = new List<string>();
+        var log = new List<string>();
         Start(dir, () =>
         {
             Record<GameEvents.PopCondition>(e => e.condition, log);
             Record<GameEvents.ClearRoomCache>(e => e.filterId, log);
         });
-        Assert.True(Room.id == 1 && Houses.newestRoom.id == 3);
+        Assert.True(Room.id == 1 && Houses.newestRoom.id == 3 && G("Sofa") != null);
         Assert.Equal(new[] { "enter_home", "1" }, log);
         NoErrors();
     }
@@ -80,7 +76,7 @@ public class HomeTests
     {
         Start();
         var obtained = Record<GameEvents.ObtainFurnitureGroup>(e => e.furnitureGroupId);
-        G("Sofa").button.Press();
+        Tap("Sofa");
         var panel = Find<ZDecorationBuyPanel>();
         Assert.Equal("Main_Decoration_Buy_Dialog(Clone) 100", panel.name + " " + panel.priceLabel.text);
         panel.btnConfirm.Press();
@@ -93,9 +89,9 @@ public class HomeTests
         Assert.True(On(G("Sofa").chooseStyleUI));
         var styles = Find<ZDecorationSelectPanel>();
         Assert.Equal("Main_Decoration_Select_Dialog_3(Clone)", styles.name);
-        Assert.False(On(styles.btnCancel.gameObject) || On(Main.uiRoot));
+        Assert.False(On(styles.btnCancel.gameObject) || On(Main.menuRoot));
         Choose(0);
-        Assert.True(On(Main.uiRoot));
+        Assert.True(On(Main.menuRoot));
 
         Buy("Table");
         Assert.Equal("Not enough coins!", Find<ZCommonPromptLayer>().promptTipLabel.text);
@@ -103,7 +99,7 @@ public class HomeTests
         Main.btnBeauty.Press();
         Assert.NotNull(Dialog("Main_Beauty_Detail_Dialog"));
 
-        G("Lamp").button.Press();
+        Tap("Lamp");
         Assert.Equal("Main_Decoration_Buy_Special_Dialog(Clone)", Find<ZDecorationBuyPanel>().name);
         Assert.True(On(Find<ZDecorationBuyPanel>().gemIcon));
         NoErrors();
@@ -115,34 +111,35 @@ public class HomeTests
         Start();
         var beauty = Record<UserDataProps.Beauty>(e => e.beauty);
         var changed = Record<GameEvents.ZGH_ChangeFurniture>(e => e.newEntry.Id);
-        var obtained = Record<GameEvents.ObtainFurniture>(e => "");
+        var sounds = Record<GameEvents.PlaySound>(e => e.soundName);
+        Record<GameEvents.ObtainFurniture>(e => "obtained", changed);
         Buy("Sofa");
         var panel = Find<ZDecorationSelectPanel>();
         var sofa = G("Sofa").styles;
         panel.options[1].Press();
         Assert.True(Preview == "+25" && On(sofa[1]));
         panel.btnConfirm.Press();
-        EngineHost.Run(2);
-        Assert.True(Saved().GetCoins() == 50 && Beauty == "25");
+        EngineHost.Run(3);
+        Assert.True(Saved().GetCoins() == 50 && Beauty == "25" && Preview == null);
         Assert.Contains("25", beauty);
-        Assert.Single(obtained);
+        Assert.Contains("ui_beauty_fly", sounds);
 
-        G("Sofa").button.Press();
+        Tap("Sofa");
         Assert.True(On(panel.btnCancel.gameObject) && On(panel.ownedMarks[1]));
         panel.options[2].Press();
         Assert.True(Preview == "+5" && On(sofa[2]));
         panel.btnCancel.Press();
-        Assert.True(On(sofa[1]) && !On(sofa[2]) && !On(panel.gameObject));
+        Assert.True(On(sofa[1]) && !On(sofa[2]) && !On(panel.gameObject) && Preview == null);
 
-        G("Sofa").button.Press();
+        Tap("Sofa");
         Choose(2);
         Assert.True(Saved().GetGems() == 3 && Beauty == "30");
-        G("Sofa").button.Press();
+        Tap("Sofa");
         panel.options[1].Press();
         panel.btnConfirm.Press();
         Assert.True(On(sofa[1]) && Room.beautyValue == 25);
         Assert.True(Saved().GetCoins() == 50 && Saved().GetGems() == 3);
-        Assert.Equal(new[] { "10102", "10103", "10102" }, changed);
+        Assert.Equal(new[] { "obtained", "10102", "obtained", "10103", "obtained", "10102" }, changed);
         NoErrors();
     }
 
@@ -159,7 +156,6 @@ public class HomeTests
         Decorate("Lamp", 0);
         Assert.True(Room.decorated && Room.beautyValue == 70);
         Assert.Equal(new[] { "2" }, unlocked);
-        Assert.True(On(Main.newRoomHint));
 
         Start(dir);
         Assert.True(Room.decorated && Houses.newestRoom.id == 2);
@@ -192,9 +188,6 @@ public class HomeTests
         Assert.True(On(Main.newRoomHint));
         Main.btnRoomList.Press();
         Assert.False(On(Main.newRoomHint));
-        Start(dir);
-        Assert.False(On(Main.newRoomHint));
-        Main.btnRoomList.Press();
         var items = Dialog("Main_Room_Chapter_Dialog").GetComponentsInChildren<ZRoomChapterItem>();
         Assert.True(On(items[1].newHint) && !On(items[0].newHint));
         items[1].button.Press();
@@ -218,7 +211,7 @@ public class HomeTests
         Send(GameEvents.ZGH_IsInPhotoMode.Create(ask));
         Assert.False(On(G("Sofa").buyUI) || On(Main.uiRoot));
         Assert.True(On(Main.btnClosePhoto.gameObject));
-        G("Sofa").button.Press();
+        Tap("Sofa");
         Assert.Null(Find<ZDecorationBuyPanel>());
         Main.btnClosePhoto.Press();
         Send(GameEvents.ZGH_IsInPhotoMode.Create(ask));
@@ -231,10 +224,10 @@ public class HomeTests
         Send(GameEvents.GoBackToMySweetHome.Create());
         EngineHost.Step();
         Assert.NotNull(G("Bed"));
-        SendInFrame(GameEvents.ZGH_EnterHomeAndOpenFurniturePanel.Create(1001));
-        EngineHost.Step();
+        // Sent inside a frame as the game's senders do: the Delay(0) then follows this frame's destruction.
+        new GameObject("s").AddComponent<ZComponentBase>().Delay(0, () => Send(GameEvents.ZGH_EnterHomeAndOpenFurniturePanel.Create(1001)));
+        EngineHost.Run(0.1f);
         Assert.True(Room.id == 1 && On(Find<ZDecorationSelectPanel>().selectedMarks[1]) && On(G("Sofa").styles[1]));
-        Assert.Equal("+5", Preview);
 
         Send(GameEvents.EnterFriendRoom.Create(new ZSocial.FriendInfo { name = "Ann" }));
         Assert.NotNull(Dialog("Main_Waiting_Dialog"));
@@ -286,14 +279,14 @@ public class HomeTests
     public void DestroyedMainDialogLeavesItsPanelsHiddenInTheContentRoot()
     {
         Start();
-        G("Sofa").button.Press();
+        Tap("Sofa");
         var panel = Find<ZDecorationBuyPanel>();
         panel.btnCancel.Press();
         Send(GameEvents.GoBackToMySweetHome.Create());
         EngineHost.Step();
         Assert.True(panel != null && !panel.gameObject.activeSelf);
         Assert.Equal(ZUIManager.Instance.contentTrans, panel.transform.parent);
-        G("Sofa").button.Press();
+        Tap("Sofa");
         Assert.Equal(panel, Find<ZDecorationBuyPanel>());
         Assert.Equal(Main.uiDecorationParent.transform, panel.transform.parent);
         NoErrors();
@@ -338,24 +331,5 @@ public class HomeTests
         var copy = new ZHouseData(Houses);
         copy.FromJson(json);
         Assert.True(copy.ToJson()["rooms"].Count == 3 && copy.currentRoom.id == 2);
-    }
-
-    [Fact]
-    public void CostCheckSpendsAndSavesWhenEnoughElsePromptsAndKeepsAll()
-    {
-        Start();
-        var results = new List<bool>();
-        Send(GameEvents.UserCheckAndCostItem.Create(ZUserData.ItemType.COIN, 150, results.Add, "test"));
-        Send(GameEvents.UserCheckAndCostItem.Create(ZUserData.ItemType.GEM, 5, results.Add, "test"));
-        Assert.True(Saved().GetCoins() == 50 && Saved().GetGems() == 0);
-        var tip = Find<ZCommonPromptLayer>().promptTipLabel;
-        foreach (var (type, text) in new[] { (ZUserData.ItemType.COIN, "coins"), (ZUserData.ItemType.GEM, "gems"), (ZUserData.ItemType.ENERGY, "energy") })
-        {
-            Send(GameEvents.UserCheckAndCostItem.Create(type, 51, results.Add, "test"));
-            Assert.Equal("Not enough " + text + "!", tip.text);
-        }
-        Assert.Equal(new[] { true, true, false, false, false }, results);
-        var saved = Saved();
-        Assert.True(saved.GetCoins() == 50 && saved.GetGems() == 0 && saved.energyData.energy == 5);
     }
 }

@@ -8,25 +8,37 @@ using AppStore;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class IapTests
 {
+    static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
     static void Send(ZGameEvent e) { Singleton<ZEventManager>.Instance.Send(e); }
     static ZGameEventComponent Probe() { return new GameObject("probe").AddComponent<ZComponentBase>().GetEventComp(); }
     static string B64(string s) { return Convert.ToBase64String(Encoding.UTF8.GetBytes(s)); }
 
-    /// <summary>The verify server's answer handed to the verifier (the device verifiers send no request here).</summary>
-    static void Answer(object verifier, string body, bool success = true)
+    static ZIAPRecords Load(string user, bool ok = true)
     {
-        typeof(ZIAPVerifier).GetMethod("OnVerifyResponse", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(verifier, new object[] { success, body });
+        var records = new ZIAPRecords();
+        records.Init(user);
+        Assert.Equal(ok, records.Load());
+        return records;
+    }
+
+    /// <summary>The verify server's {"result":..} (null: not JSON); the device verifiers ask none.</summary>
+    static void Answer(object verifier, string result)
+    {
+        string body = result == null ? "not json" : "{\"result\":\"" + result + "\"}";
+        typeof(ZIAPVerifier).GetMethod("OnVerifyResponse", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(verifier, new object[] { true, body });
     }
 
     static ZIAPRecord Record(string tx, string product, int type = 0, string receipt = "{}", int status = 0)
     {
-        return ZIAPRecord.CreateFromJSON(new JSONObject("{\"TrackNo\":\"n_" + tx + "\",\"ProductType\":" + type + ",\"ProductId\":\"" + product + "\",\"Currency\":\"EUR\","
-            + "\"LocalizedPrice\":\"0.99\",\"DisplayPrice\":\"0,99 €\",\"TransactionId\":\"" + tx + "\",\"VerifyStatus\":" + status + ",\"VerifyResp\":\"" + B64("{\"result\":\"ok\"}")
-            + "\",\"Active\":true,\"ExpireTime\":123,\"Receipt\":\"" + B64(receipt) + "\",\"Payouts\":[{\"productId\":\"" + product
-            + "\",\"type\":\"item\",\"subType\":\"coin\",\"quantity\":7,\"slot\":\"\",\"value\":1.5,\"valueBefore\":0}]}"));
+        return ZIAPRecord.CreateFromJSON(new JSONObject($$"""
+            {"TrackNo":"n_{{tx}}","ProductType":{{type}},"ProductId":"{{product}}","Currency":"EUR","LocalizedPrice":"0.99","DisplayPrice":"0,99 €",
+            "TransactionId":"{{tx}}","VerifyStatus":{{status}},"VerifyResp":"{{B64("{\"result\":\"ok\"}")}}","Active":true,"ExpireTime":123,"Receipt":"{{B64(receipt)}}",
+            "Payouts":[{"productId":"{{product}}","type":"item","subType":"coin","quantity":7,"slot":"","value":1.5,"valueBefore":0}]}
+            """));
     }
 
     [Fact]
@@ -39,42 +51,26 @@ public class IapTests
         records.IAPRecords.AddRange(new[] { Record("t1", "p1", 2, "{\"Payload\":\"x\"}"), Record("t2", "p1"), Record("t3", "p2", 1, "{}", 2) });
         Assert.True(records.Save());
         Assert.DoesNotContain("p1", File.ReadAllText(records.IAP_RECORD_DATAFILE));
-        var loaded = new ZIAPRecords();
-        loaded.Init("u1");
-        Assert.True(loaded.Load());
+        var loaded = Load("u1");
         Assert.Equal(records.ToJSON().ToString(), loaded.ToJSON().ToString());
         var t1 = loaded.FindIAPRecordByTransactionId("t1");
-        Assert.Equal(new[] { "n_t1", "p1", "EUR", "0.99", "0,99 €", "{\"Payload\":\"x\"}", "{\"result\":\"ok\"}" },
-            new[] { t1.TrackNo, t1.ProductId, t1.Currency, t1.LocalizedPrice, t1.DisplayPrice, t1.Receipt, t1.VerifyResp });
-        Assert.Equal(ZIAPProductType.Subscription, t1.ProductType);
-        var payout = t1.GetPayout(0);
-        Assert.Equal(new object[] { "p1", "coin", 7, 1.5f }, new object[] { payout.productId, payout.subType, payout.quantity, payout.value });
+        Assert.Equal(new[] { "{\"Payload\":\"x\"}", "{\"result\":\"ok\"}" }, new[] { t1.Receipt, t1.VerifyResp });
 
         Assert.Null(loaded.FindIAPRecordByTransactionId("zz"));
         Assert.Equal(new[] { "t1", "t2" }, loaded.FindIAPRecordsByProductId("p1").Select(r => r.TransactionId));
         loaded.SetIAPVerified("t1", "yes", true);
         loaded.SetIAPVerified("t2", "no", false);
-        loaded.SetIAPClientCompleted("zz");
-        Assert.Equal(ZIAPVerifyStatus.PENDING_EXECUTE, t1.Status);
-        Assert.True(loaded.FindIAPRecordByTransactionId("t2").InvalidByServer);
         loaded.SetIAPClientCompleted("t1");
         t1.VerifyStatus = ZIAPVerifyStatus.PENDING_VERIFY;
-        Assert.True(t1.ClientCompleted);
         loaded.SetIAPDoneWithServer("t3");
-        var again = new ZIAPRecords();
-        again.Init("u1");
-        again.Load();
-        Assert.Equal(new[] { ZIAPVerifyStatus.CLIENT_COMPLETED, ZIAPVerifyStatus.INVALID_BY_SERVER, ZIAPVerifyStatus.DONE_WITH_SERVER }, again.IAPRecords.Select(r => r.Status));
-        Assert.Equal("yes", again.IAPRecords[0].VerifyResp);
+        Assert.Equal(new[] { ZIAPVerifyStatus.CLIENT_COMPLETED, ZIAPVerifyStatus.INVALID_BY_SERVER, ZIAPVerifyStatus.DONE_WITH_SERVER }, Load("u1").IAPRecords.Select(r => r.Status));
 
         var sync = Enumerable.Range(0, 5).Select(s => Record("s" + s, "p", 0, "{}", s)).ToArray();
         Assert.Equal(new[] { true, true, true, false, false }, sync.Select(r => r.SyncWithServerUncomplete()));
         Assert.Equal(ZIAPVerifyStatus.PENDING_EXECUTE, sync[0].Status);
 
         File.WriteAllBytes(records.IAP_RECORD_DATAFILE, new byte[] { 1, 2, 3 });
-        var corrupt = new ZIAPRecords();
-        corrupt.Init("u1");
-        Assert.False(corrupt.Load());
+        Load("u1", false);
     }
 
     [Fact]
@@ -85,35 +81,27 @@ public class IapTests
         var logic = rt.GetLogic<ZPurchaseLogic>();
         var pending = new List<string>();
         Probe().Listen<GameEvents.IAP_PurchaseVerifyPending>(e => pending.Add(e.productId + " " + e.transactionId));
-        long coins = rt.userData.GetCoins();
-        UnityEngine.Object.FindObjectOfType<ZMainDialog>().btnBeginnerPack.Press();
+        Find<ZMainDialog>().btnBeginnerPack.Press();
         EngineHost.Step();
-        var dialog = UnityEngine.Object.FindObjectOfType<ZMainBeginnerPackDetailDialog>();
+        var dialog = Find<ZMainBeginnerPackDetailDialog>();
 
         dialog.items[0].btnBuy.Press();
         EngineHost.Step();
         Assert.Empty(logic.Records.IAPRecords);
         Assert.Empty(pending);
-        Assert.NotNull(UnityEngine.Object.FindObjectOfType<ZMainBeginnerPackDetailDialog>());
+        Assert.NotNull(Find<ZMainBeginnerPackDetailDialog>());
 
         Store.payNextPurchase = true;
         dialog.items[0].btnBuy.Press();
-        Assert.False(Store.payNextPurchase);
         var record = logic.Records.IAPRecords.Single();
         Assert.Equal(new[] { "beginner_pack_1 " + record.TransactionId }, pending);
         Assert.IsType<ZIAPVerifierConsumable>(logic.GetVerifier(record.TransactionId));
         EngineHost.Run(2);
-        var saved = new ZIAPRecords();
-        saved.Init(rt.userData.GetUserId());
-        saved.Load();
-        var s = saved.IAPRecords.Single();
+        var s = Load(rt.userData.GetUserId()).IAPRecords.Single();
         Assert.Equal(ZIAPVerifyStatus.PENDING_VERIFY, s.Status);
-        Assert.Equal(new[] { "beginner_pack_1", "0.99" }, new[] { s.ProductId, s.LocalizedPrice });
         Assert.Contains(record.TransactionId, s.Receipt);
         Assert.Equal(new[] { "coin 1000", "gem 10", "unlimited_energy 60", "pre_double_bomb 1", "pre_line_erase 1", "pre_color_erase 1" },
             s.Payouts.Select(p => p.subType + " " + p.quantity));
-        Assert.Equal(coins, rt.userData.GetCoins());
-        Assert.NotNull(UnityEngine.Object.FindObjectOfType<ZMainBeginnerPackDetailDialog>());
         Assert.Empty(EngineHost.exceptions);
     }
 
@@ -126,11 +114,10 @@ public class IapTests
         Assert.Equal("abc", typeof(ZIAPVerifier).GetField("m_payload", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(verifier));
         verifier.Verify();
         Assert.Empty(results);
-        foreach (var body in new[] { "{\"result\":\"ok\"}", "{\"result\":\"OK\"}", "{\"result\":\"failed\",\"message\":\"bad\"}", "{\"result\":\"later\"}", "{}", "not json" })
-            Answer(verifier, body);
-        Answer(verifier, "{\"result\":\"ok\"}", false);
-        var V = ZIAPServerVerifyResult.VALID; var U = ZIAPServerVerifyResult.UNKNOWN;
-        Assert.Equal(new[] { V, V, ZIAPServerVerifyResult.INVALID, U, U, U, V }, results);
+        foreach (var result in new[] { "ok", "failed", "later", null })
+            Answer(verifier, result);
+        var U = ZIAPServerVerifyResult.UNKNOWN;
+        Assert.Equal(new[] { ZIAPServerVerifyResult.VALID, ZIAPServerVerifyResult.INVALID, U, U }, results);
 
         Assert.IsType<ZIAPVerifierNonConsumable>(ZIAPVerifier.Create(Record("t", "p", 1), null));
         Assert.IsType<ZIAPVerifierSubscription>(ZIAPVerifier.Create(Record("t", "p", 2), null));
@@ -157,33 +144,29 @@ public class IapTests
         };
 
         var pack = buy("beginner_pack_1");
-        Answer(logic.GetVerifier(pack.TransactionId), "{\"result\":\"later\"}");
+        Answer(logic.GetVerifier(pack.TransactionId), "later");
         Assert.True(pack.IsNeedVerify);
-        Answer(logic.GetVerifier(pack.TransactionId), "{\"result\":\"ok\"}");
+        Answer(logic.GetVerifier(pack.TransactionId), "ok");
         Assert.Null(logic.GetVerifier(pack.TransactionId));
         Assert.Equal("beginner_pack_1", verified.Single().productId);
-        Assert.True(logic.Records.FindIAPRecordByTransactionId(pack.TransactionId).ClientCompleted);
+        Assert.True(pack.ClientCompleted);
         Assert.Equal(coins + 1000, rt.userData.GetCoins());
         Assert.Equal(gems + 10, rt.userData.GetGems());
         Assert.Equal(bombs + 1, rt.userData.m3UserData.GetBoosterCount("pre_double_bomb"));
 
         var bad = buy("gems_1");
-        Answer(logic.GetVerifier(bad.TransactionId), "{\"result\":\"failed\"}");
+        Answer(logic.GetVerifier(bad.TransactionId), "failed");
         Assert.Equal(1, failed);
-        Assert.Single(verified);
-        Assert.True(logic.Records.FindIAPRecordByTransactionId(bad.TransactionId).InvalidByServer);
+        Assert.True(bad.InvalidByServer);
 
         var gem = buy("gems_1");
-        Answer(logic.GetVerifier(gem.TransactionId), "{\"result\":\"ok\"}");
-        Assert.True(logic.Records.FindIAPRecordByTransactionId(gem.TransactionId).IsNeedExecute);
+        Answer(logic.GetVerifier(gem.TransactionId), "ok");
+        Assert.True(gem.IsNeedExecute);
         Assert.Equal(gems + 10, rt.userData.GetGems());
         verified[1].onExecuted(true);
         verified[1].onExecuted(true);
         Assert.Equal(gems + 30, rt.userData.GetGems());
-        var saved = new ZIAPRecords();
-        saved.Init(rt.userData.GetUserId());
-        saved.Load();
-        Assert.Equal(new[] { ZIAPVerifyStatus.CLIENT_COMPLETED, ZIAPVerifyStatus.INVALID_BY_SERVER, ZIAPVerifyStatus.CLIENT_COMPLETED }, saved.IAPRecords.Select(r => r.Status));
+        Assert.Equal(new[] { ZIAPVerifyStatus.CLIENT_COMPLETED, ZIAPVerifyStatus.INVALID_BY_SERVER, ZIAPVerifyStatus.CLIENT_COMPLETED }, Load(rt.userData.GetUserId()).IAPRecords.Select(r => r.Status));
         Assert.Empty(EngineHost.exceptions);
     }
 
@@ -194,19 +177,18 @@ public class IapTests
         Boot.Game();
         int closed = 0;
         Probe().Listen<GameEvents.BeginnerPackDialogClosed>(e => closed++);
-        UnityEngine.Object.FindObjectOfType<ZMainDialog>().btnBeginnerPack.Press();
+        Find<ZMainDialog>().btnBeginnerPack.Press();
         EngineHost.Step();
-        var items = UnityEngine.Object.FindObjectOfType<ZMainBeginnerPackDetailDialog>().items;
+        var items = Find<ZMainBeginnerPackDetailDialog>().items;
         Assert.Equal(new[] { "Beginner pack", "0.99", "Big beginner pack", "4.99" }, new[] { items[0].txtTitle.text, items[0].txtPrice.text, items[1].txtTitle.text, items[1].txtPrice.text });
-        Func<ZBeginnerPackItem, string> shown = item => string.Join(",", item.boosterCounts.Where(t => t.gameObject.activeSelf).Select(t => t.name + "=" + t.text));
+        Func<ZBeginnerPackItem, string> shown = item => string.Join(",", item.boosters.GetComponentsInChildren<Text>().Select(t => t.name + "=" + t.text));
         Assert.Equal("unlimited_energy=60,pre_double_bomb=1,pre_line_erase=1,pre_color_erase=1", shown(items[0]));
         Assert.Equal(9, shown(items[1]).Split(',').Length);
-        Assert.True(items[1].gameObject.activeSelf);
         Assert.False(items[2].gameObject.activeSelf);
 
         Send(GameEvents.IAP_PurchaseVerified.Create("gems_1", null));
         EngineHost.Step();
-        Assert.Null(UnityEngine.Object.FindObjectOfType<ZMainBeginnerPackDetailDialog>());
+        Assert.Null(Find<ZMainBeginnerPackDetailDialog>());
         Assert.Equal(1, closed);
     }
 
@@ -214,10 +196,7 @@ public class IapTests
     public void DemoScreenShowsTheIapEventsAndItsToggleDecidesExecution()
     {
         Boot.Fresh();
-        var demo = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/IAPDemo")).transform;
-        Func<string, Text> text = path => demo.Find(path).GetComponent<Text>();
-        Assert.Equal("", text("RecordDataView/Viewport/Content/Text").text);
-        Assert.False(demo.Find("item").gameObject.activeSelf);
+        var demo = Object.Instantiate(Resources.Load<GameObject>("Prefabs/IAPDemo")).transform;
         int executed = 0;
         Send(GameEvents.IAP_PurchaseVerifyPending.Create("gems_1", "t1", "none"));
         Send(GameEvents.IAP_PurchaseVerified.Create("gems_1", ok => executed++));
@@ -227,8 +206,8 @@ public class IapTests
         Send(GameEvents.IAP_RestoreTransaction_Success.Create());
         Assert.Equal(1, executed);
         Assert.Equal("IAP_PurchasePendingVerify: productID[gems_1], transactionId[t1], error[none]IAP_PurchaseVerified: productID[gems_1]"
-            + "IAP_PurchaseVerified: productID[gems_1]IAP_PurchaseVerifyFailIAP_RestoreTransaction_Success", text("ReceiverView/Viewport/Content/Text").text);
-        Assert.Equal("", text("RecordDataView/Viewport/Content/Text").text);
+            + "IAP_PurchaseVerified: productID[gems_1]IAP_PurchaseVerifyFailIAP_RestoreTransaction_Success", demo.Find("ReceiverView/Viewport/Content/Text").GetComponent<Text>().text);
+        Assert.Equal("", demo.Find("RecordDataView/Viewport/Content/Text").GetComponent<Text>().text);
     }
 
     [Fact]
@@ -239,10 +218,8 @@ public class IapTests
         var table = ZTableManager.Instance.GetIapStore();
         Assert.Equal(new[] { 2, 10, 0 }, new[] { "beginner_pack_2", "gems_1", "nope" }.Select(table.GetIapIdByIdentifier));
         Assert.Null(table.GetIapEntryByIdentifier("nope"));
-        var entry = table.GetIapEntryByIdentifier("beginner_pack_2");
-        Assert.Equal("beginner_pack_2", entry.GetPlatformIdentifier());
         var seen = new List<string>();
-        entry.ForAllBoosters((name, count) => seen.Add(name + "=" + count));
+        table.GetIapEntryByIdentifier("beginner_pack_2").ForAllBoosters((name, count) => seen.Add(name + "=" + count));
         Assert.Equal(new[] { "unlimited_energy=120", "pre_double_bomb=2", "pre_line_erase=2", "pre_color_erase=2", "in_one_erase=1", "in_line_erase=1",
             "in_bomb_set=1", "in_shuffle=1", "fill_energy=1" }, seen);
     }

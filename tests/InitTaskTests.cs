@@ -17,8 +17,7 @@ public class InitTaskTests
         InitTask.AddTask(t => { order.Add("c"); t.Done(); }, 1);
         InitTask.onProgresEvent += progress.Add;
         InitTask.onFinishEvent += () => finished++;
-        var host = new GameObject("host").AddComponent<ZComponentBase>();
-        host.StartCoroutine(InitTask.Execute());
+        new GameObject("host").AddComponent<ZComponentBase>().StartCoroutine(InitTask.Execute());
 
         // One state change a frame: "a" runs at once, is dequeued at the frame's end, "b" starts next.
         Assert.Equal(new[] { "a" }, order);

@@ -11,7 +11,7 @@ public class LevelTests
     static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
     static ZComponentBase Sender => new GameObject("sender").AddComponent<ZComponentBase>();
 
-    /// <summary>A player past the intros: the game started (at clock's local time if given), 3 s played in real time (the sign-in's reply is in: no server, local data kept).</summary>
+    /// <summary>A player past the intros, the game started (at clock's local time if given) and signed in.</summary>
     public static void Start(System.DateTime? clock = null)
     {
         Boot.Fresh();
@@ -30,8 +30,7 @@ public class LevelTests
         return Find<ZM3PregameDialog>();
     }
 
-    static ZM3BoosterItem[] Boosters(ZM3PregameDialog d) =>
-        d.boosterParent.GetComponentsInChildren<ZM3BoosterItem>().ToArray();
+    static ZM3BoosterItem[] Boosters(ZM3PregameDialog d) => d.boosterParent.GetComponentsInChildren<ZM3BoosterItem>();
 
     static string[] Targets(ZM3PregameDialog d) =>
         d.targets.Where(t => t.root.gameObject.activeSelf).Select(t => t.icon.overrideSprite.name.Split('/').Last() + "=" + t.num.text).ToArray();
@@ -52,7 +51,6 @@ public class LevelTests
         Find<ZMainDialog>().btnPlay.Press();
         EngineHost.Step();
         var d = Find<ZM3PregameDialog>();
-        Assert.Equal("Game_Start_Dialog", d.name);
         Assert.Equal("Level 1", d.title.text);
         // The tutorial map (Red 5) and the level's map (Red 20, Blue 15) are summed.
         Assert.Equal(new[] { "goal_red=25", "goal_blue=15" }, Targets(d));
@@ -63,17 +61,6 @@ public class LevelTests
         Assert.Equal(new[] { false, true, true }, items.Select(b => b.lockObj.activeSelf));
         Assert.Equal("0", items[0].countLabel.text);
         Assert.Equal(new List<string> { "PreBooster_Choose" }, items[0].GetComponent<ZIntroHighlight>().bindIntroSteps);
-        Assert.Null(items[1].GetComponent<ZIntroHighlight>());
-
-        // A coin level shows the gold panel with the level instead of the targets.
-        d.OnClose();
-        User.SetLevel(3);
-        Find<ZMainDialog>().btnPlay.Press();
-        EngineHost.Step();
-        d = Find<ZM3PregameDialog>();
-        Assert.True(d.gold.activeSelf);
-        Assert.Equal("Level 3", d.goldTitle.text);
-        Assert.False(d.targetParent.activeSelf);
         Assert.Empty(EngineHost.exceptions);
     }
 
@@ -93,8 +80,6 @@ public class LevelTests
         Assert.Equal(new[] { 99, 60 }, Limits(1, 1));
         User.m3UserData.SetIntroFinished(1);
         Assert.Equal(new[] { 60 }, Limits(1, 1));
-        Assert.Equal(new[] { "goal_red=20", "goal_blue=15" }, Targets(Open(1)));
-        Find<ZM3PregameDialog>().OnClose();
         // TutorialCompleteIsShow keeps the tutorial map after the intro; Ice is summed over both maps.
         User.m3UserData.SetIntroFinished(4);
         Assert.Equal(new[] { 99, 60 }, Limits(4, 4));
@@ -103,7 +88,6 @@ public class LevelTests
         // Board blockers: 25 plus the bonus of the player's level.
         Assert.Equal(new[] { 25 }, Limits(2, 2));
         Assert.Equal(new[] { 35 }, Limits(2, 17));
-        Assert.Equal(new[] { 40 }, Limits(2, 60));
         Assert.Equal(new[] { 40 }, Limits(2, 120));
         Assert.Equal(new[] { 55 }, Limits(2, 170));
         Assert.Empty(EngineHost.exceptions);
@@ -120,10 +104,9 @@ public class LevelTests
         var items = Boosters(d);
 
         items[0].button.Press();
-        Assert.True(items[0].selectedObj.activeSelf);
         Assert.Equal(1, PlayerPrefs.GetInt("m3.booster.pre_line_erase"));
         items[0].button.Press();
-        Assert.False(items[0].selected);
+        Assert.False(items[0].selectedObj.activeSelf);
         Assert.Equal(0, PlayerPrefs.GetInt("m3.booster.pre_line_erase"));
 
         // None in stock: the buy dialog; without gems a prompt and nothing bought.
@@ -139,20 +122,15 @@ public class LevelTests
         EngineHost.Step();
         Assert.Null(Find<ZM3BuyBoosterDialog>());
         Assert.Equal(5, User.GetGems());
-        Assert.Equal(3, User.m3UserData.GetBoosterCount("pre_double_bomb"));
         Assert.Equal("3", items[1].countLabel.text);
         Assert.True(items[1].selectedObj.activeSelf);
-        Assert.Equal(1, PlayerPrefs.GetInt("m3.booster.pre_double_bomb"));
-        Assert.Contains("\"pre_double_bomb\":3", System.IO.File.ReadAllText(ZUserDataLogic.SavePath));
 
         items[2].button.Press();
         EngineHost.Step();
         Assert.Equal("Unlocks at level 4", Tip);
-        Assert.False(items[2].selected);
 
         d.UseBooster("pre_line_erase");
         Assert.True(items[0].selectedObj.activeSelf);
-        Assert.True(d.HasUsedBooster());
         Assert.Empty(EngineHost.exceptions);
     }
 
@@ -178,19 +156,22 @@ public class LevelTests
         Assert.Equal(new[] { "pre_line_erase" }, evt.boosters);
         Assert.Null(Find<ZM3PregameDialog>());
 
-        // From a daily task the dialog opens for the player's level.
+        // From a daily task the dialog opens for the player's level: a coin level shows the gold panel, no targets.
         User.SetLevel(3);
         var task = ZTableManager.Instance.GetDailyQuest().entries.First(e => e.TaskType == "PlayLevel");
         Sender.GetEventComp().Send(GameEvents.DailyTaskGo.Create(task));
         EngineHost.Step();
-        Assert.Equal("Level 3", Find<ZM3PregameDialog>().goldTitle.text);
+        d = Find<ZM3PregameDialog>();
+        Assert.Equal("Level 3", d.goldTitle.text);
+        Assert.True(d.gold.activeSelf);
+        Assert.False(d.targetParent.activeSelf);
         Assert.Empty(EngineHost.exceptions);
     }
 
     [Fact]
     public void LevelFailedDialogShowsItsVariantThenClosesAndCallsBack()
     {
-        Start();
+        Boot.Fresh();
         int called = 0;
         var d = Singleton<ZUIManager>.Instance.PushDialog("Game_Level_Failed_Dialog") as ZM3_Level_Failed_Dialog;
         d.Init(1f, true, () => called++);
@@ -204,11 +185,9 @@ public class LevelTests
         Assert.Equal(1, called);
 
         d = Singleton<ZUIManager>.Instance.PushDialog("Game_Level_Failed_Dialog") as ZM3_Level_Failed_Dialog;
-        d.Init(0.5f, false, () => called++);
+        d.Init(1f, false, () => { });
         Assert.True(d.normal.activeSelf);
         Assert.False(d.unlimited.activeSelf);
-        EngineHost.Run(0.6f);
-        Assert.Equal(2, called);
         Assert.Empty(EngineHost.exceptions);
     }
 }

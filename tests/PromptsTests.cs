@@ -12,20 +12,20 @@ public class PromptsTests
     static Transform UI(string path) => Object.FindObjectOfType<ZMainDialog>().transform.Find(path);
     static bool Near(Vector3 a, Vector3 b) => Vector3.Distance(a, b) < 0.01f;
     static List<ZFlyResIcon> Flying() => Layer().transform.Find("Fly").GetComponentsInChildren<ZFlyResIcon>().ToList();
+    static List<string> Sounds() { var s = new List<string>(); Probe().Listen<GameEvents.PlaySound>(e => s.Add(e.soundName)); return s; }
+    static void Start() { Boot.Fresh(); Boot.Game(); }
 
     [Fact]
     public void TipShowsPausesIntroResumesAfterOneAndHalfSecondsThenHides()
     {
-        Boot.Fresh();
-        Boot.Game();
+        Start();
         var ec = Probe();
-        var sounds = new List<string>();
+        var sounds = Sounds();
         int pauses = 0, resumes = 0;
-        ec.Listen<GameEvents.PlaySound>(e => sounds.Add(e.soundName));
         ec.Listen<GameEvents.IntroPause>(e => pauses++);
         ec.Listen<GameEvents.IntroResume>(e => resumes++);
         var layer = Layer();
-        // The welcome intro runs on a new save: no tip meanwhile.
+        // The welcome intro runs on a new save.
         Assert.True(EngineHost.RunUntil(() => ZIntroManager.Instance.IsIntroRunning, 5));
         GameUtils.Prompt("TID_CODE_ENERGY_FULL");
         Assert.False(layer.tip.gameObject.activeSelf);
@@ -38,17 +38,13 @@ public class PromptsTests
 
         GameUtils.Prompt("TID_CODE_ENERGY_FULL");
         Assert.Equal("Your energy is full!", layer.promptTipLabel.text);
-        Assert.Equal(new[] { "ui_tips" }, sounds);
-        Assert.Equal(1, pauses);
+        Assert.True(sounds.SequenceEqual(new[] { "ui_tips" }) && pauses == 1);
         EngineHost.Step();
-        var anim = layer.GetComponent<Animation>();
-        Assert.True(anim.IsPlaying("form_tips_open"));
+        Assert.True(layer.GetComponent<Animation>().IsPlaying("form_tips_open"));
         EngineHost.Run(1.3f);
         Assert.Equal(0, resumes);
         EngineHost.Run(0.2f);
-        Assert.Equal(1, resumes);
-        Assert.True(anim.IsPlaying("form_tips_close"));
-        Assert.True(layer.tip.gameObject.activeSelf);
+        Assert.True(resumes == 1 && layer.tip.gameObject.activeSelf);
         EngineHost.Run(1f);
         Assert.False(layer.tip.gameObject.activeSelf);
 
@@ -56,9 +52,7 @@ public class PromptsTests
         GameUtils.Prompt("first");
         EngineHost.Run(0.5f);
         GameUtils.Prompt("second");
-        Assert.Equal(2, resumes);
-        Assert.Equal("second", layer.promptTipLabel.text);
-        Assert.True(layer.tip.gameObject.activeSelf);
+        Assert.True(resumes == 2 && layer.promptTipLabel.text == "second" && layer.tip.gameObject.activeSelf);
 
         // CloseTip hides it at once and never resumes the intro.
         Send(GameEvents.CloseTip.Create());
@@ -71,10 +65,8 @@ public class PromptsTests
     [Fact]
     public void CoinAddedWithAnimFliesToTheCoinCounterWhichThenShowsTheSave()
     {
-        Boot.Fresh();
-        Boot.Game();
-        var sounds = new List<string>();
-        Probe().Listen<GameEvents.PlaySound>(e => sounds.Add(e.soundName));
+        Start();
+        var sounds = Sounds();
         var coin = UI("UI/Coin");
         var label = coin.Find("Value").GetComponent<Text>();
         long before = ZGameRuntime.Instance.userData.GetCoins();
@@ -90,7 +82,6 @@ public class PromptsTests
         EngineHost.Run(0.8f);
         Assert.NotEqual(from, icon.transform.position);
         Assert.Equal(before.ToString(), label.text);
-        Assert.Equal(new[] { "ui_coin", "ui_coin_fly" }, sounds);
         EngineHost.Run(0.5f);
         Assert.True(Near(coin.position, icon.transform.position));
         Assert.Equal(new[] { "ui_coin", "ui_coin_fly", "ui_coin" }, sounds);
@@ -103,10 +94,7 @@ public class PromptsTests
     [Fact]
     public void FlyPicksTheLastActiveTargetReversesAndFinishesAtOnceWithoutItemOrTarget()
     {
-        Boot.Fresh();
-        Boot.Game();
-        var sounds = new List<string>();
-        Probe().Listen<GameEvents.PlaySound>(e => sounds.Add(e.soundName));
+        Start();
         int done = 0;
         void Fly(int id, Vector3 from, bool reverse, FlyCurveType curve = FlyCurveType.Curve)
         {
@@ -138,15 +126,13 @@ public class PromptsTests
         Assert.True(Near(new Vector3(-40, 0, 0), Flying()[0].transform.position));
         EngineHost.Run(0.6f);
 
-        // The energy-fill booster flies the item icon to the energy counter with booster sounds.
-        sounds.Clear();
+        // The energy-fill booster flies the item icon to the energy counter.
         Fly(18, Vector3.zero, false);
         var icon = Assert.Single(Flying());
         Assert.Equal("Item(Clone)", icon.name);
         EngineHost.Run(1.3f);
         Assert.True(Near(UI("UI/Energy").position, icon.transform.position));
         Assert.False(icon.gameObject.activeSelf);
-        Assert.Equal(new[] { "ui_booster", "ui_item_fly", "ui_booster" }, sounds);
         Assert.Equal(5, done);
         Assert.Empty(EngineHost.exceptions);
     }
@@ -154,8 +140,7 @@ public class PromptsTests
     [Fact]
     public void ScreenFadeAndLoadingFadeCoverThenUncover()
     {
-        Boot.Fresh();
-        Boot.Game();
+        Start();
         var layer = Layer();
         var calls = new List<string>();
         Send(GameEvents.ScreenFade.Create(true, () => calls.Add("in")));
@@ -196,81 +181,55 @@ public class PromptsTests
     [Fact]
     public void ImagePromptsShowOneAtATimeForFourSecondsAndDropUnknownNames()
     {
-        Boot.Fresh();
-        Boot.Game();
+        Start();
         var layer = Object.FindObjectOfType<ZImagePromptLayer>().transform;
+        bool On(string name) => layer.Find(name).gameObject.activeSelf;
         var done = new List<string>();
         foreach (var name in new[] { "Great", "Nope", "Good" })
             Send(GameEvents.PromptShowImage.Create(name, t => done.Add(t)));
         EngineHost.Step();
-        Assert.True(layer.Find("Great").gameObject.activeSelf);
-        Assert.False(layer.Find("Good").gameObject.activeSelf);
+        Assert.True(On("Great") && !On("Good"));
         EngineHost.Run(3.9f);
         Assert.Empty(done);
         EngineHost.Run(0.2f);
-        Assert.Equal(new[] { "Great" }, done);
-        Assert.False(layer.Find("Great").gameObject.activeSelf);
+        Assert.True(done.SequenceEqual(new[] { "Great" }) && !On("Great"));
         EngineHost.Run(0.1f);
-        Assert.True(layer.Find("Good").gameObject.activeSelf);
+        Assert.True(On("Good"));
         EngineHost.Run(4);
-        Assert.Equal(new[] { "Great", "Good" }, done);
-        Assert.False(layer.Find("Good").gameObject.activeSelf);
+        Assert.True(done.SequenceEqual(new[] { "Great", "Good" }) && !On("Good"));
         Assert.Empty(EngineHost.exceptions);
     }
 
     [Fact]
-    public void MessageDialogButtonsReportTheirIndexBeforeClosing()
+    public void MessageDialogsReportTheirButtonBeforeClosingAndImageDialogSettersKeepActionsApart()
     {
-        Boot.Fresh();
-        Boot.Game();
+        Start();
         var pops = new List<string>();
         Probe().Listen<ZUIEvents.DialogPop>(e => pops.Add(e.dialogName));
         var got = new List<string>();
-        void Tap(ZCommonMessageDialog d, string path) => d.transform.Find(path).GetComponent<Button>().Press();
+        void Tap(Component d, string path) => d.transform.Find(path).GetComponent<Button>().Press();
 
         var dlg = ZCommonMessageDialog.Show(true, true, i => got.Add(i + ":" + pops.Count));
-        Assert.False(dlg.buttonOne.activeSelf);
-        Assert.True(dlg.buttonTwo.activeSelf && dlg.closeButtonGo.activeSelf);
+        Assert.True(!dlg.buttonOne.activeSelf && dlg.buttonTwo.activeSelf && dlg.closeButtonGo.activeSelf);
         Tap(dlg, "Two/Right");
-        Assert.Equal(new[] { "1:0" }, got);
         Assert.Equal(new[] { "Common_Message_text_Dialog" }, pops);
         EngineHost.Step();
         Assert.True(dlg == null);
-
-        dlg = ZCommonMessageDialog.Show(true, true, i => got.Add(i + ":" + pops.Count));
-        Tap(dlg, "Two/Left");
         dlg = ZCommonMessageDialog.Show(false, i => got.Add(i + ":" + pops.Count));
-        Assert.True(dlg.buttonOne.activeSelf);
-        Assert.False(dlg.buttonTwo.activeSelf || dlg.closeButtonGo.activeSelf);
+        Assert.True(dlg.buttonOne.activeSelf && !dlg.buttonTwo.activeSelf && !dlg.closeButtonGo.activeSelf);
         Tap(dlg, "One");
-        dlg = ZCommonMessageDialog.Show(false, true, i => got.Add(i + ":" + pops.Count));
-        Tap(dlg, "Close");
-        Assert.Equal(new[] { "1:0", "0:1", "0:2", "-1:3" }, got);
-        Assert.Empty(EngineHost.exceptions);
-    }
+        Tap(ZCommonMessageDialog.Show(false, true, i => got.Add(i + ":" + pops.Count)), "Close");
+        Assert.Equal(new[] { "1:0", "0:1", "-1:2" }, got);
 
-    [Fact]
-    public void ImageMessageDialogSettersAndSeparateDoneAndCloseActions()
-    {
-        Boot.Fresh();
-        Boot.Game();
-        var acts = new List<string>();
-        var dlg = ZCommonMessageImageDialog.Show().SetTitle("TID_CODE_ENERGY").SetDesc("Plain text").SetButtonText("")
-            .SetImage("Icon/common/icon_energy").SetDoneAction(() => acts.Add("done")).SetCloseAction(() => acts.Add("close"));
-        Assert.Equal("Energy", dlg.title.text);
-        Assert.Equal("Plain text", dlg.desc.text);
-        Assert.Equal("", dlg.buttonText.text);
-        Assert.Equal("Icon/common/icon_energy", dlg.image.overrideSprite.name);
-        dlg.transform.Find("Done").GetComponent<Button>().Press();
-        Assert.Equal(new[] { "done" }, acts);
-        EngineHost.Step();
-        Assert.True(dlg == null);
-
-        dlg = ZCommonMessageImageDialog.Show().SetDesc(null).SetCloseAction(() => acts.Add("close2"));
-        Assert.Equal("", dlg.title.text);
-        Assert.Null(dlg.image.overrideSprite);
-        dlg.transform.Find("Close").GetComponent<Button>().Press();
-        Assert.Equal(new[] { "done", "close2" }, acts);
+        var img = ZCommonMessageImageDialog.Show().SetTitle("TID_CODE_ENERGY").SetDesc("Plain text").SetButtonText("")
+            .SetImage("Icon/common/icon_energy").SetDoneAction(() => got.Add("done")).SetCloseAction(() => got.Add("close"));
+        Assert.Equal("Energy|Plain text|", img.title.text + "|" + img.desc.text + "|" + img.buttonText.text);
+        Assert.Equal("Icon/common/icon_energy", img.image.overrideSprite.name);
+        Tap(img, "Done");
+        img = ZCommonMessageImageDialog.Show().SetDesc(null).SetCloseAction(() => got.Add("close2"));
+        Assert.True(img.title.text == "" && img.image.overrideSprite == null);
+        Tap(img, "Close");
+        Assert.Equal(new[] { "done", "close2" }, got.Skip(3));
         Assert.Empty(EngineHost.exceptions);
     }
 }

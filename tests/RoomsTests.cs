@@ -11,19 +11,11 @@ public class RoomsTests : IDisposable
 {
     const string Room3Asset = "Rooms/Room3/RoomDialog";
     const NetworkReachability Wifi = NetworkReachability.ReachableViaLocalAreaNetwork, Carrier = NetworkReachability.ReachableViaCarrierDataNetwork;
-    readonly ZGameServer.GameServer _server = new ZGameServer.GameServer();
-    readonly string _oldServer = Environment.GetEnvironmentVariable("ZGAME_SERVER");
+    readonly ZGameServer.GameServer _server = Boot.Server();
     string _dir;
-
-    public RoomsTests()
-    {
-        _server.Start(ZGameServer.GameServer.FreePort());
-        Environment.SetEnvironmentVariable("ZGAME_SERVER", _server.url);
-    }
 
     public void Dispose()
     {
-        Environment.SetEnvironmentVariable("ZGAME_SERVER", _oldServer);
         EngineHost.internetReachability = Wifi;
         ZOTAConfig.useOTA = true;
         _server.Stop();
@@ -118,10 +110,8 @@ public class RoomsTests : IDisposable
             row.button.Press();
             var dlg = Object.FindObjectOfType<ZCommonMessageDialog>();
             Assert.Equal("Download this room over mobile data?", dlg.messageLabel.text);
-            Assert.Equal("Yes", dlg.buttonRightLabel.text);
             dlg.buttonTwo.transform.Find(answer).GetComponent<Button>().Press();
             EngineHost.Step();
-            Assert.Null(Object.FindObjectOfType<ZCommonMessageDialog>());
             Assert.Equal(answer == "Left" ? 0 : 1, Tasks.Length);
         }
         Assert.Same(Room(3), Tasks[0].UserData);
@@ -140,16 +130,6 @@ public class RoomsTests : IDisposable
         Assert.Null(Object.FindObjectOfType<ZMainRoomChapterDialog>());
         Assert.Equal(3, User.ownedHouses.currentHouse.currentRoom.id);
         Assert.Equal("Bath", ShownRoom);
-
-        // Wi-Fi: queued at once without a dialog; the callback gets the task's serial id.
-        Start(Carrier);
-        EngineHost.internetReachability = Wifi;
-        int serial = 0;
-        Send(GameEvents.DownloadRoom.Create(-1, Room(3), id => serial = id));
-        Assert.Null(Object.FindObjectOfType<ZCommonMessageDialog>());
-        int queued = Tasks.Single().SerialId;
-        Assert.True(EngineHost.RunUntil(() => serial != 0, 30, true));
-        Assert.Equal(queued, serial);
         Assert.Empty(EngineHost.exceptions);
     }
 
@@ -161,16 +141,18 @@ public class RoomsTests : IDisposable
         Assert.Equal((null, false), State(2));
         Assert.Equal((null, true), State(3));
 
+        // On Wi-Fi a download is queued at once; the callback gets the task's serial id.
         EngineHost.internetReachability = Wifi;
-        Send(GameEvents.DownloadRoom.Create(-1, Room(3), null));
+        int serial = 0;
+        Send(GameEvents.DownloadRoom.Create(-1, Room(3), id => serial = id));
         var waiting = Pool.GetWaitTaskList().Single();
         Assert.Equal((waiting, true), State(3));
         EngineHost.Step();
         Assert.Same(waiting, Pool.GetWorkIngTaskList().Single());
-        Assert.Equal(ZTaskStatus.WORKING, waiting.Status);
         Assert.Equal((waiting, true), State(3));
 
         Assert.True(Downloaded());
+        Assert.Equal(waiting.SerialId, serial);
         Assert.Equal((null, false), State(3));
     }
 

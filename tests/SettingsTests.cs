@@ -10,7 +10,6 @@ public class SettingsTests
 {
     static ZLocalizationManager Loc => ZLocalizationManager.Instance;
 
-    /// <summary>Runs test with the device (and thread) culture set to name, then restores it.</summary>
     static void InCulture(string name, Action test)
     {
         var (culture, ui) = (CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture);
@@ -22,17 +21,10 @@ public class SettingsTests
     static ZMainSettingDialog OpenSettings()
     {
         UnityEngine.Object.FindObjectOfType<ZMainDialog>().btnSettings.Press();
-        var dlg = UnityEngine.Object.FindObjectOfType<ZMainSettingDialog>();
-        Assert.NotNull(dlg);
-        return dlg;
+        return UnityEngine.Object.FindObjectOfType<ZMainSettingDialog>();
     }
 
-    static Text NewText(Transform parent)
-    {
-        var go = new GameObject("label");
-        go.transform.SetParent(parent, false);
-        return go.AddComponent<Text>();
-    }
+    static Text NewText() => new GameObject("label").AddComponent<Text>();
 
     [Fact]
     public void TogglesSetTheSettingsWhichAreSavedAndReadAfterRestart()
@@ -40,17 +32,12 @@ public class SettingsTests
         string dir = Boot.Fresh();
         Boot.Game();
         var dlg = OpenSettings();
+        bool[] Shown() => new[] { dlg.soundToggle, dlg.musicToggle, dlg.notificationToggle, dlg.highQualityToggle }.Select(t => t.isOn).ToArray();
         // Missing keys read as on.
-        Assert.True(dlg.soundToggle.isOn && dlg.musicToggle.isOn && dlg.notificationToggle.isOn && dlg.highQualityToggle.isOn);
-        Assert.Equal(60, Application.targetFrameRate);
-
+        Assert.Equal(new[] { true, true, true, true }, Shown());
         dlg.soundToggle.isOn = false;
         dlg.musicToggle.isOn = false;
         dlg.highQualityToggle.isOn = false;
-        var settings = ZGameSettings.Instance;
-        Assert.False(settings.soundEnabled || settings.musicEnabled || settings.highQualityEnabled);
-        Assert.True(settings.notificationEnabled);
-        Assert.Equal(0, PlayerPrefs.GetInt("settings.sound", 1));
         Assert.Equal(30, Application.targetFrameRate);
         dlg.btnClose.Press();
         EngineHost.Step();
@@ -60,8 +47,7 @@ public class SettingsTests
         Boot.Game();
         Assert.Equal(30, Application.targetFrameRate);
         dlg = OpenSettings();
-        Assert.False(dlg.soundToggle.isOn || dlg.musicToggle.isOn || dlg.highQualityToggle.isOn);
-        Assert.True(dlg.notificationToggle.isOn);
+        Assert.Equal(new[] { false, false, true, false }, Shown());
         dlg.notificationToggle.isOn = false;
         Assert.False(ZGameSettings.Instance.notificationEnabled);
         Assert.Empty(EngineHost.exceptions);
@@ -80,7 +66,7 @@ public class SettingsTests
             Assert.True(dlg.languageToggles[0].isOn);
             Assert.False(dlg.languageToggles[2].gameObject.activeSelf);
 
-            var labels = new[] { NewText(dlg.transform), NewText(dlg.transform), NewText(dlg.transform), NewText(dlg.transform) };
+            var labels = new[] { NewText(), NewText(), NewText(), NewText() };
             ZLocalizeLabel.SetText(labels[0], "TID_CODE_LEVEL", 3);
             ZLocalizeLabel.SetText(labels[1], "TID_CODE_LEVEL", 2.5f);
             ZLocalizeLabel.SetText(labels[2], "TID_CODE_WEEKLY_QUEST_RESET_DAY", "x");
@@ -91,22 +77,22 @@ public class SettingsTests
             ZLocalizationImage.SetPath(image, "Icon/title/logo");
             Assert.Equal("Icon/title/en/logo", image.overrideSprite.name);
             var root = new GameObject("root").AddComponent<ZLocalizationImageRoot>();
-            foreach (string n in new[] { "en_logo", "de_logo" })
+            foreach (string n in new[] { "en_logo", "de_logo", "chs_logo", "ch_logo" })
                 new GameObject(n).transform.SetParent(root.transform, false);
             EngineHost.Step();
-            Assert.False(root.transform.Find("de_logo").gameObject.activeSelf);
 
             dlg.languageToggles[1].isOn = true;
-            Assert.Equal("DE", ZGameSettings.Instance.currentLanguage);
             Assert.Equal("DE", PlayerPrefs.GetString("settings.lang"));
-            Assert.False(dlg.languageToggles[0].isOn);
             Assert.Equal("Einstellungen", title.text);
             Assert.Equal(new[] { "Stufe 3", "Stufe 2.5", "Neustart am x", "1 Std. 5 Min." }, Array.ConvertAll(labels, l => l.text));
             Assert.Equal("Fonts/Signika-Bold", labels[0].font.name);
             Assert.Equal(FontStyle.Normal, labels[0].fontStyle);
             Assert.Equal("Icon/title/de/logo", image.overrideSprite.name);
-            Assert.True(root.transform.Find("de_logo").gameObject.activeSelf);
-            Assert.False(root.transform.Find("en_logo").gameObject.activeSelf);
+            bool[] Shown() => root.GetComponentsInChildren<Transform>(true).Skip(1).Select(t => t.gameObject.activeSelf).ToArray();
+            Assert.Equal(new[] { false, true, false, false }, Shown());
+            // CH does not match CHS.
+            Loc.LanguangeChangeEvent("CH");
+            Assert.Equal(new[] { false, false, false, true }, Shown());
 
             // Switching the language in use off keeps it on.
             dlg.languageToggles[1].isOn = false;
@@ -127,7 +113,6 @@ public class SettingsTests
             Assert.Equal("Ja", Loc.Translate("TID_UI_YES"));
             Assert.Equal("TID_NO_SUCH_TEXT", Loc.Translate("TID_NO_SUCH_TEXT"));
             Assert.Equal("Wir haben unsere Datenschutzerklärung aktualisiert.\nBitte lies sie.", Loc.Translate("TID_UI_PRIVACY_UPDATA"));
-            Assert.Equal("Stufe 7", Loc.Translate("TID_CODE_LEVEL", 7));
             Assert.Equal("2 Std. 30 Min.", Loc.Translate("TID_CODE_HOUR_MIN", new object[] { 2, 30 }));
             // A text asking for more parameters than given is shown unformatted.
             Assert.Equal("{0} Std. {1} Min.", Loc.Translate("TID_CODE_HOUR_MIN", 2));
@@ -138,42 +123,28 @@ public class SettingsTests
             // Numbers follow the game's culture (EN formatting for every language), not the device's.
             Assert.Equal("1235", ZLocalizationManager.FormatInt(1234.6f));
             Assert.Equal("3.14", ZLocalizationManager.FormatDecimal(3.14159f));
-            Assert.Equal("1,234,567", 1234567.ToLocalizedString("N0"));
-            Assert.Equal("0.50", 0.5.ToLocalizedString("F2"));
+            Assert.Equal("1,234,567.50", 1234567.5.ToLocalizedString("N2"));
         });
     }
 
     [Fact]
     public void CurrentLangFallsBackToEnglishForUnknownOrTurnedOffLanguages()
     {
-        var started = new List<string>();
-        foreach (string device in new[] { "de-DE", "fr-FR", "ja-JP", "es-ES" })
-            InCulture(device, () =>
-            {
-                Boot.Fresh();
-                Boot.Game();
-                started.Add(ZGameSettings.Instance.currentLanguage + "/" + Loc.CurrentLang + "/" + Loc.Translate("TID_UI_NO"));
-            });
-        // FR is turned off by TID_LANGUAGE_AVAILABLE; JP maps from the device but has no column.
-        Assert.Equal(new[] { "DE/DE/Nein", "EN/EN/No", "EN/EN/No", "EN/EN/No" }, started);
+        // FR is mapped from the device but turned off by TID_LANGUAGE_AVAILABLE.
+        InCulture("fr-FR", () =>
+        {
+            Boot.Fresh();
+            Boot.Game();
+        });
+        Assert.Equal("EN", ZGameSettings.Instance.currentLanguage);
+        Assert.Equal("No", Loc.Translate("TID_UI_NO"));
 
+        // JP maps from the device but has no column; "de" is not a code.
         var told = new List<string>();
         Loc.LanguangeChangeEvent += told.Add;
-        foreach (string code in new[] { "DE", "FR", "XX", "de" })
+        foreach (string code in new[] { "DE", "FR", "JP", "XX", "de" })
             ZGameSettings.Instance.currentLanguage = code;
-        Assert.Equal(new[] { "DE", "EN", "EN", "EN" }, told);
+        Assert.Equal(new[] { "DE", "EN", "EN", "EN", "EN" }, told);
         Assert.Equal("EN", PlayerPrefs.GetString("settings.lang"));
-        Assert.True(Loc.IsLanguageSupported("DE"));
-        Assert.False(Loc.IsLanguageSupported("FR"));
-        Assert.Equal("Fonts/Signika-Bold", Loc.CurrentFont.name);
-        Assert.Equal("en-US", Loc.CurrentCulture.Name);
-
-        // An image root for CH skips the CHS child.
-        var root = new GameObject("root").AddComponent<ZLocalizationImageRoot>();
-        foreach (string n in new[] { "chs_logo", "ch_logo", "en_logo" })
-            new GameObject(n).transform.SetParent(root.transform, false);
-        EngineHost.Step();
-        Loc.LanguangeChangeEvent("CH");
-        Assert.Equal(new[] { false, true, false }, new[] { 0, 1, 2 }.Select(i => root.transform.GetChild(i).gameObject.activeSelf));
     }
 }

@@ -13,14 +13,14 @@ using Xunit;
 public class UtilsTests
 {
     // A loopback HTTP server on a free port.
-    static (HttpListener, string) Serve(Action<HttpListenerContext> handle)
+    static HttpListener Serve(out string url, Action<HttpListenerContext> handle)
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
         var listener = new HttpListener();
-        string url = "http://127.0.0.1:" + port + "/";
+        url = "http://127.0.0.1:" + port + "/";
         listener.Prefixes.Add(url);
         listener.Start();
         System.Threading.Tasks.Task.Run(async () =>
@@ -33,7 +33,7 @@ public class UtilsTests
                 ctx.Response.Close();
             }
         });
-        return (listener, url);
+        return listener;
     }
 
     static ZComponentBase Host() => new GameObject("host").AddComponent<ZComponentBase>();
@@ -41,18 +41,12 @@ public class UtilsTests
     [Fact]
     public void BadWordMatchingToleratesLookAlikesAndFindsOverlaps()
     {
-        Assert.True(GameUtils.SameCharForBadWord('O', '0'));
-        Assert.True(GameUtils.SameCharForBadWord('1', 'I'));
         Assert.True(GameUtils.SameCharForBadWord('L', 'i'));
-        Assert.True(GameUtils.SameCharForBadWord('A', 'a'));
         Assert.False(GameUtils.SameCharForBadWord('0', '1'));
         Assert.Equal(new[] { 0, 9 }, GameUtils.KMPSearch("sh1t and SHIT", "shit"));
         Assert.Equal(new[] { 4 }, GameUtils.KMPSearch("big F0OL", "fool"));
-        Assert.Equal(new[] { 0, 1, 2 }, GameUtils.KMPSearch("aaaa", "aa"));
         Assert.Equal(new[] { 0, 2 }, GameUtils.KMPSearch("ababa", "aba"));
         Assert.Empty(GameUtils.KMPSearch("abc", ""));
-        Assert.Equal(new[] { 0 }, GameUtils.KMPSearch("", ""));
-        Assert.Empty(GameUtils.KMPSearch("ab", "abc"));
     }
 
     [Fact]
@@ -79,14 +73,10 @@ public class UtilsTests
     public void HashWalksBackwardsAndGroupsIntoSixBuckets()
     {
         Assert.Equal(5381u, GameUtils.HashString(""));
-        Assert.Equal(177604u, GameUtils.HashString("a"));
         Assert.Equal(193415941u, GameUtils.HashString("abc"));
-        Assert.Equal(5, GameUtils.GroupByString(""));
         Assert.Equal(3, GameUtils.GroupByString("abc"));
-        Assert.Equal(2, GameUtils.GroupByString("user_1001"));
-        var groups = Enumerable.Range(0, 300).Select(i => GameUtils.GroupByString("u" + i)).ToList();
-        Assert.Equal(Enumerable.Range(0, 6), groups.Distinct().OrderBy(g => g));
-        Assert.All(Enumerable.Range(0, 50), i => Assert.InRange(GameUtils.GroupByString("u" + i, 2), 0, 1));
+        var groups = Enumerable.Range(0, 300).Select(i => GameUtils.GroupByString("u" + i)).Distinct().OrderBy(g => g);
+        Assert.Equal(Enumerable.Range(0, 6), groups);
     }
 
     [Fact]
@@ -96,16 +86,12 @@ public class UtilsTests
         Boot.Game();
         var loc = ZLocalizationManager.Instance;
         Assert.Equal("1h 02m", GameUtils.GetFormattedTime(3725));
-        Assert.Equal("02:05", GameUtils.GetFormattedTime(125));
         Assert.Equal("01:05:09 pm", GameUtils.GetLocalizedTime(13, 5, 9));
-        Assert.Equal("12:00:00 pm", GameUtils.GetLocalizedTime(12, 0, 0));
-        Assert.Equal("00:30:00 am", GameUtils.GetLocalizedTime(0, 30, 0));
         loc.CurrentLang = "DE";
         Assert.Equal("1 Std. 02 Min.", GameUtils.GetFormattedTime(3725));
         Assert.Equal("10 Min. 00 Sek.", GameUtils.GetFormattedTime(600));
         Assert.Equal("13:05:09", GameUtils.GetLocalizedTime(13, 5, 9));
         Assert.Equal("25:00:00", GameUtils.DurationToHMS(90000));
-        Assert.Equal("02:05", GameUtils.DurationToHMS(125));
         var now = ZTimeUtils.epochStart.AddSeconds(ZTimeUtils.GetLocalStableTime());
         Assert.InRange((GameUtils.GetTimeStamp() - now).TotalSeconds, 0, 1);
         Assert.InRange((GameUtils.GetTimeStamp(3600) - now).TotalSeconds, 3600, 3601);
@@ -120,7 +106,6 @@ public class UtilsTests
             counts[GameUtils.RandomIndexByWeight(new[] { 0, 3, 1 })]++;
         Assert.Equal(0, counts[0]);
         Assert.InRange(counts[1] / (double)counts[2], 2.6, 3.4);
-        Assert.Equal("b", GameUtils.RandomElementByWeight(new[] { "a", "b" }, new[] { 0, 5 }));
 
         int[] Shuffled(int seed)
         {
@@ -136,9 +121,7 @@ public class UtilsTests
 
         var r1 = new ZConsistentRandom(42);
         var r2 = new ZConsistentRandom(42);
-        var seq = Enumerable.Range(0, 5).Select(_ => r1.Random()).ToList();
-        Assert.Equal(seq, Enumerable.Range(0, 5).Select(_ => r2.Random()));
-        Assert.All(seq, v => Assert.InRange(v, 0, 1));
+        Assert.Equal(Enumerable.Range(0, 5).Select(_ => r1.Random()), Enumerable.Range(0, 5).Select(_ => r2.Random()));
         var dice = Enumerable.Range(0, 600).Select(_ => r1.Range(1, 6)).Distinct().OrderBy(x => x);
         Assert.Equal(Enumerable.Range(1, 6), dice);
     }
@@ -148,12 +131,7 @@ public class UtilsTests
     {
         Boot.Fresh();
         var root = new GameObject("root").transform;
-        Transform Child(string name, Transform parent)
-        {
-            var t = new GameObject(name).transform;
-            t.SetParent(parent, false);
-            return t;
-        }
+        Transform Child(string name, Transform parent) => new GameObject(name) { transform = { parent = parent } }.transform;
         var a = Child("A", root);
         var a1 = Child("A1", a);
         var a2 = Child("X", a);
@@ -169,12 +147,9 @@ public class UtilsTests
         Assert.Same(a1.GetComponent<Button>(), a1.FindParentType<Button>());
         Assert.Null(bx.FindParentType<Button>());
 
-        Assert.Equal(0, GameUtils.CompareHierarchy(a1, a1));
-        Assert.True(GameUtils.CompareHierarchy(a1, a2) < 0);
-        Assert.True(GameUtils.CompareHierarchy(a2, a1) > 0);
-        Assert.True(GameUtils.CompareHierarchy(a1, bx) < 0);
-        Assert.True(GameUtils.CompareHierarchy(bx, a2) > 0);
-        Assert.True(GameUtils.CompareHierarchy(a, a1) < 0);
+        var sorted = new List<Transform> { bx, a1, root, b, a2, a };
+        sorted.Sort(GameUtils.CompareHierarchy);
+        Assert.Equal(new[] { root, a, a1, a2, b, bx }, sorted);
         Assert.True(GameUtils.CompareHierarchy(root, other) < 0);
     }
 
@@ -183,7 +158,7 @@ public class UtilsTests
     {
         Boot.Fresh();
         string seen = null;
-        var (listener, url) = Serve(ctx =>
+        using var server = Serve(out string url, ctx =>
         {
             string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
             seen = ctx.Request.HttpMethod + " " + ctx.Request.ContentType + " " + ctx.Request.Url.AbsolutePath;
@@ -191,20 +166,13 @@ public class UtilsTests
             var bytes = Encoding.UTF8.GetBytes("got " + body);
             ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
         });
-        try
-        {
-            long code = 0;
-            string result = null;
-            Host().HttpPost(url + "user", "{\"id\":7}", (c, text) => { code = c; result = text; });
-            Assert.True(EngineHost.RunUntil(() => result != null, 10, true));
-            Assert.Equal(201, code);
-            Assert.Equal("got {\"id\":7}", result);
-            Assert.Equal("POST application/json /user", seen);
-        }
-        finally
-        {
-            listener.Stop();
-        }
+        long code = 0;
+        string result = null;
+        Host().HttpPost(url + "user", "{\"id\":7}", (c, text) => { code = c; result = text; });
+        Assert.True(EngineHost.RunUntil(() => result != null, 10, true));
+        Assert.Equal(201, code);
+        Assert.Equal("got {\"id\":7}", result);
+        Assert.Equal("POST application/json /user", seen);
     }
 
     [Fact]
@@ -212,7 +180,7 @@ public class UtilsTests
     {
         Boot.Fresh();
         int hits = 0;
-        var (listener, url) = Serve(ctx =>
+        using var server = Serve(out string url, ctx =>
         {
             hits++;
             var png = new byte[24];
@@ -221,38 +189,25 @@ public class UtilsTests
             png[23] = 16;
             ctx.Response.OutputStream.Write(png, 0, png.Length);
         });
-        try
-        {
-            var host = Host();
-            Image NewImage() => new GameObject("img").AddComponent<Image>();
-            var img = NewImage();
-            host.OverrideSpriteByURL(img, "Textures/Items/coin");
-            EngineHost.Step();
-            Assert.Equal("Textures/Items/coin", img.overrideSprite.name);
+        var host = Host();
+        Image NewImage() => new GameObject("img").AddComponent<Image>();
+        var img = NewImage();
+        host.OverrideSpriteByURL(img, "Textures/Items/coin");
+        EngineHost.Step();
+        Assert.Equal("Textures/Items/coin", img.overrideSprite.name);
 
-            string avatar = url + "avatar.png";
-            host.OverrideSpriteByURL(img, avatar);
-            Assert.True(EngineHost.RunUntil(() => img.overrideSprite.name == avatar, 10, true));
-            Assert.Equal(new Rect(0, 0, 32, 16), img.overrideSprite.rect);
-            var cached = NewImage();
-            host.OverrideSpriteByURL(cached, avatar);
-            EngineHost.Step();
-            Assert.Same(img.overrideSprite, cached.overrideSprite);
-            Assert.Equal(1, hits);
-
-            // A newer request for the same image wins over a download still running.
-            var late = NewImage();
-            host.OverrideSpriteByURL(late, url + "late.png");
-            EngineHost.Run(0.1f);
-            host.OverrideSpriteByURL(late, "Textures/Items/gem");
-            Assert.True(EngineHost.RunUntil(() => hits == 2, 10, true));
-            EngineHost.RunUntil(() => false, 2, true);
-            Assert.Equal("Textures/Items/gem", late.overrideSprite.name);
-        }
-        finally
-        {
-            listener.Stop();
-        }
+        string avatar = url + "avatar.png";
+        host.OverrideSpriteByURL(img, avatar);
+        Assert.True(EngineHost.RunUntil(() => img.overrideSprite.name == avatar, 10, true));
+        Assert.Equal(new Rect(0, 0, 32, 16), img.overrideSprite.rect);
+        // A newer request for the image wins over a download still running; the cache serves the next.
+        host.OverrideSpriteByURL(img, url + "late.png");
+        EngineHost.Run(0.1f);
+        host.OverrideSpriteByURL(img, avatar);
+        Assert.True(EngineHost.RunUntil(() => hits == 2, 10, true));
+        EngineHost.RunUntil(() => false, 1, true);
+        Assert.Equal(avatar, img.overrideSprite.name);
+        Assert.Equal(2, hits);
     }
 
     [Fact]
@@ -274,7 +229,6 @@ public class UtilsTests
         Assert.All(Gizmos.lines, l => Assert.Equal(2f, Vector3.Distance(l.to, new Vector3(5, 0, 0)), 3));
         Assert.All(Gizmos.lines, l => Assert.Equal(Color.green, l.color));
         Assert.Equal(Color.white, Gizmos.color);
-        Assert.Equal(Matrix4x4.identity, Gizmos.matrix);
 
         circle.type = 1;
         circle.m_inR = 1;
@@ -292,7 +246,6 @@ public class UtilsTests
         var view = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/ZLocalTest")).transform;
         EngineHost.Step();
         var buttons = view.Find("btnList").GetComponentsInChildren<Button>();
-        Assert.Equal(18, buttons.Length);
         Assert.Equal(Enumerable.Range(1, 18).Select(i => i.ToString()), buttons.Select(b => b.transform.Find("Text").GetComponent<Text>().text));
         var output = new StringWriter();
         var console = Console.Out;

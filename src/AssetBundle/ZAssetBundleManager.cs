@@ -61,7 +61,7 @@ public class ZAssetBundleManager : Singleton<ZAssetBundleManager>
             var desc = _descs[i];
             if (!desc.isRemote)
             {
-                _loaders[desc.bundle] = new ZAssetBundleLoader(desc.bundle, null);
+                _loaders[desc.bundle] = new ZAssetBundleLoader(null);
             }
             else if (IsVersionCached(desc))
             {
@@ -75,18 +75,15 @@ public class ZAssetBundleManager : Singleton<ZAssetBundleManager>
             onDone();
     }
 
-    bool OpenCached(ZAssetBundleDesc desc)
+    void OpenCached(ZAssetBundleDesc desc)
     {
         try
         {
-            var assets = ZAssetBundleLoader.ParseAssets(File.ReadAllText(CachePath(desc)));
-            _loaders[desc.bundle] = new ZAssetBundleLoader(desc.bundle, assets);
-            return true;
+            _loaders[desc.bundle] = new ZAssetBundleLoader(ZAssetBundleLoader.ParseAssets(File.ReadAllText(CachePath(desc))));
         }
         catch (Exception e)
         {
             Debug.LogError("ZAssetBundleManager: bad cached bundle " + desc.bundle + ": " + e.Message);
-            return false;
         }
     }
 
@@ -134,12 +131,7 @@ public class ZAssetBundleManager : Singleton<ZAssetBundleManager>
             loader.UnloadAssets();
     }
 
-    public void AddDownLoadBundle(string bundleName, object userData)
-    {
-        AddDownLoadBundle(bundleName, userData, null);
-    }
-
-    public void AddDownLoadBundle(string bundleName, object userData, Action<ZAssetBundleTask, string> onFinish)
+    public void AddDownLoadBundle(string bundleName, object userData, Action<ZAssetBundleTask, string> onFinish = null)
     {
         var task = new ZAssetBundleTask(bundleName, userData, onFinish);
         Debug.Log("ZAssetBundleManager: queue task " + task.SerialId + " bundle " + bundleName);
@@ -165,7 +157,7 @@ public class ZAssetBundleManager : Singleton<ZAssetBundleManager>
         }
         else
         {
-            string url = ZGameConfig.AssetServer.TrimEnd('/') + "/" + desc.bundle + ".json";
+            string url = ZGameConfig.AssetServer + desc.bundle + ".json";
             Debug.Log("ZAssetBundleManager: task " + task.SerialId + " download " + url);
             var request = new UnityWebRequest(url, "GET");
             request.downloadHandler = new DownloadHandlerBuffer();
@@ -182,7 +174,7 @@ public class ZAssetBundleManager : Singleton<ZAssetBundleManager>
                     var assets = ZAssetBundleLoader.ParseAssets(json);
                     Directory.CreateDirectory(CacheDir);
                     File.WriteAllText(CachePath(desc), json);
-                    _loaders[desc.bundle] = new ZAssetBundleLoader(desc.bundle, assets);
+                    _loaders[desc.bundle] = new ZAssetBundleLoader(assets);
                 }
                 catch (Exception e)
                 {
@@ -191,7 +183,6 @@ public class ZAssetBundleManager : Singleton<ZAssetBundleManager>
             }
         }
         task.Status = error == null ? ZTaskStatus.DONE : ZTaskStatus.FAILED;
-        task.ErrorMsg = error;
         _pool.Finish(task);
         Debug.Log("ZAssetBundleManager: task " + task.SerialId + " " + task.Status + (error != null ? " " + error : ""));
         if (task.onFinish != null)

@@ -39,13 +39,11 @@ public static class ZOTAConfig
 /// </summary>
 public class ZAssetBundleLoader : IAssetLoader
 {
-    public readonly string name;
     readonly Dictionary<string, string> _texts;
     readonly Dictionary<string, GameObject> _loaded = new Dictionary<string, GameObject>();
 
-    public ZAssetBundleLoader(string name, Dictionary<string, string> texts)
+    public ZAssetBundleLoader(Dictionary<string, string> texts)
     {
-        this.name = name;
         _texts = texts;
     }
 
@@ -98,7 +96,6 @@ public class ZAssetBundleTask
     public readonly string BundleName;
     public readonly object UserData;
     public ZTaskStatus Status = ZTaskStatus.WAIT;
-    public string ErrorMsg;
     public Action<ZAssetBundleTask, string> onFinish;
 
     public ZAssetBundleTask(string bundleName, object userData, Action<ZAssetBundleTask, string> onFinish)

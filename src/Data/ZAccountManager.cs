@@ -1,5 +1,4 @@
 // Game code missing from the first commit: the user's record on the game server and its merge with the local data.
-using System;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -8,8 +7,8 @@ using UnityEngine;
 /// (ZUserData.ToJson) or absent/null}. Save call: POST MainServer + "save" {"uid", "VerMap", "Data"}
 /// answers {"User": ZJson.User} with the record's new VerMap.
 /// The VerMap of the server record that the local data descends from is kept in PlayerPrefs:
-/// the same as the server's (or no server data) keeps the local data, another one lets the
-/// player choose.
+/// the same as the server's (or no server data, or the copy this device uploaded last) keeps the
+/// local data, another one lets the player choose.
 /// </summary>
 public class ZAccountManager : Singleton<ZAccountManager>
 {
@@ -19,30 +18,31 @@ public class ZAccountManager : Singleton<ZAccountManager>
 
     private ZUserVersionMap.RecordMergeResult m_lastTimeMergeResult = ZUserVersionMap.RecordMergeResult.None;
     private ZJson.User m_serverUser;
-    private JSONObject m_serverDataJson;
     private ZUserData m_serverData;
+    private string m_uploadedData;
 
     public ZUserVersionMap.RecordMergeResult lastTimeMergeResult { get { return m_lastTimeMergeResult; } }
 
     private ZUserVersionMap localVersions
     {
-        get { return ZUserVersionMap.Parse(PlayerPrefs.HasKey(KEY_VERSION_MAP) ? PlayerPrefs.GetString(KEY_VERSION_MAP) : null); }
+        get { return ZUserVersionMap.Parse(PlayerPrefs.GetString(KEY_VERSION_MAP)); }
         set { PlayerPrefs.SetString(KEY_VERSION_MAP, value.ToString()); }
     }
 
     /// <summary>
     /// Sends the local data to the server and keeps the record's new versions.
     /// </summary>
-    public void UploadUserData()
+    private void UploadUserData()
     {
         var userData = Singleton<ZGameRuntime>.Instance.userData;
+        m_uploadedData = userData.ToJson().ToString();
         var request = new JSONObject(JSONObject.Type.OBJECT);
         request.SetField("uid", userData.GetUserId());
         request.SetField("VerMap", JSONObject.Create(localVersions.ToString()));
-        request.SetField(KEY_DATA, userData.ToJson());
+        request.SetField(KEY_DATA, JSONObject.Create(m_uploadedData));
         this.HttpPost(ZGameConfig.MainServer + "save", request.ToString(), (code, text) =>
         {
-            var user = code == 200 ? ReadUser(ParseJson(text)) : null;
+            var user = code == 200 ? ReadUser(new JSONObject(text)) : null;
             if (user == null)
             {
                 Debug.LogWarningFormat("user data upload failed: {0} {1}", code, text);
@@ -58,7 +58,6 @@ public class ZAccountManager : Singleton<ZAccountManager>
     public bool ParseServerFile(JSONObject jsonFile, bool switchAccountWhenAlreadyBind)
     {
         m_serverUser = ReadUser(jsonFile);
-        m_serverDataJson = null;
         m_serverData = null;
         if (m_serverUser == null)
         {
@@ -72,7 +71,6 @@ public class ZAccountManager : Singleton<ZAccountManager>
         var data = jsonFile.GetField(KEY_DATA);
         if (data != null && data.IsObject && data.Count > 0)
         {
-            m_serverDataJson = data;
             m_serverData = new ZUserData();
             m_serverData.FromJson(data);
         }
@@ -80,13 +78,15 @@ public class ZAccountManager : Singleton<ZAccountManager>
     }
 
     /// <summary>
-    /// No server data or the versions the local data descends from: keep the local data. Otherwise
+    /// No server data, the versions the local data descends from, or the copy uploaded last (whose
+    /// reply, with the record's new versions, may not have come yet): keep the local data. Otherwise
     /// the player chooses (Main_Data_Change_Dialog), or the server data is taken when switching to
     /// an already bound account.
     /// </summary>
     public void DiffLocalRemoteData(bool switchAccountWhenAlreadyBind)
     {
-        if (m_serverData == null || new ZUserVersionMap(m_serverUser.VerMap).SameAs(localVersions))
+        if (m_serverData == null || new ZUserVersionMap(m_serverUser.VerMap).SameAs(localVersions)
+            || m_serverData.ToJson().ToString() == m_uploadedData)
         {
             ProcessUserChoice(ZUserVersionMap.RecordMergeResult.UseLocal);
         }
@@ -113,7 +113,7 @@ public class ZAccountManager : Singleton<ZAccountManager>
         if (result == ZUserVersionMap.RecordMergeResult.UseServer)
         {
             var userData = Singleton<ZGameRuntime>.Instance.userData;
-            userData.FromJson(m_serverDataJson);
+            userData.FromJson(m_serverData.ToJson());
             userData.SetUserId(m_serverUser.Uid);
             userData.NotifyDataChange();
             ec.Send(GameEvents.UserDataLoaded.Create());
@@ -123,24 +123,6 @@ public class ZAccountManager : Singleton<ZAccountManager>
             UploadUserData();
         }
         ec.Send(GameEvents.UserProfileChosen.Create());
-    }
-
-    private static JSONObject ParseJson(string text)
-    {
-        if (string.IsNullOrEmpty(text))
-        {
-            return null;
-        }
-        try
-        {
-            var json = JSONObject.Create(text);
-            return json != null && json.IsObject ? json : null;
-        }
-        catch (Exception e)
-        {
-            Debug.LogWarningFormat("bad server answer: {0}", e.Message);
-            return null;
-        }
     }
 
     private static ZJson.User ReadUser(JSONObject json)

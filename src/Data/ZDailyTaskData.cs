@@ -93,14 +93,17 @@ public class ZDailyTaskData : IJsonUserData
         return chest != null && m_weeklyActivity >= chest.RequestActivityNum;
     }
 
-    public void OpenDailyChest(int id)
+    /// <summary>Opens a daily or weekly chest that is openable and not opened yet; false otherwise.</summary>
+    public bool OpenChest(ZTableQuestActivityReward.Entry cfg)
     {
-        AddId(m_dailyChests, id);
-    }
-
-    public void OpenWeeklyChest(int id)
-    {
-        AddId(m_weeklyChests, id);
+        bool weekly = cfg.Type == 1;
+        var opened = weekly ? m_weeklyChests : m_dailyChests;
+        if (opened.Contains(cfg.Id) || !(weekly ? IsWeeklyChestOpenable(cfg.Id) : IsDailyChestOpenable(cfg.Id)))
+        {
+            return false;
+        }
+        AddId(opened, cfg.Id);
+        return true;
     }
 
     public DateTime NextLocalDailyRefreshDate()

@@ -34,8 +34,6 @@ public class ZEnergyData : IJsonUserData
 
     public int maxEnergy { get { return m_maxEnergy; } }
 
-    public long unlimitedEndTime { get { return m_unlimitedEndTime; } }
-
     public bool hasFullEnergy { get { return m_energy >= m_maxEnergy; } }
 
     public bool hasUnlimitedEnergy { get { return m_unlimitedEndTime > ZTimeUtils.GetLocalStableTime(); } }

@@ -146,7 +146,7 @@ public class ZFurnitureGroupData : IJsonUserData
     /// </summary>
     public void decorateWith(int selectShowId)
     {
-        int oldBeauty = selectShowIdInvalid ? 0 : beautyValue;
+        int oldBeauty = beautyValue;
         m_selectShowId = selectShowId;
         if (!m_ownedShowIds.Contains(selectShowId))
         {

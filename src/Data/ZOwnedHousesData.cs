@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Owned houses in unlock order and the current one. Changes go to the owning ZUserData; a
-/// friend's houses (no owner) announce nothing.
+/// Owned houses in unlock order and the current one. Changes go to the owning ZUserData.
 /// </summary>
 public class ZOwnedHousesData : IJsonUserData
 {
@@ -151,17 +150,9 @@ public class ZOwnedHousesData : IJsonUserData
         json.GetField(ref m_houseIndex, KEY_HOUSE_INDEX);
     }
 
-    private bool isLive
-    {
-        get { return m_userData != null && !m_userData.isBuilding; }
-    }
-
     public void notifyDataChange()
     {
-        if (m_userData != null)
-        {
-            m_userData.NotifyDataChange();
-        }
+        m_userData.NotifyDataChange();
     }
 
     public void notifyUnlockAFurnitureGroup(ZFurnitureGroupData furnitureGroupData)
@@ -171,15 +162,12 @@ public class ZOwnedHousesData : IJsonUserData
 
     public void notifyCurRoomBeautyChanged()
     {
-        if (m_userData != null)
-        {
-            m_userData.NotifyBeautyChanged();
-        }
+        m_userData.NotifyBeautyChanged();
     }
 
     public void notifyNewRoomUnlocked(ZRoomData roomData)
     {
-        if (!isLive)
+        if (m_userData.isBuilding)
         {
             return;
         }
@@ -188,7 +176,7 @@ public class ZOwnedHousesData : IJsonUserData
 
     public void notifyObtainFurnitureGroup(int furnitureGroupId, bool isSpecial)
     {
-        if (!isLive)
+        if (m_userData.isBuilding)
         {
             return;
         }
@@ -197,7 +185,7 @@ public class ZOwnedHousesData : IJsonUserData
 
     public void notifyObtainFurniture(int furnitureId, bool isSpecial)
     {
-        if (!isLive)
+        if (m_userData.isBuilding)
         {
             return;
         }

@@ -67,7 +67,6 @@ public class ZUserData
     private long m_coins;
     private long m_gems;
     private int m_lastRefreshNormalTime;
-    private bool m_building;
 
     public string FacebookId = string.Empty;
 
@@ -80,7 +79,7 @@ public class ZUserData
     /// <summary>
     /// True while InitNewUser or FromJson builds the data: no change is announced then.
     /// </summary>
-    public bool isBuilding { get { return m_building; } }
+    public bool isBuilding { get; private set; }
 
     public ZUserData()
     {
@@ -103,7 +102,7 @@ public class ZUserData
     public void InitNewUser()
     {
         var config = ZTableManager.Instance.GetGameConfigByID(GAME_CONFIG_ID);
-        m_building = true;
+        isBuilding = true;
         CreateParts();
         m_level = FIRST_LEVEL;
         m_coins = config.InitCoins;
@@ -111,7 +110,7 @@ public class ZUserData
         m_clientId = UUID;
         energyData.Init(config.MaxEnergy);
         ownedHouses.Init(ZTableManager.Instance.GetHouse().entries[0].Id);
-        m_building = false;
+        isBuilding = false;
     }
 
     public int lastRefreshNormalTime
@@ -230,7 +229,7 @@ public class ZUserData
 
     public void NotifyDataChange()
     {
-        if (!m_building && DataChanged != null)
+        if (!isBuilding && DataChanged != null)
         {
             DataChanged();
         }
@@ -238,7 +237,7 @@ public class ZUserData
 
     public void NotifyBeautyChanged()
     {
-        if (!m_building && BeautyChanged != null)
+        if (!isBuilding && BeautyChanged != null)
         {
             BeautyChanged();
         }
@@ -268,7 +267,7 @@ public class ZUserData
     /// </summary>
     public void FromJson(JSONObject json)
     {
-        m_building = true;
+        isBuilding = true;
         CreateParts();
         m_userId = m_clientId = m_userName = FacebookId = string.Empty;
         m_level = FIRST_LEVEL;
@@ -287,6 +286,6 @@ public class ZUserData
         dailyTaskData.FromJson(json.GetField(KEY_DAILY_TASK));
         m3UserData.FromJson(json.GetField(KEY_M3));
         userMailData.FromJson(json.GetField(KEY_MAIL));
-        m_building = false;
+        isBuilding = false;
     }
 }

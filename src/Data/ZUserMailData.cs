@@ -17,11 +17,6 @@ public class ZUserMailData : IJsonUserData
         m_userData = userData;
     }
 
-    /// <summary>
-    /// The day (yyyyMMdd) of the last day refresh seen.
-    /// </summary>
-    public int date { get { return m_date; } }
-
     public bool IsReadId(string id)
     {
         return m_readIds.Contains(id);
@@ -49,7 +44,7 @@ public class ZUserMailData : IJsonUserData
     }
 
     /// <summary>
-    /// Called at the day refresh: records the new day.
+    /// Called at the day refresh: records the new day (yyyyMMdd).
     /// </summary>
     public void UpdateDate()
     {
@@ -62,7 +57,7 @@ public class ZUserMailData : IJsonUserData
         bool added = false;
         if (ids == null)
         {
-            return added;
+            return false;
         }
         foreach (var id in ids)
         {

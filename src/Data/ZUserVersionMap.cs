@@ -18,8 +18,6 @@ public class ZUserVersionMap
         m_versions = versions != null ? new Dictionary<string, long>(versions) : new Dictionary<string, long>();
     }
 
-    public Dictionary<string, long> versions { get { return m_versions; } }
-
     public bool SameAs(ZUserVersionMap other)
     {
         if (other == null || other.m_versions.Count != m_versions.Count)

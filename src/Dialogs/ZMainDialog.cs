@@ -7,8 +7,10 @@ public class ZMainDialog : ZGameMainDialog
 	/// <summary>Parent of the decoration panels.</summary>
 	public GameObject uiDecorationParent;
 	public Transform roomParent;
-	/// <summary>The buttons and counters, hidden in photo mode and while a style panel is open.</summary>
+	/// <summary>The counters and buttons, hidden in photo mode.</summary>
 	public GameObject uiRoot;
+	/// <summary>The buttons, hidden while a style panel is open (the counters stay: icons fly to them).</summary>
+	public GameObject menuRoot;
 
 	public Button btnSettings;
 	public Button btnEnergy;
@@ -37,24 +39,15 @@ public class ZMainDialog : ZGameMainDialog
 		Bind(btnBeauty, () => (Singleton<ZUIManager>.Instance.PushDialog("Main_Beauty_Detail_Dialog") as ZMainBeautyDetailDialog).Init());
 		Bind(btnBeginnerPack, () => (Singleton<ZUIManager>.Instance.PushDialog("Main_Beginner_Pack_Detail_Dialog") as ZMainBeginnerPackDetailDialog).Init());
 		Bind(btnPhoto, EnterPhotoMode);
-		if (btnClosePhoto != null)
-		{
-			btnClosePhoto.onClick.AddListener(ExitPhotoMode);
-			btnClosePhoto.gameObject.SetActive(false);
-		}
+		btnClosePhoto.onClick.AddListener(ExitPhotoMode);
+		btnClosePhoto.gameObject.SetActive(false);
 	}
 
 	void Start()
 	{
 		var ec = GetEventComp();
 		ec.Listen<GameEvents.ZGH_ProtectMainDialogFromInterrupting>(evt => _protected = evt.protect);
-		ec.Listen<GameEvents.AdjustMainDialogUiAccordingToDecorationSelectPanelVisibility>(evt =>
-		{
-			if (uiRoot != null)
-			{
-				uiRoot.SetActive(!evt.visible);
-			}
-		});
+		ec.Listen<GameEvents.AdjustMainDialogUiAccordingToDecorationSelectPanelVisibility>(evt => menuRoot.SetActive(!evt.visible));
 		ec.Listen<GameEvents.ZGH_NewRoomHintChanged>(evt => UpdateNewRoomHint());
 		UpdateNewRoomHint();
 		ZMenuButtonManager.Instance.Changed += OnMenuButtonChanged;
@@ -82,7 +75,7 @@ public class ZMainDialog : ZGameMainDialog
 		_roomView = ZRoomView.LoadRoomView(roomData);
 		if (_roomView != null)
 		{
-			_roomView.transform.SetParent(roomParent != null ? roomParent : transform, false);
+			_roomView.transform.SetParent(roomParent, false);
 		}
 		return _roomView;
 	}
@@ -91,10 +84,7 @@ public class ZMainDialog : ZGameMainDialog
 	{
 		Send(GameEvents.ZGH_EnterPhotoMode.Create());
 		Send(GameEvents.HideAllRoomUis.Create());
-		if (uiRoot != null)
-		{
-			uiRoot.SetActive(false);
-		}
+		uiRoot.SetActive(false);
 		btnClosePhoto.gameObject.SetActive(true);
 		Send(GameEvents.PhotoCloseButtonShowUp.Create());
 	}
@@ -102,20 +92,14 @@ public class ZMainDialog : ZGameMainDialog
 	void ExitPhotoMode()
 	{
 		btnClosePhoto.gameObject.SetActive(false);
-		if (uiRoot != null)
-		{
-			uiRoot.SetActive(true);
-		}
+		uiRoot.SetActive(true);
 		Send(GameEvents.ZGH_ExitPhotoMode.Create());
 		Send(GameEvents.UpdateAllRoomUis.Create());
 	}
 
 	void UpdateNewRoomHint()
 	{
-		if (newRoomHint != null)
-		{
-			Send(GameEvents.ZGH_CheckNewRoomHint.Create(hint => newRoomHint.SetActive(hint.shouldShowHintInMainDialog())));
-		}
+		Send(GameEvents.ZGH_CheckNewRoomHint.Create(hint => newRoomHint.SetActive(hint.shouldShowHintInMainDialog())));
 	}
 
 	void OnMenuButtonChanged(ZMenuButtonManager.MenuButtonId id)
@@ -124,29 +108,20 @@ public class ZMainDialog : ZGameMainDialog
 		{
 			return;
 		}
-		if (btnInbox != null)
-		{
-			btnInbox.gameObject.SetActive(ZMenuButtonManager.Instance.IsVisible(id));
-		}
-		if (mailDot != null)
-		{
-			mailDot.SetActive(ZMenuButtonManager.Instance.HasNotify(id));
-		}
+		btnInbox.gameObject.SetActive(ZMenuButtonManager.Instance.IsVisible(id));
+		mailDot.SetActive(ZMenuButtonManager.Instance.HasNotify(id));
 	}
 
 	/// <summary>Taps are ignored while a purchase or a style change is in progress.</summary>
 	void Bind(Button button, UnityEngine.Events.UnityAction action)
 	{
-		if (button != null)
+		button.onClick.AddListener(() =>
 		{
-			button.onClick.AddListener(() =>
+			if (!_protected)
 			{
-				if (!_protected)
-				{
-					action();
-				}
-			});
-		}
+				action();
+			}
+		});
 	}
 
 	void Send(ZGameEvent evt)

@@ -17,16 +17,14 @@ public class ZMainInboxDialog : ZGameDialogBase
 
 	void Awake()
 	{
-		itemTemplate.gameObject.SetActive(false);
 		btnClaimAll.onClick.AddListener(ClaimAll);
 		btnClose.onClick.AddListener(OnClose);
 	}
 
-	/// <summary>The list is the mail logic's own, so the rows follow its changes (MailCount).</summary>
+	/// <summary>The list is the mail logic's own; the rows are built from the current MailCount and follow its changes.</summary>
 	public void Init(List<Mail> mails)
 	{
 		_mails = mails;
-		Refresh();
 		GetEventComp().Listen<GameEvents.MailCount>(evt => Refresh());
 	}
 

@@ -15,7 +15,6 @@ public class ZMainRoomChapterDialog : ZGameDialogBase
 
 	void Awake()
 	{
-		itemTemplate.gameObject.SetActive(false);
 		btnClose.onClick.AddListener(OnClose);
 	}
 

@@ -13,7 +13,6 @@ public class ZMainSettingDialog : ZGameDialogBase
 	public string[] languageCodes;
 	public Button btnClose;
 
-	bool _bound;
 	bool _updating;
 
 	void Awake()
@@ -25,11 +24,6 @@ public class ZMainSettingDialog : ZGameDialogBase
 	public void Init()
 	{
 		Refresh();
-		if (_bound)
-		{
-			return;
-		}
-		_bound = true;
 		var settings = ZGameSettings.Instance;
 		soundToggle.onValueChanged.AddListener(on => { if (!_updating) settings.soundEnabled = on; });
 		musicToggle.onValueChanged.AddListener(on => { if (!_updating) settings.musicEnabled = on; });

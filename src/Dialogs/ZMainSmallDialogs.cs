@@ -12,12 +12,9 @@ public class ZMainLoginDialog : ZGameDialogBase
 	public void SetLoadingProgress(float progress)
 	{
 		progress = Mathf.Clamp01(progress);
-		if (progressBar != null)
-		{
-			progressBar.fillAmount = progress;
-		}
+		progressBar.fillAmount = progress;
 		string text = Mathf.RoundToInt(progress * 100) + "%";
-		if (progressLabel != null && progressLabel.text != text)
+		if (progressLabel.text != text)
 		{
 			progressLabel.text = text;
 			Debug.Log("ZMainLoginDialog: loading " + text);
@@ -122,15 +119,6 @@ public class ZMainDataConfirmDialog : ZGameDialogBase
 
 	void Confirm()
 	{
-		var callback = _onConfirm;
-		bool isLocal = _isLocal;
-		_onConfirm = null;
-		Singleton<ZUIManager>.Instance.PopDialog(this, () =>
-		{
-			if (callback != null)
-			{
-				callback(isLocal);
-			}
-		});
+		Singleton<ZUIManager>.Instance.PopDialog(this, () => _onConfirm(_isLocal));
 	}
 }

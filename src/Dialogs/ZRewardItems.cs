@@ -118,9 +118,8 @@ public class ZBeginnerPackItem : ZComponentBase
 {
 	public Text txtTitle;
 	public Text txtPrice;
-	/// <summary>Booster names as IapTableEntryExtension.ForAllBoosters gives them, each with its count label.</summary>
-	public string[] boosterNames;
-	public Text[] boosterCounts;
+	/// <summary>Holds a count label per booster, named as IapTableEntryExtension.ForAllBoosters names it.</summary>
+	public Transform boosters;
 	public Button btnBuy;
 
 	ZTableIapStore.Entry _entry;
@@ -139,11 +138,11 @@ public class ZBeginnerPackItem : ZComponentBase
 		txtPrice.text = ZLocalizationManager.FormatDecimal(entry.Price);
 		entry.ForAllBoosters((name, count) =>
 		{
-			int i = Array.IndexOf(boosterNames, name);
-			if (i >= 0 && i < boosterCounts.Length)
+			var label = boosters.Find(name);
+			if (label != null)
 			{
-				boosterCounts[i].text = count.ToString();
-				boosterCounts[i].gameObject.SetActive(count > 0);
+				label.GetComponent<Text>().text = count.ToString();
+				label.gameObject.SetActive(count > 0);
 			}
 		});
 	}

@@ -339,7 +339,6 @@ namespace GameEvents
 	public class GameLevelPageStarted : ZGameEventBase<GameLevelPageStarted>
 	{
 		public int levelPageId;
-		public static GameLevelPageStarted Create(int levelPageId) { var e = Create(); e.levelPageId = levelPageId; return e; }
 	}
 
 	// Intro
@@ -370,7 +369,6 @@ namespace GameEvents
 	public class FteTriggerNextOne : ZGameEventBase<FteTriggerNextOne>
 	{
 		public string fteName;
-		public static FteTriggerNextOne Create(string fteName) { var e = Create(); e.fteName = fteName; return e; }
 	}
 	public class IntroClickTarget : ZGameEventBase<IntroClickTarget>
 	{

@@ -23,7 +23,6 @@ namespace EvlaTix
             VALUE,
         }
 
-        private IncType m_incType;
         private string m_format;
         private long m_min;
         private long m_max;
@@ -34,7 +33,6 @@ namespace EvlaTix
 
         public NumberAnim(IncType incType, string format, long min, long max, long value)
         {
-            m_incType = incType;
             m_format = format;
             m_min = min;
             m_max = max;

@@ -10,8 +10,6 @@ public abstract class ZUserResourceTarget : ZComponentBase
 {
 	public bool isTarget = true;
 	public Vector3 targetScale = Vector3.one;
-	/// <summary>Where icons land; this object when unset.</summary>
-	public GameObject flyTarget;
 	public Text valueLabel;
 
 	protected abstract ZUserData.ItemType ItemType { get; }
@@ -36,7 +34,7 @@ public abstract class ZUserResourceTarget : ZComponentBase
 
 	public GameObject GetFlyTarget()
 	{
-		return flyTarget != null ? flyTarget : gameObject;
+		return gameObject;
 	}
 
 	public virtual void PlayAddEffect(Vector3 position)
@@ -114,19 +112,13 @@ public class ZUserEnergyComp : ZUserResourceTarget
 		if (UserData != null)
 		{
 			bool unlimited = UserData.energyData.hasUnlimitedEnergy;
-			if (unlimitedMark != null)
-			{
-				unlimitedMark.SetActive(unlimited);
-			}
-			if (valueLabel != null)
-			{
-				valueLabel.gameObject.SetActive(!unlimited);
-			}
+			unlimitedMark.SetActive(unlimited);
+			valueLabel.gameObject.SetActive(!unlimited);
 		}
 	}
 }
 
-/// <summary>The current room's beauty; also shows the change a previewed style would make.</summary>
+/// <summary>The current room's beauty; also shows the change a previewed style would make, until the beauty changes.</summary>
 public class ZBeautyValueComp : ZUserResourceTarget
 {
 	public Text previewLabel;
@@ -136,19 +128,16 @@ public class ZBeautyValueComp : ZUserResourceTarget
 	protected override void Start()
 	{
 		base.Start();
-		if (previewLabel != null)
-		{
-			previewLabel.gameObject.SetActive(false);
-		}
 		var ec = GetEventComp();
-		ec.Listen<UserDataProps.Beauty>(evt => Refresh());
+		ec.Listen<UserDataProps.Beauty>(evt =>
+		{
+			Refresh();
+			previewLabel.gameObject.SetActive(false);
+		});
 		ec.Listen<GameEvents.BeautyChangedDueToFurnitureGroupSelection>(evt =>
 		{
-			if (previewLabel != null)
-			{
-				previewLabel.gameObject.SetActive(evt.beautyDelta != 0);
-				previewLabel.text = (evt.beautyDelta > 0 ? "+" : string.Empty) + evt.beautyDelta;
-			}
+			previewLabel.gameObject.SetActive(evt.beautyDelta != 0);
+			previewLabel.text = (evt.beautyDelta > 0 ? "+" : string.Empty) + evt.beautyDelta;
 		});
 	}
 

@@ -32,12 +32,6 @@ public class Singleton<T> : ZComponentBase where T : MonoBehaviour
 		}
 	}
 
-	protected Singleton()
-	{
-		// A singleton being made means the application runs (again, after a quit and a new start).
-		SingletonState.applicationIsQuitting = false;
-	}
-
 	void OnApplicationQuit()
 	{
 		SingletonState.applicationIsQuitting = true;

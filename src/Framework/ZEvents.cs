@@ -40,7 +40,6 @@ public class ZEventListener
 	public readonly ZGameEventComponent owner;
 	public readonly Type eventType;
 	readonly Action<ZGameEvent> _handler;
-	internal bool removed;
 
 	public ZEventListener(ZGameEventComponent owner, Type eventType, Action<ZGameEvent> handler)
 	{
@@ -49,10 +48,10 @@ public class ZEventListener
 		_handler = handler;
 	}
 
-	/// <summary>Runs the handler unless it was removed or its object destroyed.</summary>
+	/// <summary>Runs the handler unless its object is destroyed.</summary>
 	public void Invoke(ZGameEvent evt)
 	{
-		if (!removed && owner != null)
+		if (owner != null)
 		{
 			_handler(evt);
 		}
@@ -61,7 +60,7 @@ public class ZEventListener
 
 /// <summary>
 /// Delivers every sent event to the listeners registered for its exact type, in registration
-/// order. Listeners added while an event is delivered get the next one; removed ones get no more.
+/// order. Listeners added while an event is delivered get the next one; those of destroyed objects get no more.
 /// </summary>
 public class ZEventManager : Singleton<ZEventManager>
 {
@@ -78,16 +77,6 @@ public class ZEventManager : Singleton<ZEventManager>
 		list.Add(listener);
 	}
 
-	public void RemoveListener(ZEventListener listener)
-	{
-		listener.removed = true;
-		List<ZEventListener> list;
-		if (_listeners.TryGetValue(listener.eventType, out list))
-		{
-			list.Remove(listener);
-		}
-	}
-
 	public void Send(ZGameEvent evt)
 	{
 		if (evt == null)
@@ -99,8 +88,8 @@ public class ZEventManager : Singleton<ZEventManager>
 		{
 			return;
 		}
-		// Handlers of objects destroyed without OnDestroy are dropped here.
-		list.RemoveAll(l => l.removed || l.owner == null);
+		// Handlers of destroyed objects are dropped here.
+		list.RemoveAll(l => l.owner == null);
 		foreach (ZEventListener listener in list.ToArray())
 		{
 			listener.Invoke(evt);
@@ -114,7 +103,6 @@ public class ZEventManager : Singleton<ZEventManager>
 /// </summary>
 public class ZGameEventComponent : MonoBehaviour
 {
-	readonly List<ZEventListener> _listeners = new List<ZEventListener>();
 	readonly Dictionary<Type, Func<ZGameEvent>> _properties = new Dictionary<Type, Func<ZGameEvent>>();
 	ZEventManager _manager;
 
@@ -201,22 +189,7 @@ public class ZGameEventComponent : MonoBehaviour
 			return null;
 		}
 		ZEventListener listener = new ZEventListener(this, type, handler);
-		_listeners.Add(listener);
 		manager.AddListener(listener);
 		return listener;
-	}
-
-	void OnDestroy()
-	{
-		foreach (ZEventListener listener in _listeners)
-		{
-			listener.removed = true;
-			if (_manager != null)
-			{
-				_manager.RemoveListener(listener);
-			}
-		}
-		_listeners.Clear();
-		_properties.Clear();
 	}
 }

@@ -16,7 +16,7 @@ public class ZResourceManager : Singleton<ZResourceManager>
 		{
 			return null;
 		}
-		T asset = path.Contains("://") ? null : LoadFromBundles<T>(path);
+		T asset = LoadFromBundles<T>(path);
 		if (asset == null)
 		{
 			asset = Resources.Load<T>(path);

@@ -47,10 +47,7 @@ public class ZDecorationBuyPanel : ZDecorationPanelBase
 	{
 		_view = furnitureGroupView;
 		var entry = furnitureGroupView.GetData().entry;
-		if (titleLabel != null)
-		{
-			ZLocalizeLabel.SetText(titleLabel, entry.Title);
-		}
+		ZLocalizeLabel.SetText(titleLabel, entry.Title);
 		priceLabel.text = entry.PriceNum.ToString();
 		coinIcon.SetActive(entry.PriceType == 0);
 		gemIcon.SetActive(entry.PriceType != 0);
@@ -118,14 +115,11 @@ public class ZDecorationSelectPanel : ZDecorationPanelBase
 			int showId = _showIds[i];
 			bool owned = data.hasOwnedSelectShowId(showId);
 			bool gem = data.entry.GetShowPriceTypeByIndex(showId - 1) == 1;
-			SetActive(ownedMarks, i, owned);
-			SetActive(coinIcons, i, !owned && !gem);
-			SetActive(gemIcons, i, !owned && gem);
-			if (priceLabels != null && i < priceLabels.Length)
-			{
-				priceLabels[i].gameObject.SetActive(!owned);
-				priceLabels[i].text = data.entry.GetShowPriceNumByIndex(showId - 1).ToString();
-			}
+			ownedMarks[i].SetActive(owned);
+			coinIcons[i].SetActive(!owned && !gem);
+			gemIcons[i].SetActive(!owned && gem);
+			priceLabels[i].gameObject.SetActive(!owned);
+			priceLabels[i].text = data.entry.GetShowPriceNumByIndex(showId - 1).ToString();
 		}
 		int current = data.selectShowIdInvalid ? _showIds[0] : data.selectShowId;
 		Choose(Mathf.Max(0, _showIds.IndexOf(current)));
@@ -154,22 +148,12 @@ public class ZDecorationSelectPanel : ZDecorationPanelBase
 		_selected = _showIds[index];
 		for (int i = 0; i < options.Length; ++i)
 		{
-			SetActive(selectedMarks, i, i == index);
+			selectedMarks[i].SetActive(i == index);
 		}
 		_view.ShowStyle(_selected);
-		GetEventComp().Send(GameEvents.BeautyChangedDueToFurnitureGroupSelection.Create(BeautyOf(_selected) - CurrentBeauty()));
-	}
-
-	int BeautyOf(int showId)
-	{
-		var entry = _view.GetData().getDecoratedFurnitureEntry(showId);
-		return entry != null ? entry.Beauty : 0;
-	}
-
-	int CurrentBeauty()
-	{
 		var data = _view.GetData();
-		return data.selectShowIdInvalid ? 0 : BeautyOf(data.selectShowId);
+		var entry = data.getDecoratedFurnitureEntry(_selected);
+		GetEventComp().Send(GameEvents.BeautyChangedDueToFurnitureGroupSelection.Create((entry != null ? entry.Beauty : 0) - data.beautyValue));
 	}
 
 	/// <summary>The logic hides the panel, or leaves it open when an unowned style cannot be paid.</summary>
@@ -178,14 +162,6 @@ public class ZDecorationSelectPanel : ZDecorationPanelBase
 		if (_view != null)
 		{
 			GetEventComp().Send(GameEvents.FinishDecorationSelect.Create(confirmed, _view, _selected, gameObject));
-		}
-	}
-
-	static void SetActive(GameObject[] list, int index, bool active)
-	{
-		if (list != null && index < list.Length && list[index] != null)
-		{
-			list[index].SetActive(active);
 		}
 	}
 }

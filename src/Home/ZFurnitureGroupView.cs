@@ -5,13 +5,11 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Shows the decorated style (styles[selectShowId - 1]) and the group's icon: a lock while locked,
-/// the price while it can be bought, a style hint while decorated without a style. A tap selects
-/// the group through the room view.
+/// the price while it can be bought, a style hint while decorated without a style. A tap (the
+/// object's Button) selects the group through the room view.
 /// </summary>
 public class ZFurnitureGroupView : ZComponentBase
 {
-	public Button button;
-	public GameObject iconRoot;
 	public GameObject lockedUI;
 	public GameObject buyUI;
 	public Text priceLabel;
@@ -28,10 +26,7 @@ public class ZFurnitureGroupView : ZComponentBase
 
 	void Awake()
 	{
-		if (button != null)
-		{
-			button.onClick.AddListener(OnTap);
-		}
+		GetComponent<Button>().onClick.AddListener(OnTap);
 	}
 
 	public void Init(ZRoomView roomView)
@@ -64,10 +59,7 @@ public class ZFurnitureGroupView : ZComponentBase
 
 	public void SetSelected(bool selected)
 	{
-		if (selectedUI != null)
-		{
-			selectedUI.SetActive(selected);
-		}
+		selectedUI.SetActive(selected);
 	}
 
 	public void UpdateUI()
@@ -77,38 +69,31 @@ public class ZFurnitureGroupView : ZComponentBase
 		{
 			return;
 		}
-		bool needStyle = _data.decorated && _data.selectShowIdInvalid;
-		SetActive(iconRoot, _data.unlocked || needStyle);
-		SetActive(lockedUI, _data.locked);
-		SetActive(buyUI, _data.unlocked);
-		SetActive(chooseStyleUI, needStyle);
+		lockedUI.SetActive(_data.locked);
+		buyUI.SetActive(_data.unlocked);
+		chooseStyleUI.SetActive(_data.decorated && _data.selectShowIdInvalid);
 		if (_data.unlocked)
 		{
 			var entry = _data.entry;
-			if (priceLabel != null)
-			{
-				priceLabel.text = entry.PriceNum.ToString();
-			}
-			SetActive(coinIcon, entry.PriceType == 0);
-			SetActive(gemIcon, entry.PriceType != 0);
+			priceLabel.text = entry.PriceNum.ToString();
+			coinIcon.SetActive(entry.PriceType == 0);
+			gemIcon.SetActive(entry.PriceType != 0);
 		}
 	}
 
 	public void HideAllUIs()
 	{
 		_uiHidden = true;
-		SetActive(iconRoot, false);
-		SetActive(lockedUI, false);
-		SetActive(buyUI, false);
-		SetActive(chooseStyleUI, false);
+		lockedUI.SetActive(false);
+		buyUI.SetActive(false);
+		chooseStyleUI.SetActive(false);
 		SetSelected(false);
 	}
 
 	/// <summary>Shows the style the data holds (none until decorated with a style).</summary>
 	public void UpdateDecoratedFurniture(Action onDone)
 	{
-		int showId = _data != null && _data.decorated && !_data.selectShowIdInvalid ? _data.selectShowId : 0;
-		ShowStyle(showId);
+		ShowStyle(_data != null && _data.decorated && !_data.selectShowIdInvalid ? _data.selectShowId : 0);
 		if (onDone != null)
 		{
 			onDone();
@@ -118,13 +103,9 @@ public class ZFurnitureGroupView : ZComponentBase
 	/// <summary>Shows one style (0: none) without changing the data; used to preview a choice.</summary>
 	public void ShowStyle(int selectShowId)
 	{
-		if (styles == null)
-		{
-			return;
-		}
 		for (int i = 0; i < styles.Length; ++i)
 		{
-			SetActive(styles[i], i == selectShowId - 1);
+			styles[i].SetActive(i == selectShowId - 1);
 		}
 	}
 
@@ -140,19 +121,11 @@ public class ZFurnitureGroupView : ZComponentBase
 
 	public Vector3 GetIconWorldPos()
 	{
-		return (iconRoot != null ? iconRoot.transform : transform).position;
+		return transform.position;
 	}
 
 	public void PlayAppearFx()
 	{
 		PlayAnimation("fx_furniture_appear", null);
-	}
-
-	static void SetActive(GameObject go, bool active)
-	{
-		if (go != null)
-		{
-			go.SetActive(active);
-		}
 	}
 }

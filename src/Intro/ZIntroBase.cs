@@ -95,16 +95,6 @@ public class ZIntroBase : ZComponentBase
 	public void Prepare()
 	{
 		_finished = false;
-		FindDialog();
-	}
-
-	/// <summary>The dialog set on the step, else the one in the intro prefab.</summary>
-	void FindDialog()
-	{
-		if (introDialog == null)
-		{
-			introDialog = GetComponentInChildren<ZIntroDialog>(true);
-		}
 	}
 
 	public void Execute()
@@ -181,9 +171,13 @@ public class ZIntroBase : ZComponentBase
 		Finish();
 	}
 
+	/// <summary>Shows the dialog set on the step, else the one in the intro prefab.</summary>
 	void ShowUI()
 	{
-		FindDialog();
+		if (introDialog == null)
+		{
+			introDialog = GetComponentInChildren<ZIntroDialog>(true);
+		}
 		if (introDialog == null || !showDialog)
 		{
 			return;

@@ -12,20 +12,13 @@ public class ZIntroMask : MonoBehaviour
 
 	void Awake()
 	{
-		var dialog = GetComponent<ZIntroDialog>();
-		if (clickArea != null && dialog != null)
-		{
-			clickArea.onClick.AddListener(dialog.OnClick);
-		}
+		clickArea.onClick.AddListener(GetComponent<ZIntroDialog>().OnClick);
 	}
 
 	public void Show(bool show, RectTransform highlightTarget)
 	{
 		target = highlightTarget;
-		if (maskRoot != null)
-		{
-			maskRoot.SetActive(show);
-		}
+		maskRoot.SetActive(show);
 	}
 
 	/// <summary>The target's rect relative to the canvas (zero-sized at the canvas origin without a target).</summary>

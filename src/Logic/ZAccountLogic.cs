@@ -23,19 +23,11 @@ public class ZAccountLogic : ZLogicBase
         var body = new JSONObject(JSONObject.Type.OBJECT);
         body.SetField("uid", userData.GetUserId());
         body.SetField("device_id", userData.GetClientId());
-        string url = ZGameConfig.MainServer.TrimEnd('/') + "/login";
-        Debug.Log("ZAccountLogic: fetch user record from " + url);
-        this.HttpPost(url, body.ToString(), (code, text) =>
+        this.HttpPost(ZGameConfig.MainServer + "login", body.ToString(), (code, text) =>
         {
-            JSONObject json = null;
-            if (code == 200 && !string.IsNullOrEmpty(text))
-            {
-                json = new JSONObject(text);
-                if (!json.IsObject)
-                    json = null;
-            }
-            Debug.Log("ZAccountLogic: user record reply " + code + (json == null ? " (failed)" : ""));
-            if (json == null)
+            var json = code == 200 ? new JSONObject(text) : null;
+            Debug.Log("ZAccountLogic: user record reply " + code);
+            if (json == null || !json.IsObject)
             {
                 GetEventComp().Send(GameEvents.ServerUserDataGot.Create(false, null));
                 return;

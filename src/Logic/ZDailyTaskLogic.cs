@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Zealot.Common;
 using ZMatch3;
@@ -49,16 +48,8 @@ public class ZDailyTaskLogic : ZLogicBase
         {
             _chestOpening = false;
             var cfg = ZTableManager.Instance.GetQuestActivityRewardByID(evt.chestId);
-            if (cfg == null)
+            if (cfg == null || !Data.OpenChest(cfg))
                 return;
-            bool weekly = cfg.Type == 1;
-            if (weekly ? (Data.IsWeeklyChestOpened(cfg.Id) || !Data.IsWeeklyChestOpenable(cfg.Id))
-                       : (Data.IsDailyChestOpened(cfg.Id) || !Data.IsDailyChestOpenable(cfg.Id)))
-                return;
-            if (weekly)
-                Data.OpenWeeklyChest(cfg.Id);
-            else
-                Data.OpenDailyChest(cfg.Id);
             for (int i = 0; i < cfg.RewardItem.Count; i++)
             {
                 if (cfg.GetRewardItemNumByIndex(i) > 0)
@@ -70,17 +61,10 @@ public class ZDailyTaskLogic : ZLogicBase
 
         ec.Listen<GameEvents.DailyTaskGo>(evt =>
         {
-            ZDailyTaskType type;
-            if (Enum.TryParse(evt.cfg.TaskType, out type) && (type == ZDailyTaskType.PlayLevel || type == ZDailyTaskType.WinLevel))
-            {
-                var dialog = Singleton<ZUIManager>.Instance.PushDialog(ZEraseLogic.PregameDialog);
-                if (dialog != null)
-                    dialog.InitForDailyTask(evt.cfg.Id);
-            }
+            if (evt.cfg.TaskType == ZDailyTaskType.PlayLevel.ToString())
+                Singleton<ZUIManager>.Instance.PushDialog(ZEraseLogic.PregameDialog).InitForDailyTask(evt.cfg.Id);
             else
-            {
                 Debug.Log("ZDailyTaskLogic: task " + evt.cfg.Id + " is done on the home screen");
-            }
         });
     }
 

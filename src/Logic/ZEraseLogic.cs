@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace ZMatch3
 {
     /// <summary>Starts a level: ErasePrepare(level) opens the pre-level dialog for it.</summary>
@@ -10,15 +8,7 @@ namespace ZMatch3
         protected override void registerEvents()
         {
             GetEventComp().Listen<GameEvents.ErasePrepare>(evt =>
-            {
-                var dialog = Singleton<ZUIManager>.Instance.PushDialog(PregameDialog) as ZM3StartBaseDialog;
-                if (dialog == null)
-                {
-                    Debug.LogError("ZEraseLogic: no pre-level dialog " + PregameDialog);
-                    return;
-                }
-                dialog.Init(evt.level);
-            });
+                (Singleton<ZUIManager>.Instance.PushDialog(PregameDialog) as ZM3StartBaseDialog).Init(evt.level));
         }
     }
 

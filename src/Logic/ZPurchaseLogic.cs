@@ -13,13 +13,9 @@ using UnityEngine;
 /// </summary>
 public class ZPurchaseLogic : ZLogicBase
 {
-    ZIAPRecords _records;
     readonly Dictionary<string, ZIAPVerifier> _verifiers = new Dictionary<string, ZIAPVerifier>();
 
-    public ZIAPRecords Records
-    {
-        get { return _records; }
-    }
+    public ZIAPRecords Records { get; private set; }
 
     /// <summary>The verifier waiting for the answer on a transaction (null once answered).</summary>
     internal ZIAPVerifier GetVerifier(string transactionId)
@@ -32,10 +28,10 @@ public class ZPurchaseLogic : ZLogicBase
     {
         GetEventComp().Listen<GameEvents.IAP_Init>(evt =>
         {
-            _records = new ZIAPRecords();
-            _records.Init(evt.userId);
-            _records.Load();
-            Debug.Log("ZPurchaseLogic: records of " + evt.userId + ": " + _records.IAPRecords.Count);
+            Records = new ZIAPRecords();
+            Records.Init(evt.userId);
+            Records.Load();
+            Debug.Log("ZPurchaseLogic: records of " + evt.userId + ": " + Records.IAPRecords.Count);
         });
         GetEventComp().Listen<GameEvents.IAP_Purchase>(evt => Purchase(evt.productId, evt.source));
     }
@@ -43,9 +39,9 @@ public class ZPurchaseLogic : ZLogicBase
     void Purchase(string productId, string source)
     {
         var entry = ZTableManager.Instance.GetIapStore().GetIapEntryByIdentifier(productId);
-        if (_records == null || entry == null)
+        if (Records == null || entry == null)
         {
-            Debug.LogError("ZPurchaseLogic: cannot buy " + productId + (_records == null ? ": store not initialised" : ": unknown product"));
+            Debug.LogError("ZPurchaseLogic: cannot buy " + productId + (Records == null ? ": store not initialised" : ": unknown product"));
             return;
         }
         Store.Purchase(productId, answer =>
@@ -56,8 +52,8 @@ public class ZPurchaseLogic : ZLogicBase
                 return;
             }
             var record = CreateRecord(entry, answer);
-            _records.IAPRecords.Add(record);
-            _records.Save();
+            Records.IAPRecords.Add(record);
+            Records.Save();
             GetEventComp().Send(GameEvents.IAP_PurchaseVerifyPending.Create(productId, answer.transactionId, string.Empty));
             var verifier = ZIAPVerifier.Create(record, (result, resp) => OnVerifyResult(answer.transactionId, result, resp));
             _verifiers[answer.transactionId] = verifier;
@@ -100,8 +96,8 @@ public class ZPurchaseLogic : ZLogicBase
         }
         _verifiers.Remove(transactionId);
         bool valid = result == ZIAPServerVerifyResult.VALID;
-        _records.SetIAPVerified(transactionId, resp, valid);
-        var record = _records.FindIAPRecordByTransactionId(transactionId);
+        Records.SetIAPVerified(transactionId, resp, valid);
+        var record = Records.FindIAPRecordByTransactionId(transactionId);
         if (valid)
         {
             GetEventComp().Send(GameEvents.IAP_PurchaseVerified.Create(record.ProductId, ok =>
@@ -121,7 +117,7 @@ public class ZPurchaseLogic : ZLogicBase
     /// <summary>Grants a verified record's payouts (items named like the item kind or booster id) once.</summary>
     void Execute(string transactionId)
     {
-        var record = _records.FindIAPRecordByTransactionId(transactionId);
+        var record = Records.FindIAPRecordByTransactionId(transactionId);
         if (record == null || !record.IsNeedExecute)
         {
             return;
@@ -135,7 +131,7 @@ public class ZPurchaseLogic : ZLogicBase
                 GetEventComp().Send(GameEvents.UserAddItemWithAnim.Create(item.Id, payout.quantity, "iap"));
             }
         }
-        _records.SetIAPClientCompleted(transactionId);
+        Records.SetIAPClientCompleted(transactionId);
     }
 }
 

@@ -6,24 +6,8 @@ using UnityEngine;
 /// The object on which work from other threads is run in the player loop; nothing in this build
 /// hands it any, so Init only creates it.
 /// </summary>
-public class ZMainThreadRunner : MonoBehaviour
+public class ZMainThreadRunner : Singleton<ZMainThreadRunner>
 {
-    static ZMainThreadRunner s_instance;
-
-    public static ZMainThreadRunner Instance
-    {
-        get
-        {
-            if (s_instance == null)
-            {
-                var go = new GameObject("ZMainThreadRunner");
-                DontDestroyOnLoad(go);
-                s_instance = go.AddComponent<ZMainThreadRunner>();
-            }
-            return s_instance;
-        }
-    }
-
     public void Init()
     {
         Debug.Log("ZMainThreadRunner: ready");

@@ -20,15 +20,7 @@ namespace ZMatch3
 
         void Awake()
         {
-            if (button != null)
-            {
-                button.onClick.AddListener(() =>
-                {
-                    var dialog = GetComponentInParent<ZM3StartBaseDialog>();
-                    if (dialog != null)
-                        dialog.OnClickBooster();
-                });
-            }
+            button.onClick.AddListener(() => GetComponentInParent<ZM3StartBaseDialog>().OnClickBooster());
         }
 
         public void UpdateUI(ZTableBooster.Entry entry)
@@ -36,19 +28,12 @@ namespace ZMatch3
             boosterId = entry.Id;
             var m3UserData = Singleton<ZGameRuntime>.Instance.userData.m3UserData;
             bool unlocked = m3UserData.IsBoosterUnlocked(boosterId);
-            long count = m3UserData.GetBoosterCount(boosterId);
             var item = ZTableManager.Instance.GetItem().entries.Find(e => e.Type == ZUserData.ItemType.BOOSTER && e.TypeParam == boosterId);
-            if (icon != null && item != null)
-                icon.sprite = Singleton<ZResourceManager>.Instance.CreateSync<Sprite>(item.Icon, false);
-            if (countLabel != null)
-            {
-                countLabel.text = count.ToString();
-                countLabel.gameObject.SetActive(unlocked);
-            }
-            if (lockObj != null)
-                lockObj.SetActive(!unlocked);
-            if (selectedObj != null)
-                selectedObj.SetActive(unlocked && selected);
+            icon.sprite = Singleton<ZResourceManager>.Instance.CreateSync<Sprite>(item.Icon, false);
+            countLabel.text = m3UserData.GetBoosterCount(boosterId).ToString();
+            countLabel.gameObject.SetActive(unlocked);
+            lockObj.SetActive(!unlocked);
+            selectedObj.SetActive(unlocked && selected);
         }
     }
 }

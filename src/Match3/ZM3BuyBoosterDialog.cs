@@ -15,41 +15,31 @@ namespace ZMatch3
         public Button buyButton;
         public Button closeButton;
 
-        string _boosterId;
+        ZTableBooster.Entry _entry;
         Action<bool, int> _onResult;
 
         void Awake()
         {
-            if (buyButton != null)
-                buyButton.onClick.AddListener(OnBuy);
-            if (closeButton != null)
-                closeButton.onClick.AddListener(OnClose);
+            buyButton.onClick.AddListener(OnBuy);
+            closeButton.onClick.AddListener(OnClose);
         }
 
         public void Init(string boosterId, Action<bool, int> onResult)
         {
-            _boosterId = boosterId;
+            _entry = ZTableManager.Instance.GetBoosterByID(boosterId);
             _onResult = onResult;
-            var entry = ZTableManager.Instance.GetBoosterByID(boosterId);
-            if (entry == null)
-                return;
-            if (priceLabel != null)
-                priceLabel.text = entry.Price.ToString();
-            if (numLabel != null)
-                numLabel.text = "x" + entry.Num;
+            priceLabel.text = _entry.Price.ToString();
+            numLabel.text = "x" + _entry.Num;
         }
 
         public void OnBuy()
         {
-            var entry = ZTableManager.Instance.GetBoosterByID(_boosterId);
-            if (entry == null)
-                return;
-            GetEventComp().Send(GameEvents.UserCheckAndCostItem.Create(ZUserData.ItemType.GEM, entry.Price, success =>
+            GetEventComp().Send(GameEvents.UserCheckAndCostItem.Create(ZUserData.ItemType.GEM, _entry.Price, success =>
             {
                 if (!success)
                     return;
-                Singleton<ZGameRuntime>.Instance.userData.m3UserData.AddBoosterCount(_boosterId, entry.Num);
-                Finish(true, entry.Price);
+                Singleton<ZGameRuntime>.Instance.userData.m3UserData.AddBoosterCount(_entry.Id, _entry.Num);
+                Finish(true, _entry.Price);
             }, "booster"));
         }
 

@@ -43,24 +43,20 @@ namespace ZMatch3
 
     /// <summary>
     /// One level map file (Resources/Levels/&lt;name&gt;.json), read with JsonUtility (mode as a number):
-    /// {"version":1,"mode":0,"limit":0,"targets":[{"name":"Red","count":20}]}.
+    /// {"mode":0,"targets":[{"name":"Red","count":20}]}; the dialog sets limit.
     /// </summary>
     [Serializable]
     public class ZEraseMapData
     {
-        public const int CurrentVersion = 1;
-
-        public int version;
         public ZErasePlayMode mode;
         public int limit;
         public List<ZEraseMapTarget> targets = new List<ZEraseMapTarget>();
 
-        /// <summary>Brings a map of an older format to the current one: missing lists become empty.</summary>
+        /// <summary>A map without a target list gets an empty one.</summary>
         public void VersionFix()
         {
             if (targets == null)
                 targets = new List<ZEraseMapTarget>();
-            version = CurrentVersion;
         }
 
         public bool IsCoinLevel()

@@ -280,7 +280,6 @@ public class ZTableGameConfig : ZTable<ZTableGameConfig.Entry>
     {
         public int Id;
         public int MaxEnergy;
-        public int EnergyRecoverSeconds;
         /// <summary>A new player's coins and gems.</summary>
         public int InitCoins;
         public int InitGems;

@@ -22,22 +22,21 @@ public class ZTableManager
     /// <summary>Loads every table at once, reporting progress per table, then finishes the task.</summary>
     public void AddLoadTableTasks(string tablePath, InitTask initTask)
     {
-        for (int i = 0; i < TableTypes.Length; ++i)
-        {
-            LoadTable(tablePath, TableTypes[i]);
-            initTask.SetProgress((i + 1f) / TableTypes.Length);
-        }
-        Debug.Log("ZTableManager: " + TableTypes.Length + " tables loaded from " + tablePath);
+        ReloadTables(tablePath, initTask);
         initTask.Done();
     }
 
-    public void ReloadTables(string tablePath)
+    public void ReloadTables(string tablePath, InitTask initTask = null)
     {
-        foreach (Type t in TableTypes)
+        for (int i = 0; i < TableTypes.Length; ++i)
         {
-            LoadTable(tablePath, t);
+            LoadTable(tablePath, TableTypes[i]);
+            if (initTask != null)
+            {
+                initTask.SetProgress((i + 1f) / TableTypes.Length);
+            }
         }
-        Debug.Log("ZTableManager: tables reloaded from " + tablePath);
+        Debug.Log("ZTableManager: " + TableTypes.Length + " tables loaded from " + tablePath);
     }
 
     void LoadTable(string tablePath, Type type)

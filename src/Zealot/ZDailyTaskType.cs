@@ -3,11 +3,10 @@ namespace Zealot.Common
 {
     public enum ZDailyTaskType
     {
-        Login = 1,          // GameEvents.LoginFinished
-        PlayLevel = 2,      // GameEvents.ErasePlayLevel
-        WinLevel = 3,       // a level won (match-3)
-        Decorate = 4,       // GameEvents.ObtainFurnitureGroup (a furniture group bought)
-        SpendCoin = 5,      // GameEvents.UserCheckAndCostItem (COIN), counted in coins
-        SpendGem = 6,       // GameEvents.UserCheckAndCostItem (GEM), counted in gems
+        Login,              // GameEvents.LoginFinished
+        PlayLevel,          // GameEvents.ErasePlayLevel
+        Decorate,           // GameEvents.ObtainFurnitureGroup (a furniture group bought)
+        SpendCoin,          // GameEvents.UserCheckAndCostItem (COIN), counted in coins
+        SpendGem,           // GameEvents.UserCheckAndCostItem (GEM), counted in gems
     }
 }

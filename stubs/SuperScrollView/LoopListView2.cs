@@ -18,13 +18,10 @@ namespace SuperScrollView
 
         public void InitListView(int itemTotalCount, Func<LoopListView2, int, LoopListViewItem2> onGetItemByIndex)
         {
-            foreach (var it in items)
-                if (it != null)
-                    Destroy(it.gameObject);
+            foreach (var it in items) if (it != null) Destroy(it.gameObject);
             items.Clear();
             this.onGetItemByIndex = onGetItemByIndex;
-            for (int i = 0; i < itemTotalCount; i++)
-                items.Add(null);
+            for (int i = 0; i < itemTotalCount; i++) items.Add(null);
             RefreshAllShownItem();
         }
 
@@ -33,19 +30,11 @@ namespace SuperScrollView
         {
             for (int i = 0; i < items.Count; i++)
             {
-                var old = items[i];
-                reusable = old;
+                var old = reusable = items[i];
                 LoopListViewItem2 it;
-                try
-                {
-                    it = onGetItemByIndex(this, i);
-                }
-                finally
-                {
-                    reusable = null;
-                }
-                if (old != null && old != it)
-                    Destroy(old.gameObject);
+                try { it = onGetItemByIndex(this, i); }
+                finally { reusable = null; }
+                if (old != null && old != it) Destroy(old.gameObject);
                 if (it != null)
                 {
                     it.ItemIndex = i;
@@ -63,9 +52,7 @@ namespace SuperScrollView
                 reusable = null;
                 return r;
             }
-            GameObject tpl = itemPrefabs.Find(p => p != null && p.name == itemPrefabName);
-            if (tpl == null)
-                tpl = FindTemplate(transform, itemPrefabName);
+            var tpl = itemPrefabs.Find(p => p != null && p.name == itemPrefabName) ?? FindTemplate(transform, itemPrefabName);
             if (tpl == null)
             {
                 Debug.LogError("LoopListView2: no item template " + itemPrefabName);
@@ -74,9 +61,7 @@ namespace SuperScrollView
             var go = Instantiate(tpl, content != null ? content : transform);
             go.name = itemPrefabName;
             go.SetActive(true);
-            var item = go.GetComponent<LoopListViewItem2>();
-            if (item == null)
-                item = go.AddComponent<LoopListViewItem2>();
+            var item = go.GetComponent<LoopListViewItem2>() ?? go.AddComponent<LoopListViewItem2>();
             item.ItemPrefabName = itemPrefabName;
             item.ParentListView = this;
             return item;
@@ -84,17 +69,13 @@ namespace SuperScrollView
 
         GameObject FindTemplate(Transform t, string name)
         {
-            for (int i = 0; i < t.childCount; i++)
+            foreach (Transform c in t)
             {
-                var c = t.GetChild(i);
                 var row = c.GetComponent<LoopListViewItem2>();
-                if (row != null && row.ParentListView == this)
-                    continue;
-                if (c.name == name)
-                    return c.gameObject;
+                if (row != null && row.ParentListView == this) continue;
+                if (c.name == name) return c.gameObject;
                 var r = FindTemplate(c, name);
-                if (r != null)
-                    return r;
+                if (r != null) return r;
             }
             return null;
         }

@@ -1,7 +1,6 @@
 // Stand-in for Application, Time, Screen, QualitySettings, SleepTimeout, Shader, Debug, Input, PlayerPrefs, engine enums/attributes and SceneManagement.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -9,16 +8,10 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11 }
     public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
-    public enum KeyCode
-    {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Mouse0 = 323, Mouse1, Mouse2,
-    }
+    public enum ScreenOrientation { LandscapeLeft = 3, AutoRotation = 5 }
+    public enum KeyCode { Escape = 27 }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
@@ -27,17 +20,14 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        internal readonly Type m_Type0, m_Type1, m_Type2;
+        internal readonly Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
 
     /// <summary>A device build: not the editor, Android; reachability and data path are EngineHost settings.</summary>
     public static class Application
     {
         public static bool isEditor => false;
-        public static bool isPlaying => true;
         public static RuntimePlatform platform => RuntimePlatform.Android;
         public static NetworkReachability internetReachability => EngineHost.internetReachability;
         public static string persistentDataPath => EngineHost.persistentDataPath;
@@ -55,21 +45,15 @@ namespace UnityEngine
     /// <summary>Game time advances a fixed 1/30 s per EngineHost.Step.</summary>
     public sealed class Time
     {
-        static readonly Stopwatch s_Watch = Stopwatch.StartNew();
         public static float deltaTime => EngineHost.FrameTime;
-        public static float unscaledDeltaTime => EngineHost.FrameTime;
         public static float time => (float)EngineHost.s_Time;
-        public static float unscaledTime => (float)EngineHost.s_Time;
-        public static int frameCount => EngineHost.s_Frame;
-        public static float realtimeSinceStartup => (float)s_Watch.Elapsed.TotalSeconds;
     }
 
-    /// <summary>The stand-in device screen: 1920x1080 landscape (16:9) unless SetResolution is called.</summary>
+    /// <summary>The stand-in device screen: 1920x1080 landscape (16:9).</summary>
     public sealed class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
+        public static int width => 1920;
+        public static int height => 1080;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static bool autorotateToLandscapeLeft { get; set; } = true;
         public static bool autorotateToLandscapeRight { get; set; } = true;
@@ -85,8 +69,7 @@ namespace UnityEngine
 
     public sealed class SleepTimeout
     {
-        public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
+        public const int NeverSleep = -1, SystemSetting = -2;
     }
 
     public sealed class Shader : Object
@@ -122,43 +105,34 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => EngineHost.KeyDown(key);
     }
 
-    /// <summary>Kept in &lt;persistentDataPath&gt;/PlayerPrefs.json, written on every Set/Delete.</summary>
+    /// <summary>Kept in &lt;persistentDataPath&gt;/PlayerPrefs.json, written on every Set.</summary>
     public sealed class PlayerPrefs
     {
         static Dictionary<string, object> s_Data;
-        static string s_File;
 
         internal static void Reload() => s_Data = null;
+
+        static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
 
         static Dictionary<string, object> Data
         {
             get
             {
                 if (s_Data != null) return s_Data;
-                s_File = Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
                 s_Data = new Dictionary<string, object>();
-                if (File.Exists(s_File))
-                    foreach (var p in JObject.Parse(File.ReadAllText(s_File)).Properties())
-                        s_Data[p.Name] = p.Value.Type == JTokenType.Integer ? p.Value.ToObject<int>() : p.Value.Type == JTokenType.Float ? p.Value.ToObject<float>() : (object)(string)p.Value;
+                if (File.Exists(FilePath))
+                    foreach (var p in JObject.Parse(File.ReadAllText(FilePath)).Properties())
+                        s_Data[p.Name] = p.Value.Type == JTokenType.Integer ? p.Value.ToObject<int>() : (object)(string)p.Value;
                 return s_Data;
             }
         }
 
-        public static void Save()
-        {
-            var d = Data;
-            File.WriteAllText(s_File, JsonConvert.SerializeObject(d, Formatting.Indented));
-        }
-
+        public static void Save() => File.WriteAllText(FilePath, JsonConvert.SerializeObject(Data, Formatting.Indented));
         static void Set(string key, object value) { Data[key] = value; Save(); }
         public static bool HasKey(string key) => Data.ContainsKey(key);
-        public static void DeleteKey(string key) { if (Data.Remove(key)) Save(); }
-        public static void DeleteAll() { Data.Clear(); Save(); }
         public static int GetInt(string key, int defaultValue = 0) => Data.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) => Data.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Data.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value ?? "");
     }
 }

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 
@@ -47,11 +48,7 @@ namespace UnityEngine
             for (int i = 0; i < 10 && s_Roots.Count > 0; i++)
                 foreach (var t in s_Roots.ToArray()) DestroyNow(t.gameObject);
             foreach (var g in SceneObjects(true)) { g.m_Dead = true; foreach (var c in g.m_Comps) c.m_Dead = true; }
-            s_Roots.Clear();
-            s_Coroutines.Clear();
-            s_Pending.Clear();
-            s_KeysPending.Clear();
-            s_KeysNow.Clear();
+            s_Roots.Clear(); s_Coroutines.Clear(); s_Pending.Clear(); s_KeysPending.Clear(); s_KeysNow.Clear(); exceptions.Clear();
             s_Frame = 0;
             s_Time = 0;
             s_Scene = "Main";
@@ -60,7 +57,6 @@ namespace UnityEngine
             s_DataPath = persistentDataPath;
             PlayerPrefs.Reload();
             Resources.ClearCache();
-            exceptions.Clear();
         }
 
         /// <summary>Input.GetKeyDown(key) is true during the next frame.</summary>
@@ -85,12 +81,6 @@ namespace UnityEngine
             return cond();
         }
 
-        /// <summary>Sends OnApplicationPause(paused) to the active behaviours.</summary>
-        public static void ApplicationPause(bool paused)
-        {
-            foreach (var b in Behaviours()) if (!b.m_Dead) Call(Msgs(b.GetType()).pause, b, new object[] { paused });
-        }
-
         /// <summary>One frame: Start, Update, coroutines, tweenStep, LateUpdate, end-of-frame coroutines, destruction.</summary>
         public static void Step()
         {
@@ -99,25 +89,26 @@ namespace UnityEngine
             try
             {
                 s_Frame++;
-                s_Time = s_Frame / 30.0;
+                s_Time = s_Frame * (double)FrameTime;
                 (s_KeysNow, s_KeysPending) = (s_KeysPending, s_KeysNow);
                 foreach (var b in Behaviours())
                 {
                     if (b.m_Dead || !b.m_OnEnabled || b.m_Started) continue;
                     b.m_Started = true;
-                    if (Call(Msgs(b.GetType()).start, b) is IEnumerator e && b is MonoBehaviour mb) mb.StartCoroutine(e);
+                    if (Send(b, "Start") is IEnumerator e && b is MonoBehaviour mb) mb.StartCoroutine(e);
                 }
-                foreach (var b in Behaviours())
-                    if (!b.m_Dead && b.m_OnEnabled && b.m_Started) Call(Msgs(b.GetType()).update, b);
+                Update("Update");
                 RunCoroutines(false);
                 foreach (var h in tweenStep.ToArray())
-                {
                     try { h(FrameTime); } catch (Exception ex) { Debug.LogException(ex); }
-                }
-                foreach (var b in Behaviours())
-                    if (!b.m_Dead && b.m_OnEnabled && b.m_Started) Call(Msgs(b.GetType()).lateUpdate, b);
+                Update("LateUpdate");
                 RunCoroutines(true);
-                FlushDestroy();
+                for (int guard = 0; guard < 100 && s_Pending.Exists(p => p.at <= s_Time + 1e-6); guard++)
+                {
+                    var due = s_Pending.FindAll(p => p.at <= s_Time + 1e-6);
+                    s_Pending.RemoveAll(due.Contains);
+                    foreach (var p in due) DestroyNow(p.obj);
+                }
                 if (s_LoadScene != null)
                 {
                     foreach (var t in s_Roots.ToArray()) if (!t.gameObject.m_Keep) DestroyNow(t.gameObject);
@@ -127,7 +118,7 @@ namespace UnityEngine
                 if (quitRequested && !s_QuitSent)
                 {
                     s_QuitSent = true;
-                    foreach (var b in Behaviours()) if (!b.m_Dead) Call(Msgs(b.GetType()).quit, b);
+                    foreach (var b in Behaviours()) if (!b.m_Dead) Send(b, "OnApplicationQuit");
                 }
             }
             finally
@@ -137,7 +128,10 @@ namespace UnityEngine
             }
         }
 
-        // ---- scene ----
+        static void Update(string message)
+        {
+            foreach (var b in Behaviours()) if (!b.m_Dead && b.m_OnEnabled && b.m_Started) Send(b, message);
+        }
 
         /// <summary>Scene objects depth first from the roots (only those active in the hierarchy unless includeInactive).</summary>
         internal static List<GameObject> SceneObjects(bool includeInactive)
@@ -154,42 +148,24 @@ namespace UnityEngine
             return list;
         }
 
-        static List<Behaviour> Behaviours()
+        static List<Behaviour> Behaviours() => SceneObjects(false).SelectMany(g => g.m_Comps.OfType<Behaviour>()).ToList();
+
+        static readonly Dictionary<(Type, string), MethodInfo> s_Msgs = new Dictionary<(Type, string), MethodInfo>();
+
+        /// <summary>Calls the behaviour's message method (any access, no parameters, found up to Behaviour); an exception is logged (as Unity does) and the loop goes on.</summary>
+        internal static object Send(Behaviour b, string message)
         {
-            var list = new List<Behaviour>();
-            foreach (var g in SceneObjects(false))
-                foreach (var c in g.m_Comps)
-                    if (c is Behaviour b) list.Add(b);
-            return list;
+            var key = (b.GetType(), message);
+            if (!s_Msgs.TryGetValue(key, out var m))
+                for (var c = key.Item1; m == null && c != typeof(Behaviour); c = c.BaseType)
+                    s_Msgs[key] = m = c.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+            return Call(m, b);
         }
 
-        internal sealed class Messages { internal MethodInfo awake, onEnable, start, update, lateUpdate, onDisable, onDestroy, pause, quit; }
-        static readonly Dictionary<Type, Messages> s_Msgs = new Dictionary<Type, Messages>();
-
-        internal static Messages Msgs(Type t)
-        {
-            if (s_Msgs.TryGetValue(t, out var m)) return m;
-            MethodInfo F(string n, params Type[] args)
-            {
-                for (var c = t; c != null && c != typeof(Behaviour); c = c.BaseType)
-                {
-                    var mi = c.GetMethod(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, args, null);
-                    if (mi != null) return mi;
-                }
-                return null;
-            }
-            return s_Msgs[t] = new Messages
-            {
-                awake = F("Awake"), onEnable = F("OnEnable"), start = F("Start"), update = F("Update"), lateUpdate = F("LateUpdate"),
-                onDisable = F("OnDisable"), onDestroy = F("OnDestroy"), pause = F("OnApplicationPause", typeof(bool)), quit = F("OnApplicationQuit"),
-            };
-        }
-
-        /// <summary>Invokes a message; an exception is logged (as Unity does) and the loop goes on.</summary>
-        internal static object Call(MethodInfo m, object target, object[] args = null)
+        internal static object Call(MethodInfo m, object target)
         {
             if (m == null) return null;
-            try { return m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, args, null); }
+            try { return m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null); }
             catch (Exception e) { Debug.LogException(e); return null; }
         }
 
@@ -198,44 +174,30 @@ namespace UnityEngine
         {
             var g = b.gameObject;
             if (b.m_Dead || g.m_Asset || !g.activeInHierarchy) return;
-            if (!b.m_Awoken) { b.m_Awoken = true; Call(Msgs(b.GetType()).awake, b); }
-            if (b.enabled && !b.m_OnEnabled && !b.m_Dead && g.activeInHierarchy) { b.m_OnEnabled = true; Call(Msgs(b.GetType()).onEnable, b); }
+            if (!b.m_Awoken) { b.m_Awoken = true; Send(b, "Awake"); }
+            if (b.enabled && !b.m_OnEnabled && !b.m_Dead && g.activeInHierarchy) { b.m_OnEnabled = true; Send(b, "OnEnable"); }
         }
 
         internal static void Disable(Behaviour b)
         {
             if (!b.m_OnEnabled) return;
             b.m_OnEnabled = false;
-            Call(Msgs(b.GetType()).onDisable, b);
+            Send(b, "OnDisable");
         }
 
         internal static void Activate(GameObject g)
         {
-            foreach (var c in g.m_Comps.ToArray()) if (c is Behaviour b) Awaken(b);
+            foreach (var b in g.m_Comps.OfType<Behaviour>().ToArray()) Awaken(b);
             foreach (var t in g.transform.m_Children.ToArray()) if (t.gameObject.m_Active && g.activeInHierarchy) Activate(t.gameObject);
         }
 
         internal static void Deactivate(GameObject g)
         {
-            foreach (var c in g.m_Comps.ToArray())
-                if (c is Behaviour b) { Disable(b); if (b is MonoBehaviour mb) StopCoroutines(mb); }
+            foreach (var b in g.m_Comps.OfType<Behaviour>().ToArray()) { Disable(b); StopCoroutines(b); }
             foreach (var t in g.transform.m_Children.ToArray()) if (t.gameObject.m_Active) Deactivate(t.gameObject);
         }
 
-        // ---- destruction ----
-
         internal static void ScheduleDestroy(Object o, float delay) => s_Pending.Add((o, s_Time + Math.Max(0, delay)));
-
-        static void FlushDestroy()
-        {
-            for (int guard = 0; guard < 100; guard++)
-            {
-                var due = s_Pending.FindAll(p => p.at <= s_Time + 1e-6);
-                if (due.Count == 0) return;
-                s_Pending.RemoveAll(p => p.at <= s_Time + 1e-6);
-                foreach (var p in due) DestroyNow(p.obj);
-            }
-        }
 
         /// <summary>OnDisable, then OnDestroy (awoken behaviours), then the objects equal null; a GameObject takes its children along.</summary>
         internal static void DestroyNow(Object o)
@@ -249,8 +211,7 @@ namespace UnityEngine
                 void Walk(GameObject x)
                 {
                     all.Add(x);
-                    foreach (var c in x.m_Comps.ToArray())
-                        if (c is Behaviour b && b.m_Awoken && !b.m_Dead) Call(Msgs(b.GetType()).onDestroy, b);
+                    foreach (var b in x.m_Comps.OfType<Behaviour>().ToArray()) if (b.m_Awoken && !b.m_Dead) Send(b, "OnDestroy");
                     foreach (var t in x.transform.m_Children.ToArray()) if (t.parent == x.transform) Walk(t.gameObject);
                 }
                 Walk(g);
@@ -259,7 +220,7 @@ namespace UnityEngine
                 foreach (var x in all)
                 {
                     x.m_Dead = true;
-                    foreach (var c in x.m_Comps) { c.m_Dead = true; if (c is MonoBehaviour mb) StopCoroutines(mb); }
+                    foreach (var c in x.m_Comps) { c.m_Dead = true; StopCoroutines(c); }
                 }
             }
             else if (o is Transform) Debug.LogError("Destroying the Transform component is not allowed: destroy the GameObject instead.");
@@ -268,8 +229,8 @@ namespace UnityEngine
                 if (c is Behaviour b)
                 {
                     Disable(b);
-                    if (b is MonoBehaviour mb) StopCoroutines(mb);
-                    if (b.m_Awoken) Call(Msgs(b.GetType()).onDestroy, b);
+                    StopCoroutines(b);
+                    if (b.m_Awoken) Send(b, "OnDestroy");
                 }
                 c.gameObject.m_Comps.Remove(c);
                 c.m_Dead = true;
@@ -277,9 +238,7 @@ namespace UnityEngine
             else o.m_Dead = true;
         }
 
-        // ---- coroutines ----
-
-        internal static void StopCoroutines(MonoBehaviour owner)
+        internal static void StopCoroutines(Component owner)
         {
             foreach (var c in s_Coroutines) if (c.m_Owner == (object)owner) c.m_Done = true;
         }

@@ -5,32 +5,14 @@ namespace UnityEngine.EventSystems
     public class EventSystem : MonoBehaviour
     {
         static EventSystem s_Current;
-
-        public static EventSystem current
-        {
-            get
-            {
-                if (s_Current == null)
-                {
-                    s_Current = new GameObject("EventSystem").AddComponent<EventSystem>();
-                }
-                return s_Current;
-            }
-        }
-
-        void OnEnable()
-        {
-            if (s_Current == null) s_Current = this;
-        }
-
+        public static EventSystem current => s_Current != null ? s_Current : s_Current = new GameObject("EventSystem").AddComponent<EventSystem>();
         /// <summary>Set by Button.Press to the pressed button's object, as a tap does.</summary>
         public GameObject currentSelectedGameObject { get; set; }
     }
 
     public class PointerEventData
     {
-        public PointerEventData(EventSystem eventSystem) { this.eventSystem = eventSystem; }
-        public EventSystem eventSystem { get; }
+        public PointerEventData(EventSystem eventSystem) { }
         public Vector2 position { get; set; }
     }
 

@@ -8,14 +8,12 @@ namespace UnityEngine
 {
     public sealed class GameObject : Object
     {
-        [ThreadStatic] static GameObject s_Building;
+        [ThreadStatic] internal static GameObject s_Building;
         internal readonly List<Component> m_Comps = new List<Component>();
         internal readonly Transform m_Transform;
         internal bool m_Active = true, m_Asset, m_Keep;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, false) { foreach (var t in components) AddComponent(t); }
 
         /// <summary>asset: a prefab object (not in the scene, gets no messages).</summary>
         internal GameObject(string name, bool asset)
@@ -57,8 +55,6 @@ namespace UnityEngine
             return c;
         }
 
-        internal static GameObject Building => s_Building;
-
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         /// <summary>Adds [RequireComponent] types first; Awake/OnEnable run at once when the object is active in the scene.</summary>
@@ -71,8 +67,7 @@ namespace UnityEngine
             }
             if (typeof(Transform).IsAssignableFrom(componentType)) return m_Transform;
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var r in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (r != null && GetComponent(r) == null) AddComponent(r);
+                if (GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
             var c = CreateComponent(componentType);
             if (c is Behaviour b) EngineHost.Awaken(b);
             return c;
@@ -81,7 +76,6 @@ namespace UnityEngine
         public T GetComponent<T>() { foreach (var c in m_Comps) if (c is T x) return x; return default; }
         public Component GetComponent(Type type) { foreach (var c in m_Comps) if (type.IsInstanceOfType(c)) return c; return null; }
         public T[] GetComponents<T>() => m_Comps.OfType<T>().ToArray();
-        public Component[] GetComponents(Type type) => m_Comps.Where(type.IsInstanceOfType).ToArray();
 
         /// <summary>This object and its descendants, depth first; inactive ones only when asked.</summary>
         IEnumerable<GameObject> Tree(bool includeInactive)
@@ -101,8 +95,6 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.m_Comps.OfType<T>()).ToArray();
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => GetComponentsInChildren(type, includeInactive).FirstOrDefault();
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.m_Comps.Where(type.IsInstanceOfType)).ToArray();
 
         public T GetComponentInParent<T>(bool includeInactive = false)
         {
@@ -120,20 +112,15 @@ namespace UnityEngine
     {
         [NonSerialized] internal GameObject m_GO;
 
-        protected Component() { m_GO = GameObject.Building; }
+        protected Component() { m_GO = GameObject.s_Building; }
 
         public GameObject gameObject => m_GO;
         public Transform transform => m_GO?.transform;
         public override string name { get => m_GO != null ? m_GO.name : base.name; set { if (m_GO != null) m_GO.name = value; else base.name = value; } }
 
         public T GetComponent<T>() => m_GO.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GO.GetComponent(type);
-        public T[] GetComponents<T>() => m_GO.GetComponents<T>();
-        public Component[] GetComponents(Type type) => m_GO.GetComponents(type);
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_GO.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GO.GetComponentsInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => m_GO.GetComponentInChildren(type, includeInactive);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_GO.GetComponentsInChildren(type, includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => m_GO.GetComponentInParent<T>(includeInactive);
     }
 
@@ -179,13 +166,6 @@ namespace UnityEngine
         {
             foreach (var c in EngineHost.s_Coroutines) if (c.m_Owner == this && c.m_Routine == routine) c.m_Done = true;
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.m_Owner == this) routine.m_Done = true;
-        }
-
-        public void StopAllCoroutines() => EngineHost.StopCoroutines(this);
     }
 
     public class YieldInstruction { }
@@ -215,7 +195,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone => true;
-        public virtual float progress => isDone ? 1 : 0;
     }
 
     public abstract class CustomYieldInstruction : IEnumerator

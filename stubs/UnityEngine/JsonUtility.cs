@@ -30,16 +30,8 @@ namespace UnityEngine
         }
 
         static readonly JsonSerializerSettings settings = new JsonSerializerSettings
-        {
-            ContractResolver = new FieldsResolver(),
-            ObjectCreationHandling = ObjectCreationHandling.Replace,
-            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
-        };
+            { ContractResolver = new FieldsResolver(), ObjectCreationHandling = ObjectCreationHandling.Replace };
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, settings);
-        public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, settings);
-        public static object FromJson(string json, Type type) => JsonConvert.DeserializeObject(json, type, settings);
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint) => obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
     }
 }

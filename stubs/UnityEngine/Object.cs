@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 
@@ -15,7 +16,6 @@ namespace UnityEngine
         [NonSerialized] internal bool m_Dead;
 
         public virtual string name { get => m_Name; set => m_Name = value; }
-        public int GetInstanceID() => m_Id;
         public override int GetHashCode() => m_Id;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !this;
         public override string ToString() => m_Dead ? "null" : name + " (" + GetType().FullName + ")";
@@ -31,11 +31,6 @@ namespace UnityEngine
             if (!IsNull(obj)) EngineHost.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (!IsNull(obj)) EngineHost.DestroyNow(obj);
-        }
-
         /// <summary>Only root objects (or components on them) can be kept, as in Unity.</summary>
         public static void DontDestroyOnLoad(Object target)
         {
@@ -45,35 +40,16 @@ namespace UnityEngine
             go.m_Keep = true;
         }
 
-        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-        public static Object FindObjectOfType(Type type) { var a = FindObjectsOfType(type); return a.Length > 0 ? a[0] : null; }
-        public static T[] FindObjectsOfType<T>() where T : Object => Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
-
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         /// <summary>Scene objects active in the hierarchy (no assets, no inactive objects), in hierarchy order.</summary>
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            var list = new List<Object>();
-            foreach (var go in EngineHost.SceneObjects(false))
-            {
-                if (type.IsInstanceOfType(go)) list.Add(go);
-                foreach (var c in go.m_Comps) if (type.IsInstanceOfType(c)) list.Add(c);
-            }
-            return list.ToArray();
-        }
+        public static T[] FindObjectsOfType<T>() where T : Object => EngineHost.SceneObjects(false).SelectMany(g => g.m_Comps.Prepend<Object>(g)).OfType<T>().ToArray();
 
-        public static Object Instantiate(Object original) => Clone(original, null, 0, default, default);
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, 1, default, default);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Clone(original, parent, instantiateInWorldSpace ? 2 : 1, default, default);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, 3, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, parent, 3, position, rotation);
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, true);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false);
+        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Clone(original, parent, instantiateInWorldSpace);
 
-        // mode: 0 = no parent (world position/rotation kept), 1 = parent with local values, 2 = parent keeping world pose, 3 = given pose.
-        static Object Clone(Object original, Transform parent, int mode, Vector3 pos, Quaternion rot)
+        /// <summary>worldStays: the clone keeps the original's world pose (else its local values under parent).</summary>
+        static Object Clone(Object original, Transform parent, bool worldStays)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             var srcGo = original as GameObject ?? (original as Component)?.gameObject;
@@ -90,13 +66,9 @@ namespace UnityEngine
             root.name = srcGo.name + "(Clone)";
             foreach (var (s, d) in pairs) Serialization.CopyFields(s, d, s.GetType(), map, 0);
             Transform st = srcGo.transform, rt = root.transform;
-            Vector3 wp = st.position, ws = st.lossyScale;
-            Quaternion wr = st.rotation;
             foreach (var g in made) g.m_Asset = false;
             rt.Attach(parent);
-            if (mode == 0) { rt.rotation = wr; rt.position = wp; }
-            else if (mode == 2) { rt.rotation = wr; rt.position = wp; rt.SetLossyScale(ws); }
-            else if (mode == 3) { rt.rotation = rot; rt.position = pos; }
+            if (worldStays) { rt.rotation = st.rotation; rt.position = st.position; if (parent != null) rt.SetLossyScale(st.lossyScale); }
             if (root.activeInHierarchy) EngineHost.Activate(root);
             return original is Component ? (Object)map[original] : root;
         }
@@ -138,18 +110,12 @@ namespace UnityEngine
             }
         }
 
-        static bool IsEventBase(Type t)
-        {
-            for (; t != null; t = t.BaseType) if (t.FullName == "UnityEngine.Events.UnityEventBase") return true;
-            return false;
-        }
-
         static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
         static bool CanSerialize(Type t)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
-            if (typeof(Delegate).IsAssignableFrom(t) || IsEventBase(t) || t.IsPointer) return false;
+            if (typeof(Delegate).IsAssignableFrom(t) || typeof(Events.UnityEventBase).IsAssignableFrom(t) || t.IsPointer) return false;
             if (t.IsArray || IsList(t))
             {
                 var e = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
@@ -165,12 +131,11 @@ namespace UnityEngine
             foreach (var f in Fields(type))
             {
                 var t = f.FieldType;
-                if (dst.GetType().IsValueType && (t.IsPrimitive || t.IsEnum || t == typeof(string))) continue;
-                f.SetValue(dst, Copy(f.GetValue(src), t, map, depth));
+                if (!dst.GetType().IsValueType || !(t.IsPrimitive || t.IsEnum || t == typeof(string))) f.SetValue(dst, Copy(f.GetValue(src), map, depth));
             }
         }
 
-        static object Copy(object v, Type t, Dictionary<object, object> map, int depth)
+        static object Copy(object v, Dictionary<object, object> map, int depth)
         {
             if (v == null) return null;
             if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
@@ -181,14 +146,13 @@ namespace UnityEngine
             {
                 var e = vt.GetElementType();
                 var n = Array.CreateInstance(e, a.Length);
-                for (int i = 0; i < a.Length; i++) n.SetValue(Copy(a.GetValue(i), e, map, depth + 1), i);
+                for (int i = 0; i < a.Length; i++) n.SetValue(Copy(a.GetValue(i), map, depth + 1), i);
                 return n;
             }
             if (IsList(vt))
             {
-                var e = vt.GetGenericArguments()[0];
                 var n = (IList)Activator.CreateInstance(vt);
-                foreach (var x in (IList)v) n.Add(Copy(x, e, map, depth + 1));
+                foreach (var x in (IList)v) n.Add(Copy(x, map, depth + 1));
                 return n;
             }
             if (vt.IsValueType)

@@ -1,21 +1,17 @@
 // Stand-in for Unity prefab assets: the stand-in's own prefab JSON, read into a GameObject asset (not in the scene; Instantiate it).
 //
-// {"name":"Main_Dialog","active":true,"pos":[0,0,0],"size":[100,40],"scale":[1,1,1],"rot":[0,0,0],
-//  "components":[{"type":"Image","sprite":"Textures/Bg"},
-//                {"type":"ZMainDialog","uiDecorationParent":{"ref":"Content/Deco"},"coinLabel":{"ref":"Top/Coin","component":"Text"},
-//                 "count":3,"names":["a","b"],"itemPrefab":"Prefabs/Item"}],
-//  "children":[{"name":"Content","children":[{"name":"Deco"}]},{"name":"Top","children":[{"name":"Coin","components":[{"type":"Text"}]}]}]}
+// {"name":"Main_Dialog","active":true,"pos":[0,0,0],"size":[100,40],"scale":[1,1,1],
+//  "components":[{"type":"ZMainDialog","coinLabel":{"ref":"Top/Coin","component":"Text"},"count":3,"names":["a","b"]}],
+//  "children":[{"name":"Top","children":[{"name":"Coin","components":[{"type":"Text"}]}]}]}
 //
-// Objects: "name", "active" (default true), "pos" (anchoredPosition x,y and z), "size" (sizeDelta), "scale", "rot" (euler angles),
-// "components", "children". Every object has a RectTransform ({"type":"RectTransform","anchorMin":[0,0],...} sets it).
-// Component "type": simple or full type name from any loaded assembly; [RequireComponent] honoured.
-// Other keys of a component entry set the field (any access) or settable property of that name, once the whole tree exists:
-//   numbers, strings, bools; enums by name or number; arrays and lists; Vector2/3/4, Color, Quaternion, Rect as [numbers]
-//   (the type's constructor taking that many floats); [Serializable] classes/structs and other plain classes as JSON objects;
-//   {"ref":"a/b"}: the object at that path below the root ("" = the root): the GameObject, or for a Component-typed member
-//   its component of that type ({"component":"Type"} picks one); arrays of refs likewise;
-//   a string for a type convertible from string (e.g. AnimationClip) converts; for another asset-typed member (GameObject or
-//   Component = a prefab, Sprite, Font, TextAsset...) it is the Resources.Load path.
+// Objects: "name", "active" (default true), "pos" (anchoredPosition x,y and z), "size" (sizeDelta), "scale", "components",
+// "children"; every object has a RectTransform. Component "type": simple or full type name from any loaded assembly;
+// [RequireComponent] honoured. Other keys of a component entry set the field (any access) or settable property of that
+// name, once the whole tree exists: numbers, strings, bools; enums by name or number; arrays and lists; Vector2/3, Color...
+// as [numbers] (the type's constructor taking that many floats); [Serializable] classes/structs and other plain classes as
+// JSON objects; a string for a type convertible from string (AnimationClip); {"ref":"a/b"}: the object at that path below
+// the root ("" = the root): the GameObject, or for a Component-typed member its component of that type
+// ({"component":"Type"} picks one); arrays of refs likewise.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -52,7 +48,6 @@ namespace UnityEngine
             if (o["size"] is JArray s) rt.sizeDelta = new Vector2((float)s[0], (float)s[1]);
             if (o["pos"] is JArray p) { rt.localPosition = V3(p, 0); rt.anchoredPosition = new Vector2((float)p[0], (float)p[1]); }
             if (o["scale"] is JArray sc) rt.localScale = V3(sc, 1);
-            if (o["rot"] is JArray r) rt.localEulerAngles = V3(r, 0);
             if (o["components"] is JArray comps)
                 foreach (JObject c in comps)
                 {
@@ -83,12 +78,8 @@ namespace UnityEngine
         {
             if (v.Type == JTokenType.Null) return null;
             if (v is JObject r && r["ref"] != null) return Ref(r, type, root);
-            if (v.Type == JTokenType.String && type != typeof(string) && type != typeof(object) && !type.IsEnum && !type.IsPrimitive)
-            {
-                var op = type.GetMethod("op_Implicit", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(string) }, null);
-                if (op != null && op.ReturnType == type) return op.Invoke(null, new object[] { (string)v });
-                if (typeof(Object).IsAssignableFrom(type)) return Resources.Load((string)v, type);
-            }
+            if (v.Type == JTokenType.String && type.GetMethod("op_Implicit", new[] { typeof(string) }) is MethodInfo op && op.ReturnType == type)
+                return op.Invoke(null, new object[] { (string)v });
             if (type.IsEnum) return v.Type == JTokenType.String ? Enum.Parse(type, (string)v, true) : Enum.ToObject(type, (long)v);
             if (type.IsArray)
             {

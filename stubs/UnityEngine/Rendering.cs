@@ -14,14 +14,13 @@ namespace UnityEngine
         [field: SerializeField] public float duration { get; set; } = 5;
         [field: SerializeField] public float startLifetime { get; set; } = 5;
         public bool isPlaying { get; private set; }
-        public bool isPaused { get; private set; }
         public int particleCount { get; private set; }
 
         ParticleSystem[] Targets(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
 
-        public void Play(bool withChildren) { foreach (var p in Targets(withChildren)) { p.isPlaying = true; p.isPaused = false; } }
-        public void Pause() { foreach (var p in Targets(true)) if (p.isPlaying) { p.isPlaying = false; p.isPaused = true; } }
-        public void Stop(bool withChildren) { foreach (var p in Targets(withChildren)) { p.isPlaying = false; p.isPaused = false; } }
+        public void Play(bool withChildren) { foreach (var p in Targets(withChildren)) p.isPlaying = true; }
+        public void Pause() { foreach (var p in Targets(true)) p.isPlaying = false; }
+        public void Stop(bool withChildren) { foreach (var p in Targets(withChildren)) p.isPlaying = false; }
         public void Clear(bool withChildren) { foreach (var p in Targets(withChildren)) p.particleCount = 0; }
         public void Emit(int count) { if (count > 0) particleCount += count; }
     }

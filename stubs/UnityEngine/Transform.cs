@@ -14,7 +14,6 @@ namespace UnityEngine
         internal readonly List<Transform> m_Children = new List<Transform>();
 
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
-        public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
         public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
         public IEnumerator GetEnumerator() { for (int i = 0; i < m_Children.Count; i++) yield return m_Children[i]; }
@@ -43,8 +42,6 @@ namespace UnityEngine
             if (s == null || !s.Remove(this)) return;
             s.Insert(Math.Clamp(index, 0, s.Count), this);
         }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         internal void Detach() { Siblings?.Remove(this); m_Parent = null; }
         internal void Attach(Transform p) { m_Parent = p; Siblings?.Add(this); }
@@ -72,7 +69,6 @@ namespace UnityEngine
         public virtual Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
         public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
         public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
-        public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => m_LocalRotation = Quaternion.Euler(value); }
 
         public Vector3 position
         {
@@ -113,19 +109,15 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Layout values as Unity keeps them: anchoredPosition is the pivot's offset from the anchor reference point in the
-    /// parent's rect; localPosition is derived from it. A root's parent rect is the screen.
+    /// Layout values as Unity keeps them, with the anchors at the parent's centre: anchoredPosition is the pivot's offset
+    /// from the centre of the parent's rect; localPosition is derived from it. A root's parent rect is the screen.
     /// </summary>
     public sealed class RectTransform : Transform
     {
-        [SerializeField] Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
-        [SerializeField] Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
         [SerializeField] Vector2 m_AnchoredPosition;
         [SerializeField] Vector2 m_SizeDelta = new Vector2(100, 100);
         [SerializeField] Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
-        public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
-        public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
         public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
         public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
@@ -152,26 +144,15 @@ namespace UnityEngine
             }
         }
 
-        Rect ParentRect => m_Parent is RectTransform p ? p.rect : new Rect(-Screen.width / 2f, -Screen.height / 2f, Screen.width, Screen.height);
-
-        /// <summary>Size = sizeDelta + anchor span of the parent's size; origin at -pivot * size.</summary>
-        public Rect rect
-        {
-            get
-            {
-                var pr = ParentRect;
-                float w = m_SizeDelta.x + (m_AnchorMax.x - m_AnchorMin.x) * pr.width, h = m_SizeDelta.y + (m_AnchorMax.y - m_AnchorMin.y) * pr.height;
-                return new Rect(-m_Pivot.x * w, -m_Pivot.y * h, w, h);
-            }
-        }
+        /// <summary>Size = sizeDelta; origin at -pivot * size.</summary>
+        public Rect rect => new Rect(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y);
 
         Vector2 AnchorReference
         {
             get
             {
-                var pr = ParentRect;
-                return new Vector2(pr.x + pr.width * (m_AnchorMin.x + (m_AnchorMax.x - m_AnchorMin.x) * m_Pivot.x),
-                                   pr.y + pr.height * (m_AnchorMin.y + (m_AnchorMax.y - m_AnchorMin.y) * m_Pivot.y));
+                var pr = m_Parent is RectTransform p ? p.rect : new Rect(-Screen.width / 2f, -Screen.height / 2f, Screen.width, Screen.height);
+                return new Vector2(pr.x + pr.width / 2, pr.y + pr.height / 2);
             }
         }
 

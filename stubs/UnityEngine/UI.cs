@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Normal, Bold }
 
     public sealed class Canvas : Behaviour { }
 }
@@ -25,7 +25,6 @@ namespace UnityEngine.UI
         [field: SerializeField] public virtual string text { get; set; } = "";
         [field: SerializeField] public Font font { get; set; }
         [field: SerializeField] public FontStyle fontStyle { get; set; }
-        [field: SerializeField] public int fontSize { get; set; } = 14;
     }
 
     public class Image : Graphic
@@ -73,7 +72,6 @@ namespace UnityEngine.UI
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
         [SerializeField] bool m_IsOn;
-        [field: SerializeField] public bool interactable { get; set; } = true;
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
 
         public bool isOn
@@ -96,7 +94,6 @@ namespace UnityEngine.UI
         [SerializeField] string m_Text = "";
         [field: SerializeField] public Text textComponent { get; set; }
         [field: SerializeField] public Graphic placeholder { get; set; }
-        [field: SerializeField] public bool interactable { get; set; } = true;
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 
         public string text
