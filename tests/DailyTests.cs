@@ -25,7 +25,7 @@ public class DailyTests
 
     /// <summary>The rows in list order.</summary>
     static ZDailyTaskItem[] Rows(ZMainDailyQuestDialog d) =>
-        d.loopListView.GetComponentsInChildren<ZDailyTaskItem>().OrderBy(r => r.GetComponent<SuperScrollView.LoopListViewItem2>().ItemIndex).ToArray();
+        d.loopListView.GetComponentsInChildren<ZDailyTaskItem>();
 
     static string[] Names(ZMainDailyQuestDialog d) => Rows(d).Select(r => r.txtName.text).ToArray();
 

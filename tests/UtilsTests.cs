@@ -255,4 +255,21 @@ public class UtilsTests
         Console.SetOut(console);
         Assert.Equal(new[] { "[Log] 7", "[Log] 18" }, output.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.Trim()));
     }
+
+    [Fact]
+    public void InputFieldRecoversFromACaretPastTheText()
+    {
+        Boot.Fresh();
+        var field = new GameObject("input").AddComponent<ZInputField>();
+        field.textComponent = new GameObject("label").AddComponent<Text>();
+        string changed = null;
+        field.onValueChanged.AddListener(t => changed = t);
+        field.text = "abc";
+        field.caretPosition = 7;
+        field.textComponent.text = changed = null;
+        EngineHost.Step();
+        Assert.Equal("abc", changed);
+        Assert.Equal("abc", field.textComponent.text);
+        Assert.Empty(EngineHost.exceptions);
+    }
 }

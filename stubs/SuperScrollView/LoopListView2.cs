@@ -38,7 +38,7 @@ namespace SuperScrollView
                 if (it != null)
                 {
                     it.ItemIndex = i;
-                    it.transform.SetSiblingIndex(i);
+                    it.transform.SetSiblingIndex(it.transform.parent.childCount - 1);
                 }
                 items[i] = it;
             }

@@ -109,8 +109,13 @@ namespace UnityEngine.UI
             }
         }
 
+        /// <summary>Where the caret stands in the text; set by typing (here: by the host).</summary>
+        public int caretPosition { get; set; }
+
+        /// <summary>Draws the caret after the text before it: a caret past the text's end throws, as the engine's does.</summary>
         protected virtual void LateUpdate()
         {
+            string beforeCaret = m_Text.Substring(0, caretPosition);
             if (textComponent != null && textComponent.text != m_Text) UpdateLabel();
         }
 
