@@ -19,6 +19,7 @@ public static class Boot
         DG.Tweening.DOTween.Clear();
         UnityEngine.Random.InitState(0);
         SingletonState.applicationIsQuitting = false;
+        AppStore.Store.paidPurchases.Clear();
         InitTask.initTasks.Clear();
         InitTask.doneCount = 0;
         InitTask.totalCount = 0;

@@ -1,5 +1,6 @@
 // Stands in for the device's app store (Google Play billing): every purchase is answered unpaid; only a test's own call pays one.
 using System;
+using System.Collections.Generic;
 using Newtonsoft.Json;
 
 namespace AppStore
@@ -18,6 +19,9 @@ namespace AppStore
         /// <summary>Set only by tests: the next purchase is paid (then the switch is off again).</summary>
         public static bool payNextPurchase;
 
+        /// <summary>The purchases that were paid, as the store holds them (the device's purchase history).</summary>
+        public static readonly List<StorePurchase> paidPurchases = new List<StorePurchase>();
+
         public static void Purchase(string productId, Action<StorePurchase> onResult)
         {
             var answer = new StorePurchase { productId = productId, paid = payNextPurchase };
@@ -29,6 +33,7 @@ namespace AppStore
                     purchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), purchaseState = 0 });
                 string payload = JsonConvert.SerializeObject(new { json = data, signature = "" });
                 answer.receipt = JsonConvert.SerializeObject(new { Store = "GooglePlay", TransactionID = answer.transactionId, Payload = payload });
+                paidPurchases.Add(answer);
             }
             UnityEngine.Debug.Log("AppStore: purchase of " + productId + (answer.paid ? " paid, " + answer.transactionId : " not paid"));
             onResult(answer);
