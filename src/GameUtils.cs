@@ -25,8 +25,7 @@ public static class GameUtils {
 
     // 根据名字查找子节点，递归
     public static Transform FindChildRecursive(this Transform parent, String childName) {
-        // Keeps looping after a match but stops searching deeper once found; a later sibling with
-        // the same name overwrites the result.
+        // The first match, depth first, wins.
         Transform retTransform = null;
         foreach (Transform o in parent) {
             var ct = (Transform)o;
@@ -35,6 +34,9 @@ public static class GameUtils {
             }
             if (retTransform == null) {
                 retTransform = FindChildRecursive(ct, childName);
+            }
+            if (retTransform != null) {
+                break;
             }
         }
         return retTransform;
@@ -203,9 +205,7 @@ public static class GameUtils {
     public static void ArrayShuffle<T>(T[] list) {
         int n = list.Length;
         while (n > 0) {
-            // The upper bound is exclusive and n is decremented first, so k is always below n and
-            // an element never stays in place by choice; a single-element array just swaps itself.
-            var k = UnityEngine.Random.Range(0, --n);
+            var k = UnityEngine.Random.Range(0, n--);
             var temp = list[n];
             list[n] = list[k];
             list[k] = temp;
@@ -1059,8 +1059,7 @@ public static class GameUtils {
 
     public static bool NearlyVectorZero(this Vector3 vec) {
         float dist = kFloatApproximateEpsilon;
-        // Compares signed components only, so large negative values also count as near zero.
-        return (vec.x < dist && vec.y < dist && vec.z < dist);
+        return (Mathf.Abs(vec.x) < dist && Mathf.Abs(vec.y) < dist && Mathf.Abs(vec.z) < dist);
     }
 
     public static string CheckRichTextComplete(string originInput) {

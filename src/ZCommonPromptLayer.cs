@@ -521,8 +521,7 @@ public class ZCommonPromptLayer : ZComponentBase
             lastFadeTween.Kill(true);
         if (fadeIn)
         {
-            // The flag is set at the start of a fade-in but cleared only when a fade-out
-            // completes.
+            // The flag is set at the start of a fade-in and cleared at the start of a fade-out.
             screenFadeDisplaying = true;
 
             fadeAnimation.gameObject.SetActive(false);
@@ -540,10 +539,10 @@ public class ZCommonPromptLayer : ZComponentBase
         }
         else
         {
+            screenFadeDisplaying = false;
             lastFadeTween = fadeImage.DOColor(new Color(0, 0, 0, 0), 1.3f).OnComplete(() =>
             {
                 fade.SetActive(false);
-                screenFadeDisplaying = false;
                 if (callBack != null)
                 {
                     callBack();

@@ -66,10 +66,6 @@ public class ZGameLogic : ZLogicBase
 
         eventComp.Listen<GameEvents.CheckUserOffline>((evt) =>
         {
-            // hasLoggedIn is set to true just before it is tested, so the callback always receives
-            // true and the no-network dialog branch never runs.
-            ZGameRuntime.Instance.hasLoggedIn = true;
-
             if (ZGameRuntime.Instance.hasLoggedIn)
             {
                 evt.callback(true);

@@ -22,9 +22,7 @@ public class ZGameRuntime : ZGameRuntimeBase<ZGameRuntime>
         {
             if(_currentABTestGroup != value)
             {
-                // The field is reset to 0, not set to value, so any change reloads group 0 tables
-                // and the getter keeps returning 0.
-                _currentABTestGroup = 0;
+                _currentABTestGroup = value;
                 Debug.LogWarning("TableManager ReloadTables " + _currentABTestGroup);
                 ZTableManager.Instance.ReloadTables("Tables/" + _currentABTestGroup);
                 ZGameTableTools.Reset();

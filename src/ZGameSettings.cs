@@ -93,8 +93,8 @@ public class ZGameSettings : Singleton<ZGameSettings>
 
     public static string GetSavedLanguage()
     {
-        // Always the platform default; the language saved under KEY_LANGUAGE is never read here.
-        return ZPlatformUtils.DefaultLanguage;
+        // The language saved under KEY_LANGUAGE, else the platform default.
+        return PlayerPrefs.GetString(KEY_LANGUAGE, ZPlatformUtils.DefaultLanguage);
     }
 
     public void Init()

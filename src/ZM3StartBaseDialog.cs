@@ -227,7 +227,8 @@ public class ZM3StartBaseDialog : ZGameDialogBase
             {
                 GameObject boosterGO = Instantiate(boosterTemplate.gameObject, boosterParent);
                 ZM3BoosterItem boosterItem = boosterGO.GetComponent<ZM3BoosterItem>();
-            
+                // The selection saved by Record is read back.
+                boosterItem.selected = PlayerPrefs.GetInt("m3.booster." + preBoosterList[i].Id, 0) == 1;
                 boosterGO.SetActive(true);
 
                 boosterItemList.Add(boosterItem);

@@ -203,7 +203,7 @@ public class ZMainDailyQuestDialog : ZGameDialogBase
     }
 
     /// <summary>
-    /// Only computes and logs the time; no label is set here.
+    /// Shows the local time of the next daily refresh.
     /// </summary>
     void UpdateDailyRefreshTime()
     {
@@ -211,6 +211,7 @@ public class ZMainDailyQuestDialog : ZGameDialogBase
         DateTime nowDateTime = ZTimeUtils.TimeStampToLocalTime(ZTimeUtils.StableServerTime);
         string refreshTimeStr = nextDayDt.Hour.ToString("D2") + ":" + nextDayDt.Minute.ToString("D2");
         Debug.Log("Set txtDailyActivityRefreshTime " + refreshTimeStr);
+        txtDailyActivityRefreshTime.text = refreshTimeStr;
     }
 
     void UpdateWeeklyRefreshTime()

@@ -302,14 +302,10 @@ public class ZRoomChapterLogic : ZLogicBase
             UnityEngine.Debug.Log("ZRoomChapterLogic OnDownloadRoom roomId:" + entry.Id + " taskId:" + taskId);
             Singleton<ZAssetBundleManager>.Instance.AddDownLoadBundle(assetBundleDesc.bundle, entry, (task, errormsg) =>
             {
-                // The callback fires only when the task finishes as DONE, so on failure the caller
-                // hears nothing.
-                if (task.Status == ZTaskStatus.DONE)
+                // The caller hears back whether the task ends DONE or FAILED.
+                if (e.callBack != null)
                 {
-                    if (e.callBack != null)
-                    {
-                        e.callBack(task.SerialId);
-                    }
+                    e.callBack(task.SerialId);
                 }
             });
         }

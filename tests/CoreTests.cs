@@ -67,6 +67,8 @@ public class CoreTests
         });
         runtime.currentABTestGroup = 1;
         Assert.Equal(1, reloaded);
+        Assert.Equal(1, runtime.currentABTestGroup);
+        Assert.Equal(12, ZTableManager.Instance.GetBoosterByID("pre_double_bomb").Price);
     }
 
     [Fact]

@@ -54,6 +54,7 @@ public class DailyTests
         Assert.All(chests, c => Assert.Equal("Closed", State(c)));
         Assert.Equal(new[] { "150", "350", "600" }, new[] { d.weeklyChest1, d.weeklyChest2, d.weeklyChest3 }.Select(c => c.txtChestPoint.text));
         Assert.Equal("Resets on Monday", d.txtWeeklyActivityRefreshTime.text);
+        Assert.Equal("00:00", d.txtDailyActivityRefreshTime.text);
 
         // Unclaimed first, accomplished first, then by Order.
         Data.SetTaskAccomplished(3);
@@ -112,11 +113,23 @@ public class DailyTests
         Data.CheckTaskRefresh();
         Data.ClaimTask(2, 30);
         Data.ClaimTask(3, 30);
-        var d = OpenQuests();
-        var chests = DailyChests(d);
+        var chests = DailyChests(OpenQuests());
         Assert.Equal(new[] { "Open", "Open", "Closed" }, chests.Select(State));
 
-        // A locked chest shows its rewards, with the plus sign of three.
+        // Not signed in (no server): a tap asks for the network, whose Confirm closes the quests.
+        Press(chests[2]);
+        var dlg = Find<ZCommonMessageDialog>();
+        Assert.Equal("Please check your network connection.", dlg.messageLabel.text);
+        Press(dlg.buttonOne.transform);
+        EngineHost.Step();
+        Assert.Null(Find<ZMainDailyQuestDialog>());
+        var server = Boot.Server();
+        Send(GameEvents.StartLogin.Create());
+        Assert.True(EngineHost.RunUntil(() => Singleton<ZGameRuntime>.Instance.hasLoggedIn, 20, true));
+        server.Stop();
+        chests = DailyChests(OpenQuests());
+
+        // Signed in: a locked chest shows its rewards, with the plus sign of three.
         Press(chests[2]);
         var show = Find<ZMainDailyQuestRewardShowDialog>();
         Assert.Equal(new[] { "150", "2", "1" }, Rewards(show));
@@ -142,14 +155,6 @@ public class DailyTests
         Press(chests[0]);
         EngineHost.Step();
         Assert.Equal("You have already claimed this chest.", Tip);
-
-        // Offline: ZGameLogic (always online here) gives way to a listener answering offline.
-        Object.Destroy(Singleton<ZGameRuntime>.Instance.GetLogic<ZGameLogic>().gameObject);
-        EngineHost.Step();
-        Sender.GetEventComp().Listen<GameEvents.CheckUserOffline>(e => e.callback(false));
-        Press(chests[1]);
-        EngineHost.Step();
-        Assert.Null(Find<ZMainDailyQuestDialog>());
         Assert.Empty(EngineHost.exceptions);
     }
 

@@ -155,6 +155,10 @@ public class LevelTests
         Assert.Equal(ZErasePlayMode.BOARD_BLOCKER, evt.mapDatas.Single().mode);
         Assert.Equal(new[] { "pre_line_erase" }, evt.boosters);
         Assert.Null(Find<ZM3PregameDialog>());
+        // The next pre-level dialog shows the choice saved.
+        Assert.True(Boosters(Open(2))[0].selectedObj.activeSelf);
+        Assert.Equal(1, PlayerPrefs.GetInt("m3.booster.pre_line_erase"));
+        Find<ZM3PregameDialog>().OnClose();
 
         // From a daily task the dialog opens for the player's level: a coin level shows the gold panel, no targets.
         User.SetLevel(3);

@@ -18,7 +18,7 @@ public class LoginTests : IDisposable
     readonly string _dir = Boot.Fresh();
     ZGameEventComponent _ec;
 
-    public void Dispose() => _server.Stop();
+    public void Dispose() { EngineHost.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; _server.Stop(); }
 
     /// <summary>Starts the game; a test object notes the events the jobs end in.</summary>
     void Start()
@@ -201,9 +201,19 @@ public class LoginTests : IDisposable
     [Fact]
     public void OfflineCheckAndUserConflictSignInAgain()
     {
+        // No network: the sign-in fails without reaching the server; the check answers offline after its dialog.
+        EngineHost.internetReachability = NetworkReachability.NotReachable;
         Start();
-        SignedIn();
+        WaitFor(() => _seen.Contains("stable False"));
+        lock (_server.records) Assert.Empty(_server.records);
         bool? online = null;
+        _ec.Send(GameEvents.CheckUserOffline.Create(ok => online = ok));
+        Press(Top(), "One");
+        Assert.False(online);
+
+        EngineHost.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        _ec.Send(GameEvents.StartLogin.Create());
+        SignedIn();
         _ec.Send(GameEvents.CheckUserOffline.Create(ok => online = ok));
         Assert.True(online);
 

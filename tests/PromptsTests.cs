@@ -152,9 +152,15 @@ public class PromptsTests
         Assert.Equal(1f, layer.fadeImage.color.a, 3);
         Send(GameEvents.ScreenFade.Create(true, () => calls.Add("again")));
         Assert.Equal(new[] { "in", "again" }, calls);
+        // A fade-in asked during a fade-out covers the screen again.
+        Send(GameEvents.ScreenFade.Create(false, null));
+        EngineHost.Run(0.5f);
+        Send(GameEvents.ScreenFade.Create(true, () => calls.Add("in2")));
+        EngineHost.Run(1.4f);
+        Assert.Equal(1f, layer.fadeImage.color.a, 3);
         Send(GameEvents.ScreenFade.Create(false, () => calls.Add("out")));
         EngineHost.Run(1.4f);
-        Assert.Equal(new[] { "in", "again", "out" }, calls);
+        Assert.Equal(new[] { "in", "again", "in2", "out" }, calls);
         Assert.False(layer.fade.activeSelf);
         Assert.Equal(0f, layer.fadeImage.color.a, 3);
 

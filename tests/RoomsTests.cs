@@ -187,19 +187,21 @@ public class RoomsTests : IDisposable
         Assert.True(Loaded(3));
         ZOTAConfig.useOTA = true;
 
-        // A failed download caches nothing, and the caller hears nothing.
+        // A failed download caches nothing; the row hears of it, and the next tap retries.
         string served = _server.assetFolder;
         _server.assetFolder = Directory.CreateDirectory(Path.Combine(_dir, "empty")).FullName;
         EngineHost.internetReachability = Wifi;
-        int serial = 0;
-        Send(GameEvents.DownloadRoom.Create(-1, Room(3), id => serial = id));
-        Assert.True(EngineHost.RunUntil(() => Tasks.Length == 0, 30, true));
+        UnlockAll();
+        var row = OpenList()[2];
+        row.button.Press();
+        Assert.True(row.downloadingMark.activeSelf);
+        Assert.True(EngineHost.RunUntil(() => !row.downloadingMark.activeSelf, 30, true));
+        Assert.True(row.downloadMark.activeSelf);
         Assert.False(File.Exists(Cache));
-        Assert.Equal(0, serial);
         Assert.False(Loaded(3));
 
         _server.assetFolder = served;
-        Send(GameEvents.DownloadRoom.Create(-1, Room(3), id => serial = id));
+        row.button.Press();
         Assert.True(Downloaded());
         Assert.True(Loaded(3));
     }

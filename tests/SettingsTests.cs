@@ -58,7 +58,7 @@ public class SettingsTests
     {
         InCulture("en-US", () =>
         {
-            Boot.Fresh();
+            string dir = Boot.Fresh();
             Boot.Game();
             var dlg = OpenSettings();
             var title = dlg.transform.Find("Title").GetComponent<Text>();
@@ -99,6 +99,13 @@ public class SettingsTests
             Assert.True(dlg.languageToggles[1].isOn);
             Assert.Equal("DE", ZGameSettings.Instance.currentLanguage);
             Assert.Empty(EngineHost.exceptions);
+
+            // The next start shows the language chosen.
+            Boot.Fresh(dir);
+            Boot.Game();
+            dlg = OpenSettings();
+            Assert.True(dlg.languageToggles[1].isOn);
+            Assert.Equal("Einstellungen", dlg.transform.Find("Title").GetComponent<Text>().text);
         });
     }
 

@@ -107,17 +107,18 @@ public class UtilsTests
         Assert.Equal(0, counts[0]);
         Assert.InRange(counts[1] / (double)counts[2], 2.6, 3.4);
 
-        int[] Shuffled(int seed)
+        int[] Shuffled(int seed, int n = 8)
         {
             UnityEngine.Random.InitState(seed);
-            var a = Enumerable.Range(0, 8).ToArray();
+            var a = Enumerable.Range(0, n).ToArray();
             GameUtils.ArrayShuffle(a);
             return a;
         }
         var s = Shuffled(3);
         Assert.Equal(s, Shuffled(3));
         Assert.Equal(Enumerable.Range(0, 8), s.OrderBy(x => x));
-        Assert.All(Enumerable.Range(0, 8), i => Assert.NotEqual(i, s[i]));
+        // An element may stay in place: two elements come back in either order.
+        Assert.Equal(2, Enumerable.Range(0, 30).Select(i => Shuffled(i, 2)[0]).Distinct().Count());
 
         var r1 = new ZConsistentRandom(42);
         var r2 = new ZConsistentRandom(42);
@@ -140,6 +141,9 @@ public class UtilsTests
         bx.gameObject.AddComponent<Text>();
         a1.gameObject.AddComponent<Button>();
         var other = new GameObject("other").transform;
+        // The first match wins over a later sibling or a later shallow match.
+        Child("X", a);
+        Child("X", root);
 
         Assert.Same(a2, root.FindChildRecursive("X"));
         Assert.Same(bx.GetComponent<Text>(), root.FindChildRecursiveNameAndType<Text>("X"));
@@ -151,6 +155,8 @@ public class UtilsTests
         sorted.Sort(GameUtils.CompareHierarchy);
         Assert.Equal(new[] { root, a, a1, a2, b, bx }, sorted);
         Assert.True(GameUtils.CompareHierarchy(root, other) < 0);
+        Assert.False(new Vector3(-5, 0, 0).NearlyVectorZero());
+        Assert.True(new Vector3(0, -1e-6f, 0).NearlyVectorZero());
     }
 
     [Fact]

@@ -158,6 +158,7 @@ namespace UnityEngine
     {
         public const float PI = MathF.PI, Rad2Deg = 57.29578f, Deg2Rad = PI / 180f;
         public static int Abs(int v) => Math.Abs(v);
+        public static float Abs(float v) => Math.Abs(v);
         public static float Min(float a, float b) => Math.Min(a, b);
         public static int Min(int a, int b) => Math.Min(a, b);
         public static float Max(float a, float b) => Math.Max(a, b);

@@ -55,14 +55,17 @@ namespace UnityEngine.Networking
         public AsyncOperation Send()
         {
             if (task != null) throw new InvalidOperationException("UnityWebRequest has already been sent");
-            task = Task.Run(Run);
+            // A request made while the network is not reachable ends as a connection error.
+            bool reachable = EngineHost.internetReachability != NetworkReachability.NotReachable;
+            task = Task.Run(() => Run(reachable));
             return new Operation { r = this };
         }
 
-        async Task Run()
+        async Task Run(bool reachable)
         {
             try
             {
+                if (!reachable) throw new HttpRequestException("network not reachable");
                 using var req = new HttpRequestMessage(new HttpMethod(method), url);
                 if (uploadHandler?.data != null) req.Content = new ByteArrayContent(uploadHandler.data);
                 foreach (var h in headers)
