@@ -80,8 +80,8 @@ abstract class ZIAPVerifier
 	}
 
     /// <summary>
-    /// The transport flag only logs; the reply body is still parsed, so a failed request carrying a
-    /// body of "result":"ok" would still yield VALID.
+    /// A failed request (the transport flag) reports UNKNOWN and its body is not parsed; a reply's
+    /// "result" of ok or failed gives VALID or INVALID.
     /// </summary>
     protected void OnVerifyResponse(bool success, string verifyResp)
     {
@@ -94,6 +94,11 @@ abstract class ZIAPVerifier
             Debug.LogErrorFormat("Transaction {0} of Product {1} verify failed with error: {2}", m_record.TransactionId, m_record.ProductId, verifyResp);
             // Here success means http request success
             verifyResult = ZIAPServerVerifyResult.UNKNOWN;
+            if (m_onFinish != null)
+            {
+                m_onFinish(verifyResult, verifyResp);
+            }
+            return;
         }
 
         try

@@ -81,10 +81,11 @@ class ZIAPVerifierNonConsumable : ZIAPVerifier
 	}
 
     /// <summary>
-    /// Only logs; the callback is not invoked here, so callers get no result from this path.
+    /// Posts the request to the game server's verify call; its reply goes to OnVerifyResponse.
     /// </summary>
     public override void Verify()
     {
         Debug.LogFormat("IAP >> VerifyNonConsumable");
+        Singleton<ZGameRuntime>.Instance.HttpPost(ZGameConfig.MainServer + "verify", GeneratePaymentObj().ToString(), (code, text) => OnVerifyResponse(code == 200, text));
     }
 }

@@ -31,10 +31,11 @@ class ZIAPVerifierSubscription : ZIAPVerifier
     }
 
     /// <summary>
-    /// Only logs; the callback is not invoked here.
+    /// Posts the request to the game server's verify call; its reply goes to OnVerifyResponse.
     /// </summary>
     public override void Verify()
     {
         Debug.LogFormat("IAP >> VerifySubscription");
+        Singleton<ZGameRuntime>.Instance.HttpPost(ZGameConfig.MainServer + "verify", GeneratePaymentObj().ToString(), (code, text) => OnVerifyResponse(code == 200, text));
     }
 }

@@ -20,6 +20,9 @@ public class ZLoginLogic : ZLogicBase
 	// 如果账号已经被绑定，就进行替换
 	bool _switchAccountWhenAlreadyBind;
 
+	// LoginEnsureToken's callbacks, answered when the sign-in under way ends
+	Action<bool> _ensureTokenCallbacks;
+
 
     // Api ----------------------------------------------------------
 
@@ -76,6 +79,17 @@ public class ZLoginLogic : ZLogicBase
             }
         );
 
+        eventComponent.Listen<GameEvents.UserDataStableFromServer>(evt =>
+            {
+                var callbacks = _ensureTokenCallbacks;
+                _ensureTokenCallbacks = null;
+                if (callbacks != null)
+                {
+                    callbacks(_loginState == LoginState.LOGIN_SUCCESS);
+                }
+            }
+        );
+
         eventComponent.Listen<GameEvents.FacebookVerifiedFailed>(evt =>
             {
                 // 注销账号，使用默认账号重新登录
@@ -117,7 +131,16 @@ public class ZLoginLogic : ZLogicBase
             tokenUserID = Singleton<ZGameRuntime>.Instance.userData.FacebookId;
         }
 
-        if (callback != null)
+        // Not signed in: sign in (unless a sign-in is under way) and answer when it ends.
+        if (_loginState == LoginState.NOT_LOGIN)
+        {
+            StartLogin(isSocialLogInOK, deviceId);
+        }
+        if (_loginState != LoginState.LOGIN_SUCCESS)
+        {
+            _ensureTokenCallbacks += callback;
+        }
+        else if (callback != null)
         {
             callback(_loginState == LoginState.LOGIN_SUCCESS);
         }

@@ -71,6 +71,8 @@ public class ZMailLogic : ZLogicBase
                 mail_content.from.name = socialInfo.name;
                 mail_content.from.img = socialInfo.picture;
             }
+            // Only this one of the two MailSend handlers posts, so a send posts once.
+            PostMail(mail_content, new List<string> { evt.to });
         });
   
 
@@ -88,6 +90,7 @@ public class ZMailLogic : ZLogicBase
                 mail_content.from.name = socialInfo.name;
                 mail_content.from.img = socialInfo.picture;
             }
+            PostMail(mail_content, evt.to);
         });
 
 
@@ -203,6 +206,18 @@ public class ZMailLogic : ZLogicBase
 
         string data = ZFileUtil.ReadString(GetCacheFileName());
         UnityEngine.Debug.LogFormat("mail data load local: {0}", data);
+        AddMails(data);
+
+        GetEventComp().NotifyProperty<GameEvents.MailCount>();
+        ZMenuButtonManager.Instance.SetNotify(ZMenuButtonManager.MenuButtonId.MAIL, HasUnreadMail());
+    }
+
+    /// <summary>
+    /// Adds the mails of a {"mails":[..]} text (the cache or the server's reply) that are neither held
+    /// nor consumed.
+    /// </summary>
+    private void AddMails(string data)
+    {
         var user = Singleton<ZGameRuntime>.Instance.userData.userMailData;
         if (!string.IsNullOrEmpty(data))
         {
@@ -216,9 +231,9 @@ public class ZMailLogic : ZLogicBase
                     {
                         var m = new Mail();
                         m.ReadJson(mails[i]);
-                        // Mails already claimed are dropped on load, so a stale cache cannot give
-                        // their rewards twice.
-                        if (!user.IsConsumedId(m.id))
+                        // Mails already claimed are dropped, so a stale cache or the server cannot
+                        // give their rewards twice.
+                        if (!user.IsConsumedId(m.id) && GetMailById(m.id) == null)
                         {
                             _mails.Add(m);
                         }
@@ -226,9 +241,6 @@ public class ZMailLogic : ZLogicBase
                 }
             }
         }
-
-        GetEventComp().NotifyProperty<GameEvents.MailCount>();
-        ZMenuButtonManager.Instance.SetNotify(ZMenuButtonManager.MenuButtonId.MAIL, HasUnreadMail());
     }
 
     private void CreateDebugMails()
@@ -270,14 +282,35 @@ public class ZMailLogic : ZLogicBase
 
     private void FetchMailFromServer()
     {
-        // _isLoading stops overlapping fetches; nothing here resets it, so only the first call
-        // sets it.
+        // _isLoading stops overlapping fetches until the server's reply comes.
         if (_isLoading)
         {
             return;
         }
 
         _isLoading = true;
+        JSONObject request = new JSONObject(JSONObject.Type.OBJECT);
+        request.SetField("uid", Singleton<ZGameRuntime>.Instance.userData.GetUserId());
+        this.HttpPost(ZGameConfig.MainServer + "mail/fetch", request.ToString(), (code, text) =>
+        {
+            _isLoading = false;
+            if (code == 200)
+            {
+                AddMails(text);
+                MailsChanged();
+            }
+        });
+    }
+
+    // Posts the mail to the server for its recipients
+    private void PostMail(MailContent content, List<string> to)
+    {
+        JSONObject request = new JSONObject(JSONObject.Type.OBJECT);
+        JSONObject ids = new JSONObject(JSONObject.Type.ARRAY);
+        to.ForEach(ids.Add);
+        request.SetField("to", ids);
+        request.SetField("content", content.WriteJson());
+        this.HttpPost(ZGameConfig.MainServer + "mail/send", request.ToString(), (code, text) => UnityEngine.Debug.LogFormat("mail send: {0} {1}", code, text));
     }
 
     // 是否有未读邮件

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using AppStore;
 using UnityEngine;
@@ -23,13 +22,6 @@ public class IapTests
         records.Init(user);
         Assert.Equal(ok, records.Load());
         return records;
-    }
-
-    /// <summary>The verify server's {"result":..} (null: not JSON); the device verifiers ask none.</summary>
-    static void Answer(object verifier, string result)
-    {
-        string body = result == null ? "not json" : "{\"result\":\"" + result + "\"}";
-        typeof(ZIAPVerifier).GetMethod("OnVerifyResponse", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(verifier, new object[] { true, body });
     }
 
     static ZIAPRecord Record(string tx, string product, int type = 0, string receipt = "{}", int status = 0)
@@ -74,13 +66,16 @@ public class IapTests
     }
 
     [Fact]
-    public void BuyingTheBeginnerPackNeedsAPaidStoreAnswerAndStaysPending()
+    public void BuyingTheBeginnerPackNeedsAPaidStoreAnswerAndTheServersVerify()
     {
         Boot.Fresh();
+        var server = Boot.Server();
         var rt = Boot.Game();
         var logic = rt.GetLogic<ZPurchaseLogic>();
-        var pending = new List<string>();
-        Probe().Listen<GameEvents.IAP_PurchaseVerifyPending>(e => pending.Add(e.productId + " " + e.transactionId));
+        var seen = new List<string>();
+        Probe().Listen<GameEvents.IAP_PurchaseVerifyPending>(e => seen.Add(e.productId + " " + e.transactionId));
+        Probe().Listen<GameEvents.IAP_PurchaseVerified>(e => seen.Add("verified"));
+        long coins = rt.userData.GetCoins(), gems = rt.userData.GetGems(), bombs = rt.userData.m3UserData.GetBoosterCount("pre_double_bomb");
         Find<ZMainDialog>().btnBeginnerPack.Press();
         EngineHost.Step();
         var dialog = Find<ZMainBeginnerPackDetailDialog>();
@@ -88,85 +83,79 @@ public class IapTests
         dialog.items[0].btnBuy.Press();
         EngineHost.Step();
         Assert.Empty(logic.Records.IAPRecords);
-        Assert.Empty(pending);
+        Assert.Empty(seen);
         Assert.NotNull(Find<ZMainBeginnerPackDetailDialog>());
 
         Store.payNextPurchase = true;
         dialog.items[0].btnBuy.Press();
         var record = logic.Records.IAPRecords.Single();
-        Assert.Equal(new[] { "beginner_pack_1 " + record.TransactionId }, pending);
-        Assert.IsType<ZIAPVerifierConsumable>(logic.GetVerifier(record.TransactionId));
-        EngineHost.Run(2);
+        Assert.Equal(new[] { "beginner_pack_1 " + record.TransactionId }, seen);
         var s = Load(rt.userData.GetUserId()).IAPRecords.Single();
         Assert.Equal(ZIAPVerifyStatus.PENDING_VERIFY, s.Status);
         Assert.Contains(record.TransactionId, s.Receipt);
         Assert.Equal(new[] { "coin 1000", "gem 10", "unlimited_energy 60", "pre_double_bomb 1", "pre_line_erase 1", "pre_color_erase 1" },
             s.Payouts.Select(p => p.subType + " " + p.quantity));
+
+        Assert.True(EngineHost.RunUntil(() => record.ClientCompleted, 10, true));
+        EngineHost.Run(1);
+        Assert.Equal(new[] { "beginner_pack_1 " + record.TransactionId, "verified" }, seen);
+        Assert.Equal(coins + 1000, rt.userData.GetCoins());
+        Assert.Equal(gems + 10, rt.userData.GetGems());
+        Assert.Equal(bombs + 1, rt.userData.m3UserData.GetBoosterCount("pre_double_bomb"));
+        Assert.Null(Find<ZMainBeginnerPackDetailDialog>());
+        Assert.Equal(ZIAPVerifyStatus.CLIENT_COMPLETED, Load(rt.userData.GetUserId()).IAPRecords.Single().Status);
+        server.Stop();
         Assert.Empty(EngineHost.exceptions);
     }
 
     [Fact]
-    public void VerifierMapsServerAnswersAndNeedsAReceipt()
+    public void FailedOrUnpaidVerificationsGiveNothingAndVerifiedPurchasesGiveOnce()
     {
         Boot.Fresh();
-        var results = new List<ZIAPServerVerifyResult>();
-        var verifier = ZIAPVerifier.Create(Record("t", "p", 0, "{\"Store\":\"GooglePlay\",\"Payload\":\"abc\"}"), (r, body) => results.Add(r));
-        Assert.Equal("abc", typeof(ZIAPVerifier).GetField("m_payload", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(verifier));
-        verifier.Verify();
-        Assert.Empty(results);
-        foreach (var result in new[] { "ok", "failed", "later", null })
-            Answer(verifier, result);
-        var U = ZIAPServerVerifyResult.UNKNOWN;
-        Assert.Equal(new[] { ZIAPServerVerifyResult.VALID, ZIAPServerVerifyResult.INVALID, U, U }, results);
-
-        Assert.IsType<ZIAPVerifierNonConsumable>(ZIAPVerifier.Create(Record("t", "p", 1), null));
-        Assert.IsType<ZIAPVerifierSubscription>(ZIAPVerifier.Create(Record("t", "p", 2), null));
-        Assert.Throws<ArgumentException>(() => ZIAPVerifier.Create(Record("t", "p", 9), null));
-        Assert.Throws<ArgumentException>(() => ZIAPVerifier.Create(Record("t", "p", 0, ""), null));
-    }
-
-    [Fact]
-    public void VerifiedPurchasesGrantTheirPayoutsOnceAndInvalidOnesFail()
-    {
-        Boot.Fresh();
+        bool served = false;
+        // A server whose verify request fails with a body that says ok.
+        using var failing = UtilsTests.Serve(out string url, ctx =>
+        {
+            ctx.Response.StatusCode = 500;
+            ctx.Response.OutputStream.Write(Encoding.UTF8.GetBytes("{\"result\":\"ok\"}"));
+            served |= ctx.Request.Url.AbsolutePath == "/verify";
+        });
+        Environment.SetEnvironmentVariable("ZGAME_SERVER", url);
         var rt = Boot.Game();
         var logic = rt.GetLogic<ZPurchaseLogic>();
         var verified = new List<GameEvents.IAP_PurchaseVerified>();
         int failed = 0;
         Probe().Listen<GameEvents.IAP_PurchaseVerified>(verified.Add);
         Probe().Listen<GameEvents.IAP_PurchaseVerifyFail>(e => failed++);
-        long coins = rt.userData.GetCoins(), gems = rt.userData.GetGems(), bombs = rt.userData.m3UserData.GetBoosterCount("pre_double_bomb");
-        Func<string, ZIAPRecord> buy = product =>
+        long gems = rt.userData.GetGems();
+        Func<ZIAPRecord> buy = () =>
         {
             Store.payNextPurchase = true;
-            Send(GameEvents.IAP_Purchase.Create(product, "test"));
+            Send(GameEvents.IAP_Purchase.Create("gems_1", "test"));
             return logic.Records.IAPRecords.Last();
         };
 
-        var pack = buy("beginner_pack_1");
-        Answer(logic.GetVerifier(pack.TransactionId), "later");
-        Assert.True(pack.IsNeedVerify);
-        Answer(logic.GetVerifier(pack.TransactionId), "ok");
-        Assert.Null(logic.GetVerifier(pack.TransactionId));
-        Assert.Equal("beginner_pack_1", verified.Single().productId);
-        Assert.True(pack.ClientCompleted);
-        Assert.Equal(coins + 1000, rt.userData.GetCoins());
-        Assert.Equal(gems + 10, rt.userData.GetGems());
-        Assert.Equal(bombs + 1, rt.userData.m3UserData.GetBoosterCount("pre_double_bomb"));
-
-        var bad = buy("gems_1");
-        Answer(logic.GetVerifier(bad.TransactionId), "failed");
-        Assert.Equal(1, failed);
-        Assert.True(bad.InvalidByServer);
-
-        var gem = buy("gems_1");
-        Answer(logic.GetVerifier(gem.TransactionId), "ok");
+        var unanswered = buy();
+        Assert.True(EngineHost.RunUntil(() => served, 10, true));
+        var server = Boot.Server();
+        var gem = buy();
+        Assert.True(EngineHost.RunUntil(() => verified.Count == 1, 10, true));
         Assert.True(gem.IsNeedExecute);
-        Assert.Equal(gems + 10, rt.userData.GetGems());
-        verified[1].onExecuted(true);
-        verified[1].onExecuted(true);
-        Assert.Equal(gems + 30, rt.userData.GetGems());
-        Assert.Equal(new[] { ZIAPVerifyStatus.CLIENT_COMPLETED, ZIAPVerifyStatus.INVALID_BY_SERVER, ZIAPVerifyStatus.CLIENT_COMPLETED }, Load(rt.userData.GetUserId()).IAPRecords.Select(r => r.Status));
+        Assert.Equal(gems, rt.userData.GetGems());
+        verified[0].onExecuted(true);
+        verified[0].onExecuted(true);
+        Assert.Equal(gems + 20, rt.userData.GetGems());
+
+        // The store was not paid for this transaction.
+        Probe().Listen<GameEvents.IAP_PurchaseVerifyPending>(e => Store.paidPurchases.Clear());
+        var bad = buy();
+        Assert.True(EngineHost.RunUntil(() => failed == 1, 10, true));
+        Assert.True(bad.InvalidByServer);
+        Assert.True(unanswered.IsNeedVerify);
+        Assert.Single(verified);
+        Assert.Equal(gems + 20, rt.userData.GetGems());
+        Assert.Equal(new[] { ZIAPVerifyStatus.PENDING_VERIFY, ZIAPVerifyStatus.CLIENT_COMPLETED, ZIAPVerifyStatus.INVALID_BY_SERVER }, Load(rt.userData.GetUserId()).IAPRecords.Select(r => r.Status));
+        server.Stop();
         Assert.Empty(EngineHost.exceptions);
     }
 

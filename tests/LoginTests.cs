@@ -134,18 +134,29 @@ public class LoginTests : IDisposable
     }
 
     [Fact]
-    public void LoginStatusTokenAndFacebookFailureSignInAgain()
+    public void LoginEnsureTokenSignsInOnceTheServerIsBackAndFacebookFailureSignsInAgain()
     {
+        int port = new Uri(_server.url).Port;
+        _server.Stop();
         Start();
-        SignedIn();
+        WaitFor(() => _seen.Contains("stable False"));
         var token = new List<bool>();
         _ec.Send(GameEvents.LoginEnsureToken.Create(token.Add));
+        WaitFor(() => token.Count == 1);
+        Assert.Equal(LS.NOT_LOGIN, State());
+
+        _server.Start(port);
+        _ec.Send(GameEvents.LoginEnsureToken.Create(token.Add));
+        Assert.Equal(LS.CONNECTING, State());
+        SignedIn();
+        _ec.Send(GameEvents.LoginEnsureToken.Create(token.Add));
+        Assert.Equal(new[] { false, true, true }, token);
+
         _ec.Send(GameEvents.FacebookVerifiedFailed.Create());
         Assert.Equal(LS.CONNECTING, State());
         _ec.Send(GameEvents.LoginEnsureToken.Create(token.Add));
         SignedIn();
-        _ec.Send(GameEvents.LoginEnsureToken.Create(token.Add));
-        Assert.Equal(new[] { true, false, true }, token);
+        Assert.Equal(new[] { false, true, true, true }, token);
         Assert.Equal(2, _seen.FindAll(s => s == "finished").Count);
     }
 

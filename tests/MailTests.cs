@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
+using ZGameServer;
 using ZJson;
 
 public class MailTests
@@ -42,25 +44,6 @@ public class MailTests
         main.btnInbox.Press();
         EngineHost.Step();
         return Object.FindObjectOfType<ZMainInboxDialog>().GetComponentsInChildren<ZMailItem>();
-    }
-
-    [Fact]
-    public void LoginLoadsCachedMailsWithoutConsumedOnesAndShowsCountAndDot()
-    {
-        var main = Login(@"{""mails"":[]}");
-        User.userMailData.AddConsumeIds(new List<string> { "m3" });
-        File.WriteAllText(CachePath, Mails);
-        Send(GameEvents.LoginFinished.Create());
-        Assert.True(main.btnInbox.gameObject.activeSelf);
-        Assert.True(Count(main).numRoot.activeSelf);
-        Assert.Equal("2", Count(main).numLabel.text);
-        Assert.True(main.mailDot.activeSelf);
-
-        File.WriteAllText(CachePath, @"{""mails"":[]}");
-        Send(GameEvents.LoginFinished.Create());
-        Assert.False(Count(main).numRoot.activeSelf);
-        Assert.False(main.mailDot.activeSelf);
-        Assert.Empty(EngineHost.exceptions);
     }
 
     [Fact]
@@ -132,29 +115,52 @@ public class MailTests
         Assert.Empty(EngineHost.exceptions);
     }
 
-    [Fact]
-    public void ComposedMailsHaveThePlayerAsSender()
+    /// <summary>Boots the game and waits until it is signed in and its save is on the server; returns the user id.</summary>
+    static string SignIn(GameServer server)
     {
-        Login(@"{""mails"":[]}");
-        var sent = new List<GameEvents.MailSendMultiple>();
-        new GameObject("probe").AddComponent<ZComponentBase>().GetEventComp().Listen<GameEvents.MailSendMultiple>(sent.Add);
-        string self = User.GetUserId();
+        Boot.Game();
+        Assert.True(EngineHost.RunUntil(() => { lock (server.records) return server.records.TryGetValue(User.GetUserId(), out var r) && r.Data != null
+            && PlayerPrefs.GetString("zam.version.map") == JsonConvert.SerializeObject(r.VerMap); }, 20, true));
+        return User.GetUserId();
+    }
 
-        Send(GameEvents.MailSendEnergy.Create(new List<string> { "f1", "f2" }));
-        var energy = sent.Single();
-        Assert.Equal("friend_energy", energy.mailContent.type);
-        Assert.Equal(self, energy.mailContent.from.id);
-        Assert.Equal(new[] { "f1", "f2" }, energy.to);
-        var reward = energy.mailContent.data.rewards.Single();
-        Assert.Equal(3, reward.itemId);
-        Assert.Equal(1, reward.itemCount);
+    [Fact]
+    public void SentMailsReachTheFriendsInboxThroughTheServerAndAreClaimedOnce()
+    {
+        var server = Boot.Server();
+        string friendDir = Boot.Fresh();
+        string friend = SignIn(server);
+        Boot.Fresh();
+        string self = SignIn(server);
+        Send(GameEvents.MailSendEnergy.Create(new List<string> { friend, "f2" }));
+        var coins = new MailData { rewards = new List<MailDataReward> { new MailDataReward { itemId = 1, itemCount = 10 } } };
+        Send(GameEvents.MailSend.Create(new MailContent { type = "friend", title_id = "hello", data = coins }, friend));
+        int Held(string uid) { lock (server.records) return server.mails.TryGetValue(uid, out var m) ? m.Count : 0; }
+        Assert.True(EngineHost.RunUntil(() => Held(friend) == 2 && Held("f2") == 1, 10, true));
 
-        var one = new MailContent { type = "friend" };
-        Send(GameEvents.MailSend.Create(one));
-        Assert.Equal(self, one.from.id);
-        var many = new MailContent { type = "friend" };
-        Send(GameEvents.MailSendMultiple.Create(many, new List<string> { "f3" }));
-        Assert.Equal(self, many.from.id);
+        Boot.Fresh(friendDir);
+        Boot.Game();
+        var main = Object.FindObjectOfType<ZMainDialog>();
+        Assert.True(EngineHost.RunUntil(() => Count(main).numLabel.text == "2", 20, true));
+        Assert.True(main.mailDot.activeSelf && main.btnInbox.gameObject.activeSelf);
+        Assert.Contains(self, File.ReadAllText(CachePath));
+        var probe = new GameObject("probe").AddComponent<ZComponentBase>().GetEventComp();
+        var grants = new List<string>();
+        probe.Listen<GameEvents.UserAddItemWithAnim>(e => grants.Add(e.itemId + "x" + e.count));
+        int counts = 0;
+        probe.Listen<GameEvents.MailCount>(e => counts++);
+        void Fetch() { int before = counts; Send(GameEvents.MailFetchFromServer.Create()); Assert.True(EngineHost.RunUntil(() => counts > before, 10, true)); }
+        Fetch();
+        Assert.Equal(new[] { self, self }, OpenInbox(main).Select(r => r.txtFrom.text));
+        Object.FindObjectOfType<ZMainInboxDialog>().btnClaimAll.Press();
+        Assert.Equal(new[] { "1x10", "3x1" }, grants.OrderBy(g => g));
+
+        Fetch();
+        Assert.False(Count(main).numRoot.activeSelf);
+        Assert.Empty(Object.FindObjectOfType<ZMainInboxDialog>().GetComponentsInChildren<ZMailItem>());
+        Assert.Equal(2, grants.Count);
+        server.Stop();
+        Assert.Empty(EngineHost.exceptions);
     }
 
     [Fact]

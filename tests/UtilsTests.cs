@@ -13,7 +13,7 @@ using Xunit;
 public class UtilsTests
 {
     // A loopback HTTP server on a free port.
-    static HttpListener Serve(out string url, Action<HttpListenerContext> handle)
+    internal static HttpListener Serve(out string url, Action<HttpListenerContext> handle)
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();

@@ -435,7 +435,8 @@ namespace GameEvents
 	public class MailSend : ZGameEventBase<MailSend>
 	{
 		public MailContent mailContent;
-		public static MailSend Create(MailContent mailContent) { var e = Create(); e.mailContent = mailContent; return e; }
+		public string to;
+		public static MailSend Create(MailContent mailContent, string to) { var e = Create(); e.mailContent = mailContent; e.to = to; return e; }
 	}
 	public class MailSendMultiple : ZGameEventBase<MailSendMultiple>
 	{

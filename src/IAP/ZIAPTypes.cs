@@ -1,5 +1,4 @@
 // Game code missing from the first commit: IAP kinds and verification states.
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
 
 /// <summary>
 /// A product of the shop demo (ZIAPDemo keeps a list of them).

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using AppStore;
@@ -13,16 +12,7 @@ using UnityEngine;
 /// </summary>
 public class ZPurchaseLogic : ZLogicBase
 {
-    readonly Dictionary<string, ZIAPVerifier> _verifiers = new Dictionary<string, ZIAPVerifier>();
-
     public ZIAPRecords Records { get; private set; }
-
-    /// <summary>The verifier waiting for the answer on a transaction (null once answered).</summary>
-    internal ZIAPVerifier GetVerifier(string transactionId)
-    {
-        ZIAPVerifier verifier;
-        return _verifiers.TryGetValue(transactionId, out verifier) ? verifier : null;
-    }
 
     protected override void registerEvents()
     {
@@ -55,9 +45,7 @@ public class ZPurchaseLogic : ZLogicBase
             Records.IAPRecords.Add(record);
             Records.Save();
             GetEventComp().Send(GameEvents.IAP_PurchaseVerifyPending.Create(productId, answer.transactionId, string.Empty));
-            var verifier = ZIAPVerifier.Create(record, (result, resp) => OnVerifyResult(answer.transactionId, result, resp));
-            _verifiers[answer.transactionId] = verifier;
-            verifier.Verify();
+            ZIAPVerifier.Create(record, (result, resp) => OnVerifyResult(answer.transactionId, result, resp)).Verify();
         });
     }
 
@@ -94,7 +82,6 @@ public class ZPurchaseLogic : ZLogicBase
             Debug.Log("ZPurchaseLogic: " + transactionId + " stays pending");
             return;
         }
-        _verifiers.Remove(transactionId);
         bool valid = result == ZIAPServerVerifyResult.VALID;
         Records.SetIAPVerified(transactionId, resp, valid);
         var record = Records.FindIAPRecordByTransactionId(transactionId);

@@ -1,5 +1,5 @@
-// Stand-in for the game's server: keeps user records in memory and answers the login and save
-// calls, and serves the downloadable room bundles, over HTTP on 127.0.0.1.
+// Stand-in for the game's server: keeps user records and mails in memory and answers the login, save,
+// mail and purchase verify calls, and serves the downloadable room bundles, over HTTP on 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,8 +23,11 @@ namespace ZGameServer
             public JToken Data;
         }
 
-        /// <summary>Records by uid; the server's whole state.</summary>
+        /// <summary>Records by uid; their lock guards the whole state.</summary>
         public readonly Dictionary<string, Record> records = new Dictionary<string, Record>();
+
+        /// <summary>Each user's mails by uid (Mail JSON: id, createdTime, content); locked with records.</summary>
+        public readonly Dictionary<string, JArray> mails = new Dictionary<string, JArray>();
 
         /// <summary>The server config carried by every login reply.</summary>
         public JObject config = new JObject { ["googleplay_url"] = "market://details", ["ios_url"] = "itms-apps://app", ["min_version"] = "1", ["current_version"] = "4" };
@@ -109,6 +112,12 @@ namespace ZGameServer
                     reply = Login((string)args["uid"], (string)args["device_id"]);
                 else if (path == "save")
                     reply = Save((string)args["uid"], args["Data"]);
+                else if (path == "verify")
+                    reply = Verify((string)(args["transaction"] ?? args)["transactionId"]);
+                else if (path == "mail/send")
+                    reply = SendMail((JArray)args["to"], args["content"]);
+                else if (path == "mail/fetch")
+                    reply = new JObject { ["mails"] = MailsOf((string)args["uid"]) };
                 else
                 {
                     code = 404;
@@ -147,6 +156,28 @@ namespace ZGameServer
             record.VerMap.TryGetValue("data", out long version);
             record.VerMap["data"] = version + 1;
             return new JObject { ["User"] = UserOf(record) };
+        }
+
+        /// <summary>"ok" only for a transaction that the app-store stand-in was paid for.</summary>
+        static JObject Verify(string transactionId)
+        {
+            bool paid = AppStore.Store.paidPurchases.Exists(p => p.transactionId == transactionId);
+            return new JObject { ["result"] = paid ? "ok" : "failed" };
+        }
+
+        /// <summary>Appends the mail, with a new id and time, to each recipient's mails.</summary>
+        JObject SendMail(JArray to, JToken content)
+        {
+            foreach (string uid in to)
+                MailsOf(uid).Add(new JObject { ["id"] = Guid.NewGuid().ToString("N"), ["createdTime"] = Now(), ["content"] = content });
+            return new JObject();
+        }
+
+        JArray MailsOf(string uid)
+        {
+            if (!mails.TryGetValue(uid, out var list))
+                mails[uid] = list = new JArray();
+            return list;
         }
 
         JObject UserOf(Record r)
