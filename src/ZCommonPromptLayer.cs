@@ -63,6 +63,10 @@ public class ZCommonPromptLayer : ZComponentBase
             DG.Tweening.DOTween.Kill("ShowTip", true);
             ShowTip(evt.text);
         });
+        evtComp.Listen<GameEvents.PromptShowText>(evt =>
+        {
+            _promptTextQueue.Enqueue(new PromptUnit { text = evt.text, callback = evt.callback });
+        });
         evtComp.Listen<GameEvents.CloseTip>(evt =>
         {
             // Closing kills without completing, so the resume callback does not run when a tip is

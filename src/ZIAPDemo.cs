@@ -76,12 +76,43 @@ public class ZIAPDemo : ZComponentBase
         }
     }
 
+    /// <summary>Restores the purchases the store holds and shows the user's records of them.</summary>
     private void onClickRestore()
     {
+        var records = Singleton<ZGameRuntime>.Instance.GetLogic<ZPurchaseLogic>().Records;
+        AppStore.Store.Restore(purchases =>
+        {
+            _txtRecord.text = string.Empty;
+            foreach (var purchase in purchases)
+            {
+                var record = records.FindIAPRecordByTransactionId(purchase.transactionId);
+                if (record != null)
+                {
+                    _txtRecord.text += record.ToShortString() + "\n";
+                }
+            }
+            GetEventComp().Send(GameEvents.IAP_RestoreTransaction_Success.Create());
+        });
     }
 
+    /// <summary>Lists the store table's products, each row buying its product.</summary>
     private void onClickInit()
     {
+        foreach (Transform row in _rootItem)
+        {
+            Destroy(row.gameObject);
+        }
+        _shopItemList.Clear();
+        foreach (var entry in ZTableManager.Instance.GetIapStore().entries)
+        {
+            var shopItem = new ShopItem { productId = entry.GetPlatformIdentifier(), price = entry.Price };
+            var row = Instantiate(_prefabItem, _rootItem);
+            row.SetActive(true);
+            row.transform.Find("id").GetComponent<Text>().text = shopItem.productId;
+            row.transform.Find("price").GetComponent<Text>().text = ZLocalizationManager.FormatDecimal(shopItem.price);
+            row.GetComponent<Button>().onClick.AddListener(() => GetEventComp().Send(GameEvents.IAP_Purchase.Create(shopItem.productId, "iap_demo")));
+            _shopItemList.Add(shopItem);
+        }
     }
 
     private void Update()

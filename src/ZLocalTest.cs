@@ -42,8 +42,9 @@ public class ZLocalTest : MonoBehaviour
 	{
 	}
 
+	/// <summary>Posts param to url; answers whether the server replied 200, with its reply text.</summary>
 	public void MakeHTTPRequest(string url, string param, Action<bool,string> onRequestResult)
 	{
-
+		this.HttpPost(url, param, (code, text) => onRequestResult(code == 200, text));
 	}
 }

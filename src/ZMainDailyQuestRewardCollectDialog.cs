@@ -48,6 +48,12 @@ public class ZMainDailyQuestRewardCollectDialog : ZGameDialogBase
         Debug.LogWarning("Not claim implementation");
         var entry = GetEventComp();
         entry.Send(ClaimDailyTaskChest.Create(_cfg.Id));
-        OnClose();
+        base.OnClose();
+    }
+
+    /// <summary>The back key claims as the Claim button does, so no reward is lost.</summary>
+    public override void OnClose()
+    {
+        OnClaim();
     }
 }

@@ -146,11 +146,17 @@ public class DailyTests
         EngineHost.Run(0.6f);
         var collect = Assert.Single(Object.FindObjectsOfType<ZMainDailyQuestRewardCollectDialog>());
         Assert.Equal(new[] { "50" }, Rewards(collect));
-        Press(collect.transform.Find("Claim"));
+        // The back key claims as Claim does; the next chest opens then.
+        EngineHost.PressKey(KeyCode.Escape);
         EngineHost.Step();
         Assert.Equal(coins + 50, User.GetCoins());
         Assert.True(Data.IsDailyChestOpened(1));
         Assert.Equal("Claimed", State(chests[0]));
+        Press(chests[1]);
+        EngineHost.Run(0.6f);
+        Press(Find<ZMainDailyQuestRewardCollectDialog>().transform.Find("Claim"));
+        EngineHost.Step();
+        Assert.True(Data.IsDailyChestOpened(2) && Find<ZMainDailyQuestRewardCollectDialog>() == null);
 
         Press(chests[0]);
         EngineHost.Step();

@@ -185,7 +185,9 @@ public class IapTests
     public void DemoScreenShowsTheIapEventsAndItsToggleDecidesExecution()
     {
         Boot.Fresh();
+        var rt = Boot.Game();
         var demo = Object.Instantiate(Resources.Load<GameObject>("Prefabs/IAPDemo")).transform;
+        Func<string, Text> text = name => demo.Find(name + "View/Viewport/Content/Text").GetComponent<Text>();
         int executed = 0;
         Send(GameEvents.IAP_PurchaseVerifyPending.Create("gems_1", "t1", "none"));
         Send(GameEvents.IAP_PurchaseVerified.Create("gems_1", ok => executed++));
@@ -195,8 +197,25 @@ public class IapTests
         Send(GameEvents.IAP_RestoreTransaction_Success.Create());
         Assert.Equal(1, executed);
         Assert.Equal("IAP_PurchasePendingVerify: productID[gems_1], transactionId[t1], error[none]IAP_PurchaseVerified: productID[gems_1]"
-            + "IAP_PurchaseVerified: productID[gems_1]IAP_PurchaseVerifyFailIAP_RestoreTransaction_Success", demo.Find("ReceiverView/Viewport/Content/Text").GetComponent<Text>().text);
-        Assert.Equal("", demo.Find("RecordDataView/Viewport/Content/Text").GetComponent<Text>().text);
+            + "IAP_PurchaseVerified: productID[gems_1]IAP_PurchaseVerifyFailIAP_RestoreTransaction_Success", text("Receiver").text);
+        Assert.Equal("", text("RecordData").text);
+
+        // Init lists the store's products, each row buying its own; Restore shows the records of what the store holds.
+        var rows = demo.Find("ShopView/Viewport/Content");
+        Func<string, Button> button = name => demo.Find("btnList/" + name).GetComponent<Button>();
+        button("btnInit").Press();
+        button("btnInit").Press();
+        EngineHost.Step();
+        Assert.Equal(new[] { "beginner_pack_1 0.99", "beginner_pack_2 4.99", "gems_1 1.99" }, rows.Cast<Transform>().Select(r => r.Find("id").GetComponent<Text>().text + " " + r.Find("price").GetComponent<Text>().text));
+        Store.payNextPurchase = true;
+        rows.GetChild(2).GetComponent<Button>().Press();
+        string tx = Store.paidPurchases.Single().transactionId;
+        Assert.EndsWith("IAP_PurchasePendingVerify: productID[gems_1], transactionId[" + tx + "], error[]", text("Receiver").text);
+        rt.GetLogic<ZPurchaseLogic>().Records.IAPRecords.Add(Record("t9", "gems_1"));
+        button("btnRestore").Press();
+        Assert.True(text("RecordData").text.Contains(tx) && !text("RecordData").text.Contains("t9"));
+        Assert.EndsWith("IAP_RestoreTransaction_Success", text("Receiver").text);
+        Assert.Empty(EngineHost.exceptions);
     }
 
     [Fact]

@@ -63,6 +63,27 @@ public class PromptsTests
     }
 
     [Fact]
+    public void PromptTextsShowOneAtATimeEachCallbackAfterItsText()
+    {
+        Start();
+        var label = Layer().promptLabel;
+        var done = new List<string>();
+        Send(GameEvents.PromptShowText.Create("TID_CODE_ENERGY_FULL", done.Add));
+        Send(GameEvents.PromptShowText.Create("second", done.Add));
+        EngineHost.Step();
+        Assert.True(label.gameObject.activeSelf && label.text == "Your energy is full!");
+        EngineHost.Run(1.9f);
+        Assert.Empty(done);
+        EngineHost.Run(0.2f);
+        Assert.Equal(new[] { "TID_CODE_ENERGY_FULL" }, done);
+        Assert.Equal("second", label.text);
+        EngineHost.Run(2.1f);
+        Assert.Equal(new[] { "TID_CODE_ENERGY_FULL", "second" }, done);
+        Assert.False(label.gameObject.activeSelf);
+        Assert.Empty(EngineHost.exceptions);
+    }
+
+    [Fact]
     public void CoinAddedWithAnimFliesToTheCoinCounterWhichThenShowsTheSave()
     {
         Start();

@@ -263,6 +263,21 @@ public class UtilsTests
     }
 
     [Fact]
+    public void LocalTestRequestAnswersTheServersReplyAndWhetherItSucceeded()
+    {
+        Boot.Fresh();
+        var server = Boot.Server();
+        var view = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/ZLocalTest")).GetComponent<ZLocalTest>();
+        var answers = new Dictionary<string, string>();
+        view.MakeHTTPRequest(server.url + "login", "{\"device_id\":\"d1\"}", (ok, text) => answers["login"] = ok + " " + text);
+        view.MakeHTTPRequest(server.url + "nope", "{}", (ok, text) => answers["nope"] = ok + " " + text);
+        Assert.True(EngineHost.RunUntil(() => answers.Count == 2, 10, true));
+        server.Stop();
+        Assert.StartsWith("True {\"User\":{\"Uid\":\"" + server.records.Values.Single().Uid + "\",\"DeviceID\":\"d1\"", answers["login"]);
+        Assert.Equal("False no such call", answers["nope"]);
+    }
+
+    [Fact]
     public void InputFieldRecoversFromACaretPastTheText()
     {
         Boot.Fresh();

@@ -138,6 +138,13 @@ namespace GameEvents
 		public string text;
 		public static PromptShowTip Create(string text) { var e = Create(); e.text = text; return e; }
 	}
+	/// <summary>Queues a prompt text on ZCommonPromptLayer; callback runs once that text has shown.</summary>
+	public class PromptShowText : ZGameEventBase<PromptShowText>
+	{
+		public string text;
+		public ZCommonPromptLayer.PromptUnit.Callback callback;
+		public static PromptShowText Create(string text, ZCommonPromptLayer.PromptUnit.Callback callback) { var e = Create(); e.text = text; e.callback = callback; return e; }
+	}
 	public class PromptShowImage : ZGameEventBase<PromptShowImage>
 	{
 		public string text;

@@ -5,6 +5,8 @@
 /// </summary>
 public class ShopItem
 {
+    public string productId;
+    public float price;
 }
 
 /// <summary>

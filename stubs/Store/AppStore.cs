@@ -38,5 +38,12 @@ namespace AppStore
             UnityEngine.Debug.Log("AppStore: purchase of " + productId + (answer.paid ? " paid, " + answer.transactionId : " not paid"));
             onResult(answer);
         }
+
+        /// <summary>Answers the purchases it holds (the paid ones), as a restore of the device's purchases does.</summary>
+        public static void Restore(Action<List<StorePurchase>> onResult)
+        {
+            UnityEngine.Debug.Log("AppStore: restore of " + paidPurchases.Count + " purchases");
+            onResult(new List<StorePurchase>(paidPurchases));
+        }
     }
 }
