@@ -282,7 +282,7 @@ public static class GameUtils {
     //按照当前地区按照不同规则显示时间
     public static string GetLocalizedTime(int hour, int min, int sec) {
         if (Singleton<ZLocalizationManager>.Instance.CurrentLang.ToLower() == "en") {
-            // 12-hour clock for English: 12 stays 12 pm, 13 becomes 01 pm, and hour 0 prints as 00
+            // 12-hour clock for English: 12 stays 12 pm, 13 becomes 01 pm, and hour 0 prints as 12
             // am.
             if (hour >= 12) {
                 if (hour > 12) {
@@ -290,6 +290,9 @@ public static class GameUtils {
                 }
                 return string.Format("{0}:{1}:{2} pm", hour.ToString("D2"), min.ToString("D2"), sec.ToString("D2"));
             } else {
+                if (hour == 0) {
+                    hour = 12;
+                }
                 return string.Format("{0}:{1}:{2} am", hour.ToString("D2"), min.ToString("D2"), sec.ToString("D2"));
             }
         } else {
@@ -501,7 +504,7 @@ public static class GameUtils {
 
     public static void SplitStringToIdArrays(List<List<int>> results, string str, char sepBase = ',', char sepLeft = '(', char sepRight = ')') {
         results.Clear();
-        str.Replace(" ", string.Empty);
+        str = str.Replace(" ", string.Empty);
         doubleSeps[0] = sepRight;
         doubleSeps[1] = sepBase;
         var sss = str.Split(sepLeft);
@@ -537,8 +540,10 @@ public static class GameUtils {
             _imageMap.Remove(comp);
             if (comp != null) {
                 Image img = comp.GetComponent<Image>();
-                if (img != null && www.texture != null) {
-                    var sp = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
+                // Each read of www.texture makes a new texture, so it is read once.
+                Texture2D tex = www.texture;
+                if (img != null && tex != null) {
+                    var sp = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
                     if (withCache) {
                         _wwwSpriteMap[url] = sp;
                     }
@@ -961,8 +966,7 @@ public static class GameUtils {
         LongestPrefixSuffix(pattern, ref lpsArray);
         int n = 0, m = 0;
         while (n < N) {
-            // Matching uses SameCharForBadWord (case and look-alike tolerant), while the prefix
-            // table below compares raw chars, so skips come from the exact pattern.
+            // Matching, like the prefix table, uses SameCharForBadWord (case and look-alike tolerant).
             if (SameCharForBadWord(text[n], pattern[m])) {
                 n++;
                 m++;
@@ -990,7 +994,7 @@ public static class GameUtils {
         while (i < M) {
             // Builds the standard KMP prefix table: lpsArray[i] is the length of the longest
             // proper prefix of pattern[0..i] that is also its suffix; e.g. "abab" gives 0,0,1,2.
-            if (pattern[i] == pattern[len]) {
+            if (SameCharForBadWord(pattern[i], pattern[len])) {
                 len++;
                 lpsArray[i] = len;
                 i++;

@@ -103,6 +103,9 @@ public class InitTask
             // At most one state change per frame, so even a synchronous task takes two frames.
             yield return new WaitForEndOfFrame();
         }
+        // A later batch counts only its own tasks.
+        doneCount = 0;
+        totalCount = 0;
 
         if (onFinishEvent != null)
         {

@@ -73,7 +73,7 @@ public class ZDailyTaskChestItem: ZComponentBase
                             this.GetEventComp().Send(GameEvents.DailyChestSetOpen.Create());
                             //点击宝箱打开时，播放音效
                             this.GetEventComp().Send(GameEvents.PlaySound.Create("ui_daily_activity_open", 1, null, false));
-                            imgChestIconClose.gameObject.SetActive(true);
+                            imgChestIconClose.gameObject.SetActive(false);
                             imgChestIconClaimed.gameObject.SetActive(true);
                             imgChestIconOpen.gameObject.SetActive(false);
                             // The collect dialog opens only after the click animation ends, or at

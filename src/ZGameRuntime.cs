@@ -335,10 +335,13 @@ public class ZGameRuntime : ZGameRuntimeBase<ZGameRuntime>
     public void OnGdprAgreed()
     {
         PlayerPrefs.SetInt(KEY_GDPR_AGREED, 1);
-        // _gdprTask is cleared after Done so the same task cannot be completed twice by this
-        // method.
-        _gdprTask.Done();
-        _gdprTask = null;
+        // _gdprTask, when a loading step waits on it, is cleared after Done so the same task
+        // cannot be completed twice by this method.
+        if (_gdprTask != null)
+        {
+            _gdprTask.Done();
+            _gdprTask = null;
+        }
         ZBiLogic.sendGdprProvisionBi("confirm");
     }
     public void OnGdprCancel()

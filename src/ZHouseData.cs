@@ -241,7 +241,7 @@ public class ZHouseData : IJsonUserData
         }
         else
         {
-            roomIndex = m_roomIndex + 1;
+            roomIndex = m_rooms.Count;
         }
 
         int roomID = entry.GetRoomByIndex(roomIndex);

@@ -195,7 +195,7 @@ public class ZIAPRecord
 
     private string convertToBase64(string data)
     {
-        return Convert.ToBase64String(Encoding.UTF8.GetBytes(data));
+        return data == null ? string.Empty : Convert.ToBase64String(Encoding.UTF8.GetBytes(data));
     }
 
     private string convertFromBase64(string data)

@@ -200,9 +200,9 @@ public class ZIntroLogic : ZLogicBase
 
 		GetEventComp().Listen<GameEvents.UserDataLoaded>(evt =>
 		{
-			if (_runningStep == null)
+			if (_runningStep != null)
 			{
-				// With nothing running, IntroPause with clear=true is sent when user data loads.
+				// A step running when user data loads is paused and cleared (IntroPause with clear=true).
 				GetEventComp().Send(GameEvents.IntroPause.Create(true));
 			}
 			
@@ -332,9 +332,13 @@ public class ZIntroLogic : ZLogicBase
 	
 	private void _OnStepFinish(ZIntroManager.Group gp, string stepName)
 	{
-		//don't do anything if group finish
+		//don't do anything if group finish, but release the running step of a replayed group
 		if (Singleton<ZIntroManager>.Instance.IsGroupFinished(gp))
 		{
+			if (_runningStep != null && _runningStep.stepName == stepName)
+			{
+				_runningStep = null;
+			}
 			return;
 		}
 		

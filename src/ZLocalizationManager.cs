@@ -128,12 +128,12 @@ public class ZLocalizationManager : Singleton<ZLocalizationManager>
 			reverseLangMap [ZPlatformUtils.LangMap [keyStr]] = keyStr;
 		}
 
-		_langFont.Add ("CH", Font.CreateDynamicFontFromOSFont ("Fonts/Arial Black", 36));
+		_langFont.Add ("CH", Font.CreateDynamicFontFromOSFont ("Arial Black", 36));
 		_langFont.Add ("EN", Resources.Load<Font> ("Fonts/Signika-Bold"));
 		_langFont.Add ("DE", Resources.Load<Font> ("Fonts/Signika-Bold"));
 		_langFont.Add ("FR", Resources.Load<Font> ("Fonts/Signika-Bold"));
 		_langFont.Add ("IT", Resources.Load<Font> ("Fonts/Signika-Bold"));
-		_langFont.Add ("JP", Font.CreateDynamicFontFromOSFont ("Fonts/Arial Black", 36));
+		_langFont.Add ("JP", Font.CreateDynamicFontFromOSFont ("Arial Black", 36));
 		_langFont.Add ("KR", Resources.Load<Font> ("Fonts/GodoB"));
 
 		// Runs before CurrentLang is set, so the font starts out as the one for the default "EN".

@@ -88,11 +88,18 @@ public class ZMainChestOpenDialog : ZGameDialogBase
         {
             int needGem = _chestCfg.GetAllNeedGem;
             var rewardItems = new Dictionary<int, int>();
-            // Duplicate item ids across slots would make Add throw here, unlike the += merging
-            // used elsewhere.
+            // Accumulates, as the picks do, because two reward slots may give the same item id.
             for (int i = 0; i < _chestCfg._ItemIdCount; i++)
             {
-                rewardItems.Add(_chestCfg.GetItemIdByIndex(i), _chestCfg.GetItemNumByIndex(i));
+                int rewardItemId = _chestCfg.GetItemIdByIndex(i);
+                if (rewardItems.ContainsKey(rewardItemId))
+                {
+                    rewardItems[rewardItemId] += _chestCfg.GetItemNumByIndex(i);
+                }
+                else
+                {
+                    rewardItems[rewardItemId] = _chestCfg.GetItemNumByIndex(i);
+                }
             }
             BiOpneLevelChestType(evt.type, needGem, rewardItems);
 

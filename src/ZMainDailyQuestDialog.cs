@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using EvlaTix;
 using GameEvents;
 using SuperScrollView;
@@ -155,7 +156,7 @@ public class ZMainDailyQuestDialog : ZGameDialogBase
             int curActivity = 0;
             try
             {
-                curActivity = Convert.ToInt32(txtDailyActivity.text);
+                curActivity = int.Parse(txtDailyActivity.text, NumberStyles.AllowThousands);
             }
             catch (Exception e)
             {

@@ -48,6 +48,10 @@ public class CoreTests
         // The daily tasks were checked for refresh: the save holds the next midnight.
         long next = ZTimeUtils.LocalTimeToTimeStamp(DateTime.Now.Date.AddDays(1));
         Assert.Contains("\"nextDailyRefresh\":" + next, File.ReadAllText(ZUserDataLogic.SavePath));
+
+        // The SDK's consent callback, with no loading step waiting on it, records the consent.
+        runtime.OnGdprAgreed();
+        Assert.Equal(1, PlayerPrefs.GetInt("zgr.gdpr.agreed"));
         Assert.Empty(EngineHost.exceptions);
     }
 

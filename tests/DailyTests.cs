@@ -237,7 +237,8 @@ public class DailyTests
         Assert.Equal(new[] { 1, 2, 11 }, anims.Select(a => a.itemId).OrderBy(i => i));
         Assert.Equal("100,-5,1", Gains());
 
-        // All three at once for gems.
+        // All three at once for gems, two slots giving coins.
+        ZTableManager.Instance.GetLevelChestByID(1).ItemId[2] = 1;
         d = Singleton<ZUIManager>.Instance.PushDialog("Main_Chest_Open_Dialog") as ZMainChestOpenDialog;
         d.Init();
         User.AddItem(ZUserData.ItemType.GEM, 10);
@@ -245,7 +246,7 @@ public class DailyTests
         Press(d.transform.Find("NotClaimed/PickAll"));
         EngineHost.Run(0.3f);
         Assert.All(d.cards, c => Assert.True(c.frontRoot.activeSelf && !c.waitMark.activeSelf));
-        Assert.Equal("100,-5,1", Gains());
+        Assert.Equal("101,-5,0", Gains());
         Assert.Empty(EngineHost.exceptions);
     }
 }

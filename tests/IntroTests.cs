@@ -183,6 +183,10 @@ public class IntroTests
         EnterHome();
         Assert.True(EngineHost.RunUntil(() => Running, 2));
         Assert.Equal("welcome_0", Now);
+        // The replay's last step ends the intro.
+        ForceFinish();
+        ForceFinish();
+        Assert.False(Running);
         Assert.Empty(EngineHost.exceptions);
     }
 

@@ -45,14 +45,12 @@ public class RoomsTests : IDisposable
         Assert.True(restart || EngineHost.RunUntil(() => stable, 30, true));
     }
 
-    /// <summary>Unlocks rooms 2 and 3 (each unlock adds the room after the current one).</summary>
+    /// <summary>Unlocks rooms 2 and 3 (each unlock adds the room after the newest one).</summary>
     static void UnlockAll()
     {
         var house = User.ownedHouses.currentHouse;
         house.tryUnlockRoom();
-        house.setCurrentRoom(Room(2));
         house.tryUnlockRoom();
-        house.setCurrentRoom(Room(1));
     }
 
     static ZRoomChapterItem[] OpenList()

@@ -59,7 +59,7 @@ public class UtilsTests
         Assert.Equal(new[] { 4, 5 }, ids);
         Assert.Equal("4|5", GameUtils.JoinIdsToString(ids, '|'));
         var groups = new List<List<int>>();
-        GameUtils.SplitStringToIdArrays(groups, "(1,2),(3),(x)");
+        GameUtils.SplitStringToIdArrays(groups, "(1,2) , (3),(x)");
         Assert.Equal(new[] { "1,2", "3" }, groups.Select(g => GameUtils.JoinIdsToString(g)));
 
         Assert.Equal("abc ", GameUtils.CheckRichTextComplete("abc <col"));

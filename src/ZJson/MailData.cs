@@ -40,9 +40,10 @@ namespace ZJson
 				}
 			}
 
-			// This replaces the empty default, so a mail without "extra" ends with whatever
-			// GetField returns for a missing key.
-			this.extra = json.GetField ("extra");
+			// A mail without "extra" keeps the empty default.
+			if (json.GetField ("extra") != null) {
+				this.extra = json.GetField ("extra");
+			}
 		}
 
 		public JSONObject WriteJson ()
