@@ -92,13 +92,14 @@ public class ZMainChestOpenDialog : ZGameDialogBase
             for (int i = 0; i < _chestCfg._ItemIdCount; i++)
             {
                 int rewardItemId = _chestCfg.GetItemIdByIndex(i);
+                int rewardItemNum = _chestCfg.GetItemNumByIndex(i);
                 if (rewardItems.ContainsKey(rewardItemId))
                 {
-                    rewardItems[rewardItemId] += _chestCfg.GetItemNumByIndex(i);
+                    rewardItems[rewardItemId] += rewardItemNum;
                 }
                 else
                 {
-                    rewardItems[rewardItemId] = _chestCfg.GetItemNumByIndex(i);
+                    rewardItems[rewardItemId] = rewardItemNum;
                 }
             }
             BiOpneLevelChestType(evt.type, needGem, rewardItems);
