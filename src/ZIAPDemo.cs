@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Newtonsoft.JsonNew;
+using Newtonsoft.Json;
 using System.Collections.Generic;
 
 public class ZIAPDemo : ZComponentBase
@@ -21,7 +21,7 @@ public class ZIAPDemo : ZComponentBase
 
     private void Awake()
     {
-        JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new Newtonsoft.JsonNew.Serialization.CamelCasePropertyNamesContractResolver() };
+        JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver() };
 
         _rootItem = transform.Find("ShopView/Viewport/Content");
         _prefabItem = _rootItem.Find("item").gameObject;
