@@ -27,8 +27,7 @@ public static class GameUtils {
     public static Transform FindChildRecursive(this Transform parent, String childName) {
         // The first match, depth first, wins.
         Transform retTransform = null;
-        foreach (Transform o in parent) {
-            var ct = (Transform)o;
+        foreach (Transform ct in parent) {
             if (ct.name == childName) {
                 retTransform = ct;
             }
@@ -45,8 +44,7 @@ public static class GameUtils {
     // 根据名字和类型查找子节点，递归
     public static T FindChildRecursiveNameAndType<T>(this Transform parent, String childName) where T : Component {
         T retComp = null;
-        foreach (Transform o in parent) {
-            var ct = (Transform)o;
+        foreach (Transform ct in parent) {
             if (ct.name == childName) {
                 T comp = ct.GetComponent<T>();
                 if (comp != null) {
@@ -63,8 +61,7 @@ public static class GameUtils {
 
     // 根据类型查找子节点，返回第一个，递归
     public static T FindChildTypeRecursive<T>(this Transform parent) where T : Component {
-        foreach (Transform t in parent) {
-            var ct = t;
+        foreach (Transform ct in parent) {
             T comp = ct.GetComponent<T>();
             if (comp != null) return comp;
             comp = FindChildTypeRecursive<T>(ct);
@@ -75,8 +72,7 @@ public static class GameUtils {
 
     // 根据类型列出子节点，递归
     public static IList<T> FindChildTypeRecursive<T>(this Transform parent, IList<T> list) where T : Component {
-        foreach (Transform t in parent) {
-            var ct = t;
+        foreach (Transform ct in parent) {
             T comp = ct.GetComponent<T>();
             if (comp != null) list.Add(comp);
             FindChildTypeRecursive(ct, list);
@@ -187,7 +183,7 @@ public static class GameUtils {
     public static int RandomIndexByWeight(int[] weight) {
         int len = 0;
         for (var i = 0; i < weight.Length; i++) { len += weight[i]; }
-        var ran = UnityEngine.Random.Range(0f, (float)len);
+        var ran = UnityEngine.Random.Range(0f, len);
         for (var i = 0; i < weight.Length; i++) {
             if (ran < weight[i]) { return i; }
             ran -= weight[i];
@@ -263,15 +259,15 @@ public static class GameUtils {
         int left = (time - h * GameUtils.ONE_HOUR);
         int m = left / GameUtils.ONE_MINUTE;
         int s = time - h * GameUtils.ONE_HOUR - m * GameUtils.ONE_MINUTE;
-        string s1;
+        string formatted;
         if (h >= 1) {
             string timeFormat = Singleton<ZLocalizationManager>.Instance.Translate("TID_CODE_HOUR_MIN");
-            s1 = string.Format(timeFormat, h, m < 10 ? "0" + m : string.Empty + m);
+            formatted = string.Format(timeFormat, h, m < 10 ? "0" + m : string.Empty + m);
         } else {
             string timeFormat = Singleton<ZLocalizationManager>.Instance.Translate("TID_CODE_MIN_SECOND");
-            s1 = string.Format(timeFormat, m < 10 ? "0" + m : string.Empty + m, s < 10 ? "0" + s : string.Empty + s);
+            formatted = string.Format(timeFormat, m < 10 ? "0" + m : string.Empty + m, s < 10 ? "0" + s : string.Empty + s);
         }
-        return s1;
+        return formatted;
     }
 
     public static int GetUnixTimeStamp() {
@@ -325,20 +321,20 @@ public static class GameUtils {
 
     // 浮点数判等，精度1e-6f
     public static bool FloatEqual(float left, float right) {
-        float same = left - right;
-        if (same <= kFloatEpsilon && same >= -kFloatEpsilon) { return true; }
+        float diff = left - right;
+        if (diff <= kFloatEpsilon && diff >= -kFloatEpsilon) { return true; }
         return false;
     }
 
     public static bool FloatApproximateEqual(float left, float right) {
-        float same = left - right;
-        if (same <= kFloatApproximateEpsilon && same >= -kFloatApproximateEpsilon) { return true; }
+        float diff = left - right;
+        if (diff <= kFloatApproximateEpsilon && diff >= -kFloatApproximateEpsilon) { return true; }
         return false;
     }
 
     public static bool DoubleEqual(double left, double right) {
-        double same = left - right;
-        if (same <= kDoubleEpsilon && same >= -kDoubleEpsilon) { return true; }
+        double diff = left - right;
+        if (diff <= kDoubleEpsilon && diff >= -kDoubleEpsilon) { return true; }
         return false;
     }
 
@@ -357,8 +353,7 @@ public static class GameUtils {
     #region 时间转换扩展
 
     public static DateTime GetTimeStamp() {
-        var nowUtc = ZTimeUtils.epochStart.AddSeconds(ZTimeUtils.GetLocalStableTime());
-        return nowUtc;
+        return ZTimeUtils.epochStart.AddSeconds(ZTimeUtils.GetLocalStableTime());
     }
 
     public static DateTime GetTimeStamp(int seconds) {
@@ -704,8 +699,7 @@ public static class GameUtils {
     /// distance.
     /// </summary>
     public static int CheckDistance(Vector3 org, Vector3 left, Vector3 right) {
-        var dl = org - left;
-        var leftDis = dl.sqrMagnitude;
+        var leftDis = (org - left).sqrMagnitude;
         var rightDis = (org - right).sqrMagnitude;
         if (FloatEqual(leftDis, rightDis)) {
             return 0;
@@ -842,8 +836,7 @@ public static class GameUtils {
     /// 禁止再直接添加Convert.ChangeType
     /// </summary>
     public static T ParseEnum<T>(string k, bool ignoreCase = false) {
-        var retObj = (T)System.Enum.Parse(typeof(T), k, ignoreCase);
-        return retObj;
+        return (T)System.Enum.Parse(typeof(T), k, ignoreCase);
     }
 
     public static String ColorTextTranslate(String id, Color c) {
@@ -853,8 +846,7 @@ public static class GameUtils {
 
     public static String ColorText(String text, Color c) {
         var htmlInfo = ColorUtility.ToHtmlStringRGB(c);
-        var s = String.Format("<color=#{0}>{1}</color>", htmlInfo, text);
-        return s;
+        return String.Format("<color=#{0}>{1}</color>", htmlInfo, text);
     }
 
     public static String ColorSizeTranslate(String id, int size) {
@@ -863,8 +855,7 @@ public static class GameUtils {
     }
 
     public static String ColorSize(String text, int size) {
-        var s = String.Format("<size={0}>{1}</size>", size, text);
-        return s;
+        return String.Format("<size={0}>{1}</size>", size, text);
     }
 
     /// <summary>
@@ -899,8 +890,7 @@ public static class GameUtils {
     // http://answers.unity3d.com/answers/1008735/view.html
     public static void SetLayerRecursive(this Transform parent, int layer) {
         parent.gameObject.layer = layer;
-        foreach (Transform t in parent) {
-            var ct = t;
+        foreach (Transform ct in parent) {
             SetLayerRecursive(ct, layer);
         }
     }

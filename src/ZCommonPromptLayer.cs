@@ -276,7 +276,7 @@ public class ZCommonPromptLayer : ZComponentBase
         
         // The clone shares the template's parent, so it sits in the same canvas space as the
         // template.
-        var go = GameObject.Instantiate(itemPrefab, itemPrefab.transform.parent, false) as GameObject;
+        var go = GameObject.Instantiate(itemPrefab, itemPrefab.transform.parent, false);
         go.SetActive(true);
         var flyIcon = go.GetComponent<ZFlyResIcon>();
         var trans = go.transform;
@@ -319,9 +319,9 @@ public class ZCommonPromptLayer : ZComponentBase
             // sideways by half the path length along the perpendicular (-y, x), so the icon arcs
             // to one side.
             Vector3[] path = new Vector3[11];
-            var mid = targetPos - currentPos;
-            var cross = new Vector3(-mid.y, mid.x, 0);
-            var cp = currentPos + mid * 0.5f + cross * 0.5f;
+            var delta = targetPos - currentPos;
+            var cross = new Vector3(-delta.y, delta.x, 0);
+            var cp = currentPos + delta * 0.5f + cross * 0.5f;
             for (int i = 0; i < 11; i++)
             {
                 path[i] = GameUtils.CalculateCubicBezierPoint(i * 0.1f, currentPos, cp, targetPos);

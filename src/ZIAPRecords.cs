@@ -40,9 +40,9 @@ public class ZIAPRecords
     public string ToShortString()
     {
         JSONObject records = new JSONObject(JSONObject.Type.ARRAY);
-        foreach (ZIAPRecord value in m_IAPRecords)
+        foreach (ZIAPRecord record in m_IAPRecords)
         {
-            records.Add(value.ToShortString());
+            records.Add(record.ToShortString());
         }
         return records.ToString(true);
     }
@@ -50,9 +50,9 @@ public class ZIAPRecords
     public JSONObject ToJSON()
     {
         JSONObject records = new JSONObject(JSONObject.Type.ARRAY);
-        foreach (ZIAPRecord value in m_IAPRecords)
+        foreach (ZIAPRecord record in m_IAPRecords)
         {
-            records.Add(value.ToJSON());
+            records.Add(record.ToJSON());
         }
         return records;
     }
@@ -125,7 +125,7 @@ public class ZIAPRecords
             string json = ZIAPDecrypt(buffer);
             Debug.LogFormat("IAP record json length = {0}", json.Length);
 
-            FromJSON(new JSONObject(json, -2, false, false));
+            FromJSON(new JSONObject(json));
         }
         catch (Exception e)
         {

@@ -15,14 +15,12 @@ class ZIAPVerifierAlwaysSuccess : ZIAPVerifier
     public override void Verify()
     {
         Debug.LogFormat("IAP >> DEBUG Verify Always success");
-        JSONObject retObj;
-
         // Mirrors the server reply shape so OnVerifyResponse takes its normal "ok" path and
         // reports VALID.
         Dictionary<string, string> retDict = new Dictionary<string, string>();
         retDict.Add("result", "ok");
         retDict.Add("message", "ok");
-        retObj = new JSONObject(retDict);
+        JSONObject retObj = new JSONObject(retDict);
 
         OnVerifyResponse(true, retObj.ToString());
     }

@@ -12,13 +12,13 @@ public class ZLocalTest : MonoBehaviour
 		for (int i = 1; i <= 18; i++) {
 			// Copied into a local so each listener keeps its own number instead of sharing the
 			// loop variable.
-			int def = i;
+			int buttonID = i;
 			// Expects children named "btnInit (1)" through "btnInit (18)" under "btnList"; a
 			// missing one throws.
-			transform.Find ("btnList/btnInit (" + def + ")/Text").GetComponent<Text> ().text = i.ToString();
-			transform.Find ("btnList/btnInit (" + def + ")").GetComponent<Button> ().onClick.AddListener (delegate
+			transform.Find ("btnList/btnInit (" + buttonID + ")/Text").GetComponent<Text> ().text = i.ToString();
+			transform.Find ("btnList/btnInit (" + buttonID + ")").GetComponent<Button> ().onClick.AddListener (delegate
 				{
-					onClick(def);
+					onClick(buttonID);
 				}
 			);
 		}
