@@ -14,8 +14,7 @@ public class ZLocalizationImage : ZComponentBase
 	void Awake ()
 	{
 		// Subscribes before the first load so a language change during setup is not missed.
-		ZLocalizationManager zLocalizationManager = Singleton<ZLocalizationManager>.Instance;
-		zLocalizationManager.LanguangeChangeEvent += OnLanguageChange;
+		Singleton<ZLocalizationManager>.Instance.LanguangeChangeEvent += OnLanguageChange;
 		OnLanguageChange (Singleton<ZLocalizationManager>.Instance.CurrentLang);
 	}
 
@@ -30,8 +29,7 @@ public class ZLocalizationImage : ZComponentBase
 	{
 		// The manager may be gone at shutdown, so it is checked before unsubscribing.
 		if (Singleton<ZLocalizationManager>.Instance != null) {
-			ZLocalizationManager zLocalizationManager = Singleton<ZLocalizationManager>.Instance;
-			zLocalizationManager.LanguangeChangeEvent -= OnLanguageChange;
+			Singleton<ZLocalizationManager>.Instance.LanguangeChangeEvent -= OnLanguageChange;
 		}
 	}
 
@@ -45,14 +43,14 @@ public class ZLocalizationImage : ZComponentBase
 		GameUtils.SetResourceByPath (this.gameObject.GetComponent<Image> (), realPath, true);
 	}
 
-	private static ZLocalizationImage GetOrCreate (Component comp, string text)
+	private static ZLocalizationImage GetOrCreate (Component comp, string path)
 	{
 		ZLocalizationImage zlImage = comp.GetComponent<ZLocalizationImage> ();
 		if (zlImage == null) {
 			zlImage = comp.gameObject.AddComponent<ZLocalizationImage> ();
 		}
 		// SetPath calls SetImagePath again after this, so the image loads twice on that path.
-		zlImage.SetImagePath (text);
+		zlImage.SetImagePath (path);
 		return zlImage;
 	}
 

@@ -8,8 +8,7 @@ public class ZLocalizationImageRoot : ZComponentBase
 {
 	void Start ()
 	{
-		ZLocalizationManager zLocalizationManager = Singleton<ZLocalizationManager>.Instance;
-		zLocalizationManager.LanguangeChangeEvent += OnLanguageChange;
+		Singleton<ZLocalizationManager>.Instance.LanguangeChangeEvent += OnLanguageChange;
 
 		// Before the manager is initialised, CurrentLang is still the default, so the saved
 		// setting is used instead.
@@ -26,8 +25,7 @@ public class ZLocalizationImageRoot : ZComponentBase
 	void OnDestroy ()
 	{
 		if (Singleton<ZLocalizationManager>.Instance != null) {
-			ZLocalizationManager zLocalizationManager = Singleton<ZLocalizationManager>.Instance;
-			zLocalizationManager.LanguangeChangeEvent -= OnLanguageChange;
+			Singleton<ZLocalizationManager>.Instance.LanguangeChangeEvent -= OnLanguageChange;
 		}
 	}
 
@@ -37,8 +35,7 @@ public class ZLocalizationImageRoot : ZComponentBase
 		GameObject targetObj = null;
 		for (int i = 0; i < trans.childCount; i++) {
 			GameObject obj = trans.GetChild (i).gameObject;
-			string name = obj.name;
-			string upperName = name.ToUpper ();
+			string upperName = obj.name.ToUpper ();
 			// The lang is compared as given against the upper-cased name, so it has to be upper
 			// case to match.
 			if(upperName.StartsWith(lang))

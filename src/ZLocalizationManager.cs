@@ -21,7 +21,7 @@ public class ZLocalizationManager : Singleton<ZLocalizationManager>
 	/// <summary>
 	/// Index 2 is the EN column; it has to match the fallback in the CurrentLang setter.
 	/// </summary>
-	int _currentLangIndex = 2;
+	int _currentLangIndex = (int)ZTableString._ID.TX_EN;
 	public Action<string> LanguangeChangeEvent;
 	Font _currentFont;
 
@@ -56,7 +56,7 @@ public class ZLocalizationManager : Singleton<ZLocalizationManager>
 				_currentLang = value;
 			} else {
 				_currentLang = "EN";
-				_currentLangIndex = 2;
+				_currentLangIndex = (int)ZTableString._ID.TX_EN;
 			}
 
 			UpdateCurrentCulture (value);
@@ -109,10 +109,10 @@ public class ZLocalizationManager : Singleton<ZLocalizationManager>
 				try {
 					// reverseLangMap takes a language code to the platform locale key built in
 					// Init.
-					string local = reverseLangMap[key];
-					_specificCultures [key] = CultureInfo.CreateSpecificCulture (local);
-				} catch (Exception ex1) {
-					Debug.LogError (ex1.Message);
+					string locale = reverseLangMap[key];
+					_specificCultures [key] = CultureInfo.CreateSpecificCulture (locale);
+				} catch (Exception ex) {
+					Debug.LogError (ex.Message);
 				}
 			}
 		}
@@ -159,9 +159,9 @@ public class ZLocalizationManager : Singleton<ZLocalizationManager>
 			string[] colNames = Enum.GetNames (typeof(ZTableString._ID));
 			foreach (string colName in colNames) {
 				// skip id
-				int row = (int)Enum.Parse (typeof(ZTableString._ID), colName);
+				int col = (int)Enum.Parse (typeof(ZTableString._ID), colName);
 				// Enum values below 2 are not language columns.
-				if (row < 2) {
+				if (col < 2) {
 					continue;
 				}
 				if (colName == "MAX_RECORD") {
@@ -174,13 +174,13 @@ public class ZLocalizationManager : Singleton<ZLocalizationManager>
 
 
 				// Add throws on duplicates, so Init has to run only once.
-				_langCols.Add (language, row);
+				_langCols.Add (language, col);
 
 				bool valid = true;
 				if (langEntry != null) {
 					// A "0" in the language's column of TID_LANGUAGE_AVAILABLE turns that language
 					// off; without the row, every language is on.
-					if (langEntry.strCol [row] == "0") {
+					if (langEntry.strCol [col] == "0") {
 						valid = false;
 					}
 				}
@@ -191,7 +191,7 @@ public class ZLocalizationManager : Singleton<ZLocalizationManager>
 					_langValid.Add (language, false);
 				}
 
-				Debug.Log (language + ": " + row + ": " + _langValid [language]);
+				Debug.Log (language + ": " + col + ": " + _langValid [language]);
 
 			}
 		}

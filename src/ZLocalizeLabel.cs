@@ -39,8 +39,7 @@ public class ZLocalizeLabel : MonoBehaviour
 
 		_label = this.GetComponent<Text> ();
 
-		ZLocalizationManager zLocalizationManager = Singleton<ZLocalizationManager>.Instance;
-		zLocalizationManager.LanguangeChangeEvent += OnLanguageChange;
+		Singleton<ZLocalizationManager>.Instance.LanguangeChangeEvent += OnLanguageChange;
 		// Needs the manager already set up; CurrentFont and Translate rely on Init.
 		UpdateText ();
 	}
@@ -48,8 +47,7 @@ public class ZLocalizeLabel : MonoBehaviour
 	void OnDestroy ()
 	{
 		if (Singleton<ZLocalizationManager>.Instance != null) {
-			ZLocalizationManager zLocalizationManager = Singleton<ZLocalizationManager>.Instance;
-			zLocalizationManager.LanguangeChangeEvent -= OnLanguageChange;
+			Singleton<ZLocalizationManager>.Instance.LanguangeChangeEvent -= OnLanguageChange;
 		}
 	}
 
