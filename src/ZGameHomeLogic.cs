@@ -59,7 +59,7 @@ public class ZGameHomeLogic : ZLogicBase
             var energyData = userData.energyData;
             if (energyData.hasUnlimitedEnergy)
             {
-                var dialog = Singleton<ZUIManager>.Instance.PushDialog("Main_Energy_Unlimited_Dialog");
+                Singleton<ZUIManager>.Instance.PushDialog("Main_Energy_Unlimited_Dialog");
             }
             else
             {
@@ -583,12 +583,12 @@ public class ZGameHomeLogic : ZLogicBase
             _decorationBuyPanelSpecial.gameObject.SetActive(false);
 
         }
-        foreach (var entry in _decorationSelectPanels)
+        foreach (var panel in _decorationSelectPanels)
         {
-            if (entry != null)
+            if (panel != null)
             {
-                entry.transform.SetParent(contentTrans);
-                entry.gameObject.SetActive(false);
+                panel.transform.SetParent(contentTrans);
+                panel.gameObject.SetActive(false);
             }
         }
     }

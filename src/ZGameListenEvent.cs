@@ -10,9 +10,9 @@ internal class ZGameListenEvent : ZGameEvent
 internal class ZGameListenEvent<T> : ZGameListenEvent where T : ZGameEvent {
 
     public static ZGameListenEvent<T> Create (ZEventListener listener) {
-        ZGameListenEvent<T> clone = ZEventObjectPool.Instance.GetNew<ZGameListenEvent<T>>();
-        clone.listener = listener;
-        return clone;
+        ZGameListenEvent<T> evt = ZEventObjectPool.Instance.GetNew<ZGameListenEvent<T>>();
+        evt.listener = listener;
+        return evt;
     }
 
 }

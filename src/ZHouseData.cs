@@ -74,12 +74,12 @@ public class ZHouseData : IJsonUserData
     {
         get
         {
-            int _beautyValue = 0;
+            int total = 0;
             foreach (ZRoomData roomData in m_rooms)
             {
-                _beautyValue += roomData.beautyValue;
+                total += roomData.beautyValue;
             }
-            return _beautyValue;
+            return total;
         }
     }
 

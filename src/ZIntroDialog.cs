@@ -124,13 +124,13 @@ public class ZIntroDialog : ZComponentBase
 
 	private void SetTapToContinueVisibility(bool v)
 	{
-		var obj = themeUIs[activeThemeIndex].tapContinue;
-		if (obj != null)
+		var tapObj = themeUIs[activeThemeIndex].tapContinue;
+		if (tapObj != null)
 		{
-			obj.gameObject.SetActive(v);
-			var p = obj.transform.position;
+			tapObj.gameObject.SetActive(v);
+			var p = tapObj.transform.position;
 			// Nudges the prompt 0.01 units on x each time its visibility changes.
-			obj.transform.position = p + new Vector3(0.01f, 0f, 0f);
+			tapObj.transform.position = p + new Vector3(0.01f, 0f, 0f);
 		}
 	}
 
@@ -183,9 +183,9 @@ public class ZIntroDialog : ZComponentBase
 	public void SetGuideOffset(Vector2 pos)
 	{
 		var canvas = GetComponentInParent<Canvas>();
-		var size = canvas.GetComponent<RectTransform>();
+		var canvasRect = canvas.GetComponent<RectTransform>();
 		var rect = guideNode.GetComponent<RectTransform>();
-		rect.anchoredPosition = new Vector2(size.rect.width * pos.x, size.rect.height * pos.y);
+		rect.anchoredPosition = new Vector2(canvasRect.rect.width * pos.x, canvasRect.rect.height * pos.y);
 	}
 	
 	public void UpdateHand(bool show, float rotation, Vector2 pos, ZIntroBase.HandAnim anim = ZIntroBase.HandAnim.Point)
@@ -203,10 +203,9 @@ public class ZIntroDialog : ZComponentBase
 		var rectRoot = handRoot.GetComponent<RectTransform>();
 		rectRoot.eulerAngles = new Vector3(rectRoot.eulerAngles.x, rectRoot.eulerAngles.y, rotation);
 		
-		Vector2 offset = new Vector2(pos.x, pos.y);
 		// Centres the hand root on the canvas rect from ZIntroMask, then shifts it by pos in
 		// canvas units.
-		rectRoot.anchoredPosition = new Vector2(rct.x + rct.size.x / 2f, rct.y + rct.size.y / 2f) + offset;
+		rectRoot.anchoredPosition = new Vector2(rct.x + rct.size.x / 2f, rct.y + rct.size.y / 2f) + pos;
 		hand.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
 
 		// The default pose is played first and the chosen gesture on the next Delay callback;

@@ -214,8 +214,7 @@ public class ZIntroLogic : ZLogicBase
 		
 		GetEventComp().Listen<GameEvents.IsCoordValidInFTE>(evt =>
 		{
-			bool isValid = IsCoordValid(evt.coord);			
-			evt.validCallback(isValid);
+			evt.validCallback(IsCoordValid(evt.coord));
 		});
 		
 		GetEventComp().Listen<GameEvents.IsCoordsValidInFTE>(evt =>
@@ -481,13 +480,13 @@ public class ZIntroLogic : ZLogicBase
 	
 	private ZIntroManager.Group FindNormalGroup(List<ZIntroBase> intros)
 	{
-		foreach (var i in intros)
+		foreach (var step in intros)
 		{
 			// The first step with a non-empty nextFteName decides the linked group; with none,
 			// Group.None is passed.
-			if (i.nextFteName != String.Empty)
+			if (step.nextFteName != String.Empty)
 			{
-				return Singleton<ZIntroManager>.Instance.PfbNameToType(i.nextFteName);
+				return Singleton<ZIntroManager>.Instance.PfbNameToType(step.nextFteName);
 			}
 		}
 

@@ -221,8 +221,8 @@ public class ZLoginLogic : ZLogicBase
             return;
         }
 
-        string local = ZPlatformUtils.Instance.GetPlatform();
-        if (local == "iOS")
+        string platform = ZPlatformUtils.Instance.GetPlatform();
+        if (platform == "iOS")
         {
             // When the key is absent, ShopUpdateUrl is set to the empty default.
             config.GetFieldUnescape(ref ZGameConfig.ShopUpdateUrl, "ios_url", string.Empty);

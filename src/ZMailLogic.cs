@@ -218,7 +218,7 @@ public class ZMailLogic : ZLogicBase
     /// </summary>
     private void AddMails(string data)
     {
-        var user = Singleton<ZGameRuntime>.Instance.userData.userMailData;
+        var mailData = Singleton<ZGameRuntime>.Instance.userData.userMailData;
         if (!string.IsNullOrEmpty(data))
         {
             JSONObject obj = JSONObject.Create(data);
@@ -233,7 +233,7 @@ public class ZMailLogic : ZLogicBase
                         m.ReadJson(mails[i]);
                         // Mails already claimed are dropped, so a stale cache or the server cannot
                         // give their rewards twice.
-                        if (!user.IsConsumedId(m.id) && GetMailById(m.id) == null)
+                        if (!mailData.IsConsumedId(m.id) && GetMailById(m.id) == null)
                         {
                             _mails.Add(m);
                         }
@@ -316,10 +316,10 @@ public class ZMailLogic : ZLogicBase
     // 是否有未读邮件
     private bool HasUnreadMail()
     {
-        var user = Singleton<ZGameRuntime>.Instance.userData.userMailData;
+        var mailData = Singleton<ZGameRuntime>.Instance.userData.userMailData;
         foreach (var mail in _mails)
         {
-            if (!user.IsReadId(mail.id))
+            if (!mailData.IsReadId(mail.id))
             {
                 return true;
             }
@@ -387,9 +387,9 @@ public class ZMailLogic : ZLogicBase
             ec.Send(GameEvents.UserAddItemWithAnim.Create(v.Key, v.Value, "mail"));
         }
 
-        var user = Singleton<ZGameRuntime>.Instance.userData.userMailData;
+        var mailData = Singleton<ZGameRuntime>.Instance.userData.userMailData;
         // All requested ids are marked consumed, including ones not found in the current list.
-        user.AddConsumeIds(ids);
+        mailData.AddConsumeIds(ids);
 
         MailsChanged();
     }

@@ -28,9 +28,9 @@ public class ZRoomChapterLogic : ZLogicBase
                 {
                     // On mobile data the download waits for the player's answer, and only the
                     // right button (1) goes on to OnDownloadRoom.
-                    ZCommonMessageDialog dlg = ZCommonMessageDialog.Show(true, obj =>
+                    ZCommonMessageDialog dlg = ZCommonMessageDialog.Show(true, index =>
                     {
-                        if (obj == 1)
+                        if (index == 1)
                         {
                             OnDownloadRoom(e);
                         }
@@ -85,8 +85,8 @@ public class ZRoomChapterLogic : ZLogicBase
 
                 // 如果Running状态任务中没有改房间资源，就找Wait状态任务中有无改房间资源
                 if(task == null) {
-                    var tings = Singleton<ZAssetBundleManager>.Instance.AssetBundleTaskPool.GetWaitTaskList();
-                    foreach (var _task in tings)
+                    var waitTasks = Singleton<ZAssetBundleManager>.Instance.AssetBundleTaskPool.GetWaitTaskList();
+                    foreach (var _task in waitTasks)
                     {
                         if (_task.UserData != null && _task.UserData is ZTableRoom.Entry)
                         {
@@ -179,7 +179,7 @@ public class ZRoomChapterLogic : ZLogicBase
         if (Application.internetReachability == NetworkReachability.ReachableViaLocalAreaNetwork)
         {
             var tasks = Singleton<ZAssetBundleManager>.Instance.AssetBundleTaskPool.GetWorkIngTaskList();
-            var tings = Singleton<ZAssetBundleManager>.Instance.AssetBundleTaskPool.GetWaitTaskList();
+            var waitTasks = Singleton<ZAssetBundleManager>.Instance.AssetBundleTaskPool.GetWaitTaskList();
 
             // Running and waiting tasks are merged so no room is queued twice.
             List<ZAssetBundleTask> existTasks = new List<ZAssetBundleTask>();
@@ -188,7 +188,7 @@ public class ZRoomChapterLogic : ZLogicBase
                 existTasks.Add(tasks[i]);
             }
 
-            foreach (var task in tings)
+            foreach (var task in waitTasks)
             {
                 existTasks.Add(task);
             }
@@ -198,23 +198,23 @@ public class ZRoomChapterLogic : ZLogicBase
             List<ZTableRoom.Entry> rooms = ZTableManager.Instance.GetRoom().entries;
 
             // 当前房间，优先下载
-            var desc1 = Singleton<ZAssetBundleManager>.Instance.GetBundleDescForRoomEntrty(roomId);
-            if (IsDownload(desc1))
+            var currentRoomDesc = Singleton<ZAssetBundleManager>.Instance.GetBundleDescForRoomEntrty(roomId);
+            if (IsDownload(currentRoomDesc))
             {
                 if (!IsExistTask(existTasks, roomId))
                 {
-                    downLoadRoom.Add(ZTableManager.Instance.GetRoomByID(roomId), desc1);
+                    downLoadRoom.Add(ZTableManager.Instance.GetRoomByID(roomId), currentRoomDesc);
                 }
             }
 
             // 下一个房间，优先下载
-            var descids = roomId + 1;  // 优先下载的房间
-            var desc2 = Singleton<ZAssetBundleManager>.Instance.GetBundleDescForRoomEntrty(descids);
-            if (IsDownload(desc2))
+            var nextRoomId = roomId + 1;  // 优先下载的房间
+            var nextRoomDesc = Singleton<ZAssetBundleManager>.Instance.GetBundleDescForRoomEntrty(nextRoomId);
+            if (IsDownload(nextRoomDesc))
             {
-                if (!IsExistTask(existTasks, descids))
+                if (!IsExistTask(existTasks, nextRoomId))
                 {
-                    downLoadRoom.Add(ZTableManager.Instance.GetRoomByID(descids), desc2);
+                    downLoadRoom.Add(ZTableManager.Instance.GetRoomByID(nextRoomId), nextRoomDesc);
                 }
             }
 
@@ -226,7 +226,7 @@ public class ZRoomChapterLogic : ZLogicBase
                 // Both priority rooms are skipped here because adding them again would throw on
                 // the duplicate dictionary key.
                 if (room.Id == roomId ||
-                    room.Id == descids)
+                    room.Id == nextRoomId)
                     continue;
                 var desc = Singleton<ZAssetBundleManager>.Instance.GetBundleDescForRoomEntrty(room.Id);
                 if (IsDownload(desc))
