@@ -62,9 +62,9 @@ public class ZM3StartBaseDialog : ZGameDialogBase
     // 读取单个关卡文件
     private ZEraseMapData LoadOneMap(string fileName)
     { 
-        TextAsset t = Singleton<ZResourceManager>.Instance.CreateSync<TextAsset>("Levels/" + fileName, true);
+        TextAsset levelAsset = Singleton<ZResourceManager>.Instance.CreateSync<TextAsset>("Levels/" + fileName, true);
         var eraseMapData = new ZEraseMapData();
-        JsonUtility.FromJsonOverwrite(t.text, eraseMapData);
+        JsonUtility.FromJsonOverwrite(levelAsset.text, eraseMapData);
         if (eraseMapData != null)
         {
             eraseMapData.VersionFix();
@@ -204,8 +204,8 @@ public class ZM3StartBaseDialog : ZGameDialogBase
                     targets[i].num.text = it.Current.Value.ToString();
 
                     // Goal keys must be ZLvTarget enum names, or Enum.Parse throws.
-                    ZLvTarget name = (ZLvTarget)Enum.Parse(typeof(ZLvTarget), it.Current.Key);
-                    var entry = ZTableManager.Instance.GetM3GoalByID(name);
+                    ZLvTarget goal = (ZLvTarget)Enum.Parse(typeof(ZLvTarget), it.Current.Key);
+                    var entry = ZTableManager.Instance.GetM3GoalByID(goal);
                     targets[i].icon.overrideSprite = Singleton<ZResourceManager>.Instance.CreateSync<Sprite>(iconPath + entry.Resource, false);
                     targets[i].icon.transform.localScale = new Vector3(entry.Scale, entry.Scale, entry.Scale);
                 }

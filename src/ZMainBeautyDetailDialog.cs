@@ -26,13 +26,13 @@ public class ZMainBeautyDetailDialog : ZGameDialogBase
 
     public void Init()
     {
-        bool unlocked = Singleton<ZGameRuntime>.Instance.userData.ownedHouses.isNextRoomUnlocked();
-        locked.root.SetActive(!unlocked);
-        this.unlocked.root.SetActive(unlocked);
+        bool isUnlocked = Singleton<ZGameRuntime>.Instance.userData.ownedHouses.isNextRoomUnlocked();
+        locked.root.SetActive(!isUnlocked);
+        this.unlocked.root.SetActive(isUnlocked);
 
         ZRoomData curRoom = Singleton<ZGameRuntime>.Instance.userData.ownedHouses.currentHouse.currentRoom;
         int curBeauty = curRoom.beautyValue;
-        if (unlocked)
+        if (isUnlocked)
         {
             this.unlocked.beautyDesc.text = curBeauty.ToString();
             this.unlocked.decoratedIcon.gameObject.SetActive(false);
@@ -46,7 +46,7 @@ public class ZMainBeautyDetailDialog : ZGameDialogBase
             int nextBeauty = curRoom.entry.BeautyNextRoom;
             // Progress is the share of the beauty needed for the next room; 30 of 120 shrinks the
             // bar to a quarter of its width. BeautyNextRoom must not be zero.
-            float progressscale = (float)curBeauty / (float)nextBeauty;
+            float progressscale = (float)curBeauty / nextBeauty;
             // M3UI-42 Modify
             locked.beautyDesc.text = string.Format("{0} / {1}", curBeauty, nextBeauty);
             // The width is scaled from its current value, so calling Init again shrinks the bar

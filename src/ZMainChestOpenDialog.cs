@@ -156,12 +156,12 @@ public class ZMainChestOpenDialog : ZGameDialogBase
         remainingCardIndexes.Remove(cardIdx);
         for (int i = 0; i < 2; i++)
         {
-            int rewardIdx1 = remainingRewardIndexes[i];
-            int cardIdx1 = remainingCardIndexes[i];
-            int rewardItemId1 = _chestCfg.GetItemIdByIndex(rewardIdx1);
-            int rewardItemNum1 = _chestCfg.GetItemNumByIndex(rewardIdx1);
-            cards[cardIdx1].SetClaimed(EClaimedState.WaitClaimed, ZTableManager.Instance.GetItemByID(rewardItemId1), rewardItemNum1);
-            _remainingCards.Add(cards[cardIdx1]);
+            int otherRewardIdx = remainingRewardIndexes[i];
+            int otherCardIdx = remainingCardIndexes[i];
+            int otherItemId = _chestCfg.GetItemIdByIndex(otherRewardIdx);
+            int otherItemNum = _chestCfg.GetItemNumByIndex(otherRewardIdx);
+            cards[otherCardIdx].SetClaimed(EClaimedState.WaitClaimed, ZTableManager.Instance.GetItemByID(otherItemId), otherItemNum);
+            _remainingCards.Add(cards[otherCardIdx]);
         }
 
         goNotClaimed.SetActive(false);
@@ -252,8 +252,7 @@ public class ZMainChestOpenDialog : ZGameDialogBase
 
         // Holds only the two newly bought rewards, so the earlier free reward is not claimed
         // twice. _pickedRewards still gets both for the close animations.
-        Dictionary<int, int> rewardsone = new Dictionary<int, int>();
-        Dictionary<int, int> rewardstwo = new Dictionary<int, int>();
+        Dictionary<int, int> boughtRewards = new Dictionary<int, int>();
 
 
         for (int i = 0; i < 2; i++)
@@ -270,13 +269,13 @@ public class ZMainChestOpenDialog : ZGameDialogBase
             {
                 _pickedRewards[rewardItemId] = rewardItemNum;
             }
-            if (rewardsone.ContainsKey(rewardItemId))
+            if (boughtRewards.ContainsKey(rewardItemId))
             {
-                rewardsone[rewardItemId] += rewardItemNum;
+                boughtRewards[rewardItemId] += rewardItemNum;
             }
             else
             {
-                rewardsone[rewardItemId] = rewardItemNum;
+                boughtRewards[rewardItemId] = rewardItemNum;
             }
             this.Delay(i * 0.1f, () =>
             {
@@ -292,7 +291,7 @@ public class ZMainChestOpenDialog : ZGameDialogBase
 
 
         // Sent immediately, unlike DoPickAll, which claims after its delay.
-        GetEventComp().Send(ClaimLevelChest.Create(_chestId, rewardsone));
+        GetEventComp().Send(ClaimLevelChest.Create(_chestId, boughtRewards));
 
     }
     public void PickRemaining()
@@ -337,8 +336,7 @@ public class ZMainChestOpenDialog : ZGameDialogBase
     //打开关卡宝箱埋点
     private void BiOpneLevelChestType(string openType, int gemCost, Dictionary<int,int> rewards)
     {
-        var comp = GetEventComp();
-        comp.Send(GameEvents.ZGB_SendChestOpenBi.Create("level", _chestId, openType, gemCost, Singleton<ZGameRuntime>.Instance.userData.GetGems(), rewards));
+        GetEventComp().Send(GameEvents.ZGB_SendChestOpenBi.Create("level", _chestId, openType, gemCost, Singleton<ZGameRuntime>.Instance.userData.GetGems(), rewards));
     }
 
 }

@@ -74,8 +74,7 @@ public class ZMainDailyQuestDialog : ZGameDialogBase
 
     public override float OnPop(System.Action callback)
     {
-        var result = base.OnPop(callback);
-        return result;
+        return base.OnPop(callback);
     }
 
 
@@ -91,7 +90,7 @@ public class ZMainDailyQuestDialog : ZGameDialogBase
         float startDis = offsetX1;
         float endDis = width - offsetX2;
 
-        float curWidth = offsetX1;
+        float createdCount = offsetX1;
 
         if (firstTimeCreate)
         {
@@ -105,7 +104,6 @@ public class ZMainDailyQuestDialog : ZGameDialogBase
         {
             maxVal += rewardCfg.RewardActivity;
         }
-        int itemIndex = 0;
         ZDailyTaskData data = Singleton<ZGameRuntime>.Instance.userData.dailyTaskData;
         float x = 0;
         foreach (var item in dailyChestItems)
@@ -113,20 +111,20 @@ public class ZMainDailyQuestDialog : ZGameDialogBase
             ZDailyTaskChestItem chestItemUI;
             if (firstTimeCreate)
             {
-                curWidth += 1;
+                createdCount += 1;
                 chestItemUI = Instantiate<ZDailyTaskChestItem>(dailyChestTemplate);
                 GameUtils.SetVisible(chestItemUI, chestItemUI.gameObject, true);
                 dailyChests[item.Id] = chestItemUI;
                 chestItemUI.transform.SetParent(dailyChestTemplate.transform.parent);
-                var temTemplatePos = dailyChestTemplate.gameObject.transform.localPosition;
+                var templatePos = dailyChestTemplate.gameObject.transform.localPosition;
                 // Only the first chest is placed by its activity threshold; each later one sits
                 // 160 further right. For example, a threshold of 20 out of 100 puts it at 104.8,
                 // and the next one at 264.8.
-                if (curWidth == 1)
+                if (createdCount == 1)
                 {
                     x = startDis + (endDis - startDis) * item.RequestActivityNum / maxVal;
                 }
-                chestItemUI.gameObject.transform.localPosition = new Vector3(curWidth == 1 ? x : x + 160 * (curWidth - 1), temTemplatePos.y, temTemplatePos.z);
+                chestItemUI.gameObject.transform.localPosition = new Vector3(createdCount == 1 ? x : x + 160 * (createdCount - 1), templatePos.y, templatePos.z);
                 chestItemUI.gameObject.transform.localScale = Vector3.one;
             }
             else
@@ -134,10 +132,9 @@ public class ZMainDailyQuestDialog : ZGameDialogBase
                 chestItemUI = dailyChests[item.Id];
             }
 
-            bool taskChested = data.IsDailyChestOpened(item.Id);
-            bool acomplished = data.IsDailyChestOpenable(item.Id);
-            chestItemUI.SetChestState(acomplished, taskChested, item);
-            itemIndex++;
+            bool opened = data.IsDailyChestOpened(item.Id);
+            bool openable = data.IsDailyChestOpenable(item.Id);
+            chestItemUI.SetChestState(openable, opened, item);
 
         }
 
@@ -209,7 +206,6 @@ public class ZMainDailyQuestDialog : ZGameDialogBase
     void UpdateDailyRefreshTime()
     {
         DateTime nextDayDt = Singleton<ZGameRuntime>.Instance.userData.dailyTaskData.NextLocalDailyRefreshDate();
-        DateTime nowDateTime = ZTimeUtils.TimeStampToLocalTime(ZTimeUtils.StableServerTime);
         string refreshTimeStr = nextDayDt.Hour.ToString("D2") + ":" + nextDayDt.Minute.ToString("D2");
         Debug.Log("Set txtDailyActivityRefreshTime " + refreshTimeStr);
         txtDailyActivityRefreshTime.text = refreshTimeStr;
@@ -303,8 +299,8 @@ public class ZMainDailyQuestDialog : ZGameDialogBase
         }
 
         var item = listView.NewListViewItem("dailyTaskItem");
-        var item2 = item.GetComponent<ZDailyTaskItem>();
-        item2.Init(_sortedDailyTasks[index]);
+        var taskItem = item.GetComponent<ZDailyTaskItem>();
+        taskItem.Init(_sortedDailyTasks[index]);
         return item;
     }
 

@@ -46,8 +46,7 @@ public class ZMainDailyQuestRewardCollectDialog : ZGameDialogBase
     public void OnClaim()
     {
         Debug.LogWarning("Not claim implementation");
-        var entry = GetEventComp();
-        entry.Send(ClaimDailyTaskChest.Create(_cfg.Id));
+        GetEventComp().Send(ClaimDailyTaskChest.Create(_cfg.Id));
         base.OnClose();
     }
 
